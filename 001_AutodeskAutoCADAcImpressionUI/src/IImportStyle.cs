@@ -1,0 +1,7 @@
+namespace Autodesk.AutoCAD.AcImpressionUI
+{
+    public interface IImportStyle
+    {
+        void ImportStyle(ImportData data);
+    }
+}

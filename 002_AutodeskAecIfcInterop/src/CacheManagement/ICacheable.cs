@@ -1,0 +1,8 @@
+namespace Autodesk.Aec.Ifc.Interop.CacheManagement
+{
+    public interface ICacheable
+    {
+        IKey GetKey();
+        object GetValue();
+    }
+}

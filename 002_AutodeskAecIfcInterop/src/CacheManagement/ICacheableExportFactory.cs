@@ -1,0 +1,7 @@
+namespace Autodesk.Aec.Ifc.Interop.CacheManagement
+{
+    public interface ICacheableExportFactory:ICacheableFactory
+    {
+        ICacheable CreateCachedObjectForExport(IKey key);
+    }
+}

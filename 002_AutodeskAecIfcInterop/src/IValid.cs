@@ -1,0 +1,7 @@
+namespace Autodesk.Aec.Ifc.Interop
+{
+    public interface IValid
+    {
+        ResErrInfo Validate();
+    }
+}

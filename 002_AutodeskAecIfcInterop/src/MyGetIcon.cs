@@ -1,0 +1,7 @@
+using System.Drawing;
+using Autodesk.AutoCAD.Runtime;
+
+namespace Autodesk.Aec.Ifc.Interop
+{
+    public delegate Icon MyGetIcon(RXClass rxClass);
+}
