@@ -15,6 +15,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using Exception = Autodesk.AutoCAD.Runtime.Exception;
 using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
+using View = Autodesk.AutoCAD.GraphicsSystem.View;
 
 
 namespace Autodesk.AutoCAD.AcImpressionUI
