@@ -2,12 +2,9 @@ using System;
 
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Common.Extensions;
 using Autodesk.Aec.Ifc.Customized;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.Interop.Extensions;
 using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.Ifc.Schemas.Core;
 using Autodesk.Aec.Ifc.Interop.CacheManagement;
 
 namespace Autodesk.Aec.Ifc.Interop

@@ -2,6 +2,7 @@ using System;
 
 using Autodesk.Aec.Ifc.Interop.CacheManagement;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -9,12 +10,8 @@ using Autodesk.AutoCAD.Colors;
 using eg = Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Windows;
 using Autodesk.AutoCAD.GraphicsInterface;
-using acgm = Autodesk.AutoCAD.GraphicsModel;
 using pe = Autodesk.AutoCAD.PlottingServices;
-using pl = Autodesk.AutoCAD.Publishing;
 using page = Autodesk.AutoCAD.PlottingServices;
-using lmgr = Autodesk.AutoCAD.LayerManager;
-using sysv = Autodesk.AutoCAD.SystemVariables;
 
 using System.IO;
 using System.ComponentModel;
@@ -29,7 +26,6 @@ using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Interop.res;
 
 
-using ise = Autodesk.Aec.Interop.Schema.Ifc;
 
 
 namespace Autodesk.Aec.Ifc.Interop

@@ -7,12 +7,8 @@ using Autodesk.AutoCAD.Colors;
 using eg = Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Windows;
 using Autodesk.AutoCAD.GraphicsInterface;
-using acgm = Autodesk.AutoCAD.GraphicsModel;
 using pe = Autodesk.AutoCAD.PlottingServices;
-using pl = Autodesk.AutoCAD.Publishing;
 using page = Autodesk.AutoCAD.PlottingServices;
-using lmgr = Autodesk.AutoCAD.LayerManager;
-using sysv = Autodesk.AutoCAD.SystemVariables;
 
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -26,7 +22,6 @@ using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Interop.res;
 
 
-using ise = Autodesk.Aec.Interop.Schema.Ifc;
 
 namespace Autodesk.Aec.Ifc.Interop
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Aec.Geometry;
-using Autodesk.Aec.Ifc.Common.Common;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.Customized;
 using Autodesk.AutoCAD.DatabaseServices;

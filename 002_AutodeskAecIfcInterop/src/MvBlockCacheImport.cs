@@ -4,7 +4,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 
 using Autodesk.Aec.Ifc.Interop.CacheManagement;
 
-using ise = Autodesk.Aec.Interop.Schema.Ifc;
 
 
 namespace Autodesk.Aec.Ifc.Interop

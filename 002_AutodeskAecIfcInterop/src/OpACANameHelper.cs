@@ -1,7 +1,6 @@
 using System;
 
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.DB;
 using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Autodesk.Aec.Ifc.Interop

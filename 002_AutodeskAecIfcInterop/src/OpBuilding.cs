@@ -6,14 +6,14 @@ using System.Linq;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 
 using Autodesk.Aec.DatabaseServices;
+using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 using Autodesk.Aec.PropertyData.DatabaseServices;
 
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.FrameWork.HRN;
-using Autodesk.Aec.Ifc.FrameWork.FwEnvironment;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 
 using Autodesk.Aec.Ifc.Interop.res;

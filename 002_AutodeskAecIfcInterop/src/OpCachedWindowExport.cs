@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.Ifc.Revit.Interop.Common;
 using Autodesk.Aec.Ifc.Interop.CacheManagement;
 using Autodesk.Aec.Ifc.FrameWork;
 

@@ -3,9 +3,7 @@ using System.Linq;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Aec.Arch.DatabaseServices;
-using Autodesk.Aec.Ifc.Convert;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.ProjectTemplateDefinition;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.Interop.CacheManagement;
 

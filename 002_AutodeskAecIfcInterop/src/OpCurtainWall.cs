@@ -16,7 +16,6 @@ using Autodesk.Aec.Ifc.Interop.res;
 using Autodesk.Aec.Ifc.Interop.Utils;
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Atf.TypeConverter;
 using Autodesk.Aec.Ifc.Customized;
 
 namespace Autodesk.Aec.Ifc.Interop
@@ -283,7 +282,7 @@ namespace Autodesk.Aec.Ifc.Interop
         OpLogger.LogAppException(this, fwEx);
 
         string appMsg = string.Format(AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_EXCEPTION, "OpCurtainWall", AcadObjectId);
-        appMsg = appMsg + Environment.NewLine + FwExceptionMessage(fwEx);
+        appMsg = appMsg + Environment.NewLine + fwEx.Message;
         OpLogger.LogAppError(this, appMsg);
       }
       catch (System.Exception ex)

@@ -1373,7 +1373,7 @@ namespace Autodesk.Aec.Ifc.Interop
             double stopWidth = ATFCacheNode.Style.GetADTPropValueOrDefault<double>("StopWidth", 0);
             OpDoorStyleFingerprint res = GenerateDoorFingerPrint(OpStyleUtils.GetLastUniqueStyleName(ATFCacheNode, DOORDICTIONARYKEY), doorType, doorThickness, glassThickness, frameDepth, frameWidth, adjustToWallWidth, stopDepth, stopWidth);
 
-            IList<OpPropertySet> propSets = ATFCacheNode.Style.ConvertPSet(true);
+            IList<OpPropertySet> propSets = GetPropertySetsAtf(ATFCacheNode.Style, true);
             foreach (OpPropertySet prop in propSets)
             {
                 OpPSetFingerPrint psetFp = prop.FingerPrint;

@@ -179,7 +179,7 @@ namespace Autodesk.Aec.Ifc.Interop
                             geo.Add(g);
                         }
 
-                        OpObjectFactory.GetInstance().CreateObject(id, this.m_transformation, db, this.Container);
+                        OpObjectFactory.GetInstance().CreateObject(id, this.m_transformation, db.TransactionManager, this.Container);
                     }
 
                     Ifc.FrameWork.FwRepresentation fwGeometry = new Ifc.FrameWork.FwRepresentation("Body");

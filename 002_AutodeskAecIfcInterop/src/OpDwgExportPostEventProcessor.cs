@@ -238,14 +238,14 @@ namespace Autodesk.Aec.Ifc.Interop
                             {
                                 ulong zoneIfcLine = zoneMap[zoneId];
                                 IList<ulong> zoneOrSpaceIfcLineObjectIdList = new List<ulong>();
-                                foreach (Autodesk.Aec.DatabaseServices.ObjectId childZoneId in zone.Zones)
+                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId childZoneId in zone.Zones)
                                 {
                                     if (zoneMap.ContainsKey(childZoneId.Id))
                                     {
                                         zoneOrSpaceIfcLineObjectIdList.Add(zoneMap[childZoneId.Id]);
                                     }
                                 }
-                                foreach (Autodesk.Aec.DatabaseServices.ObjectId childSpaceId in zone.Spaces)
+                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId childSpaceId in zone.Spaces)
                                 {
                                     if (spaceMap.ContainsKey(childSpaceId.Id))
                                     {
@@ -298,7 +298,7 @@ namespace Autodesk.Aec.Ifc.Interop
                             {
                                 ulong zoneIfcLine = zoneMap[zoneId];                                
                                 IList<ulong> zoneOrSpaceIfcLineObjectIdList = new List<ulong>();                               
-                                foreach (Autodesk.Aec.DatabaseServices.ObjectId childSpaceId in zone.Spaces)
+                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId childSpaceId in zone.Spaces)
                                 {
                                     if (spaceMap.ContainsKey(childSpaceId.Id))
                                     {

@@ -31,7 +31,7 @@ namespace Autodesk.Aec.Ifc.Interop
         /// <summary>
         /// Accepts an IFC PSET builtinreference and creates a OpPSetFingerprint object
         /// </summary>
-        public OpPSetFingerPrint CreateFingerPrint(String psetName, IList<FwProperty> propertyList)
+        public OpPSetFingerPrint CreateFingerPrint(String psetName, IList<FwProperty> propertyList = null)
         {
             return new OpPSetFingerPrint(psetName, propertyList);
         }

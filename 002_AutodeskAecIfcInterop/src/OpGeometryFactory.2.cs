@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.BldgObjReactors;
 using System;
 using System.Collections.Generic;
 using Autodesk.Aec.Ifc.Customized;

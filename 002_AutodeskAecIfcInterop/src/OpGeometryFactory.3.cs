@@ -391,6 +391,14 @@ namespace Autodesk.Aec.Ifc.Interop
             return fwCurve;
         }
 
+        /// <summary>
+        /// A ring can be converted when it is valid and does not intersect itself
+        /// </summary>
+        private static bool isValidRing(Ring ring)
+        {
+            return ring != null && ring.IsValidRing && !ring.IsSelfIntersecting;
+        }
+
         public FwCurve CreateCurve(Ring ring)
         {
             if (!isValidRing(ring))

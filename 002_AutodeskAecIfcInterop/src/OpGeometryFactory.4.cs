@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Aec.Ifc.FrameWork;
+using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Geometry;
 using Autodesk.Aec.DatabaseServices;
 
@@ -11,7 +12,7 @@ namespace Autodesk.Aec.Ifc.Interop
     /// <summary>
     /// Helper class for creating ADT blockDef and other ADT geometry
     /// </summary>
-    public partial class OpGeometryFactory : Common.Interface.ICleanable, Common.Interface.IInitializable, Common.Interface.IRegistable, FrameWork.IAecIfcGeometryFactory
+    public partial class OpGeometryFactory : ICleanable, IInitializable, IRegistable, IAecIfcGeometryFactory
     {
  
         /// <summary>
@@ -84,6 +85,60 @@ namespace Autodesk.Aec.Ifc.Interop
                             string message = string.Format("Cannot Create Profile from FwFace {0}. It will be skipped.", face.GetOdIfcLineNumber());
                             Autodesk.Aec.Ifc.Common.AppLogger.LogWarning(message);
                         }
+                    }
+                }
+                trans.Commit();
+            }
+
+            return newBlockDef;
+        }
+
+        /// <summary>
+        /// Convert an FwBrepShell to a block definition: each face of its face sets becomes a polygon
+        /// </summary>
+        /// <param name="fwShell">The FwBrepShell to be converted</param>
+        /// <returns>ObjectId of the block definition of the converted shell</returns>
+        public ObjectId CreateBlockDefFromBrepShell(FwBrepShell fwShell)
+        {
+            Database db = HostApplicationServices.WorkingDatabase;
+            TransactionManager tm = db.TransactionManager;
+            OpStaticCounters.Increment(kCounterType.OpBlock);
+            string blockName = OpStaticCounters.GetIncrementedName(kCounterType.OpBlock);
+            ObjectId newBlockDef = OpMVBlockHelper.CreateNewBlock(db, blockName, new Point3d(0.0, 0.0, 0.0));
+
+            using (Transaction trans = tm.StartTransaction())
+            {
+                BlockTableRecord btr = tm.GetObject(newBlockDef, OpenMode.ForWrite, false) as BlockTableRecord;
+                foreach (FwFaceSet faceSet in fwShell.FaceSets)
+                {
+                    foreach (FwFace face in faceSet.GetFaces())
+                    {
+                        Matrix3d mat = Matrix3d.Identity;
+                        Profile baseProfile = null;
+                        try
+                        {
+                            baseProfile = this.CreateProfileFromFwFace(face, out mat);
+                        }
+                        catch (Exception e)
+                        {
+                            Autodesk.Aec.Ifc.Common.AppLogger.LogWarning(e.Message);
+                        }
+                        if (baseProfile == null || !baseProfile.IsValidProfile(true))
+                        {
+                            string message = string.Format("FwFace #{0} cannot be converted to an valid Profile in ADT. It will be skipped.", face.GetOdIfcLineNumber());
+                            Autodesk.Aec.Ifc.Common.AppLogger.LogWarning(message);
+                            continue;
+                        }
+
+                        Polygon polygon = new Polygon();
+                        polygon.SetToStandard(db);
+                        polygon.SetDatabaseDefaults(db);
+                        polygon.SetBaseProfile(baseProfile, mat);
+                        polygon.GeoEcs = mat;
+                        polygon.Description = face.GetOdIfcLineNumber().ToString();
+                        Autodesk.Aec.Ifc.Customized.InteropUtils.SetColorToByBlock(polygon);
+                        btr.AppendEntity(polygon);
+                        tm.AddNewlyCreatedDBObject(polygon, true);
                     }
                 }
                 trans.Commit();

@@ -86,6 +86,63 @@ namespace Autodesk.Aec.Ifc.Interop
             return acadPolyline;
          }
          
+        /// <summary>
+        /// A 3D polyline through the points of a composite curve that does not lie on a plane
+        /// </summary>
+        private Polyline3d CreatePolyLineFromCompositeCurve(CompositeCurve3d curve)
+        {
+            Polyline3d acadPolyline = new Polyline3d();
+            acadPolyline.SetDatabaseDefaults();
+
+            Curve3d[] pieces = curve.GetCurves();
+            for (int i = 0; i < pieces.Length; i++)
+            {
+                Point3d[] points = pieces[i].GetSamplePoints(pieces[i] is LineSegment3d ? 2 : 17);
+                // a piece starts where the one before ends
+                for (int j = (i == 0 ? 0 : 1); j < points.Length; j++)
+                {
+                    acadPolyline.AppendVertex(new PolylineVertex3d(points[j]));
+                }
+            }
+
+            return acadPolyline;
+        }
+
+        /// <summary>
+        /// Converts a composite curve that lies on a plane to a database curve, and gives that plane
+        /// </summary>
+        private Curve GeCurveToDbCurve(CompositeCurve3d curve, out Plane plane)
+        {
+            curve.IsPlanar(out plane);
+            return InteropUtils.GeCurveToDbCurve(curve);
+        }
+
+        /// <summary>
+        /// Sweeps the profile along the curve into a mass element of the model space placed by the matrix;
+        /// the caller reads the body of the element, then erases it
+        /// </summary>
+        private ObjectId ConvertAecProfileToRegion(Profile profile, Curve sweepcurve, Matrix3d matrix)
+        {
+            Database db = HostApplicationServices.WorkingDatabase;
+            TransactionManager tm = db.TransactionManager;
+            Body body = profile == null ? null : Utility.GetBodyFromProfilesCurveSweep(db, sweepcurve.GetGeCurve(), matrix, profile, profile, ProfileExtrusionDirection.Forward);
+            if (body == null || body.IsNull)
+            {
+                return ObjectId.Null;
+            }
+
+            using (Transaction trans = tm.StartTransaction())
+            {
+                BlockTable blockTable = (BlockTable)tm.GetObject(db.BlockTableId, OpenMode.ForRead, false);
+                BlockTableRecord modelSpace = (BlockTableRecord)tm.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForWrite, false);
+                Entity massElement = CreateMassElement(body);
+                ObjectId massElementId = modelSpace.AppendEntity(massElement);
+                tm.AddNewlyCreatedDBObject(massElement, true);
+                trans.Commit();
+                return massElementId;
+            }
+        }
+
         private Body CreateBody(FwSurfaceCurveSweptAreaSolid surfCrvSweptSolid)
         {
             if(surfCrvSweptSolid == null)

@@ -8,12 +8,7 @@ using Autodesk.Aec.Geometry;
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.Interop.Filter;
 using Autodesk.Aec.Ifc.Interop.res;
-using Autodesk.Aec.Ifc.Opcode;
-using Autodesk.Aec.Structure;
-using Autodesk.AecBaseMgd;
-using Autodesk.AecPropDataMgd;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 

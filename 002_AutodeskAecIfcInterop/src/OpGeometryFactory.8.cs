@@ -10,16 +10,13 @@ using Autodesk.Aec;
 using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.Geometry;
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Common.Common;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.Customized;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.FrameWork.Topology;
-using Autodesk.Aec.ModelData;
-using Autodesk.Aec.ModelData.Interface;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 
 namespace Autodesk.Aec.Ifc.Interop
 {

@@ -5,7 +5,6 @@ using Autodesk.AutoCAD.Geometry;
 
 using Autodesk.AutoCAD.DatabaseServices;
 
-using Autodesk.AutoCAD.DatabaseServices.Filters;
 
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.DatabaseServices;
@@ -524,6 +523,50 @@ namespace Autodesk.Aec.Ifc.Interop
             }
 
             return vecDir;
+        }
+
+        /// <summary>
+        /// Gets the geometries of the body representation of an IFC product, an empty list when it has none
+        /// </summary>
+        public static IList<FwGeometry> GetBodyGeometry(FwProductBase product)
+        {
+            FwRepresentation bodyRep = product == null ? null : product.BodyRepresentation;
+            if (bodyRep == null || bodyRep.GeometryList == null)
+            {
+                return new List<FwGeometry>();
+            }
+            return bodyRep.GeometryList;
+        }
+
+        /// <summary>
+        /// The largest size of the extents of a body, 0 for an empty body
+        /// </summary>
+        private double GetMaxBodyExtend(Body body)
+        {
+            if (body == null || body.IsNull)
+            {
+                return 0.0;
+            }
+            Point3dCollection interval = body.Interval;
+            Vector3d size = interval[1] - interval[0];
+            return Math.Max(size.X, Math.Max(size.Y, size.Z));
+        }
+
+        /// <summary>
+        /// Stretches a copy of a body by a small offset on every side about the centre of its extents, so that
+        /// a boolean operation with it does not fail on faces that coincide with those of the other operand
+        /// </summary>
+        public Body OffsetBody(Body body)
+        {
+            if (body == null || body.IsNull)
+            {
+                return body;
+            }
+            double offset = FwConfigurator.GetInstance().Precision * 10.0;
+            Point3dCollection interval = body.Interval;
+            Vector3d size = interval[1] - interval[0];
+            Func<double, double> factor = s => s > 0.0 ? (s + 2.0 * offset) / s : 1.0;
+            return body.Copy().Scale(interval[0] + size * 0.5, new Vector3d(factor(size.X), factor(size.Y), factor(size.Z)));
         }
 
 

@@ -9,8 +9,6 @@ using Autodesk.Aec.DatabaseServices;
 
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.FrameWork.Customized;
-using Autodesk.Aec.Ifc.GuiInterop.Common;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Interop.res;
 using Autodesk.Aec.Ifc.Customized;

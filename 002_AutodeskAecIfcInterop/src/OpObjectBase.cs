@@ -12,7 +12,6 @@ using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Interop.res;
-using Autodesk.Aec.Ifc.Interop.StateData;
 
 namespace Autodesk.Aec.Ifc.Interop
 {
@@ -645,7 +644,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     OpPropertyDef.OpDataType opType = OpPropertyDef.OpDataType.Undefined;
                     if ((int)v.ValueType != -1)
                     {
-                        opType = Enum.Parse<OpPropertyDef.OpDataType>(v.ValueType.ToString().Substring(1), true);
+                        opType = (OpPropertyDef.OpDataType)Enum.Parse(typeof(OpPropertyDef.OpDataType), v.ValueType.ToString().Substring(1), true);
                     }
                     else
                     {
@@ -713,7 +712,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     OpPropertyDef.OpDataType opType = OpPropertyDef.OpDataType.Undefined;
                     if ((int)v.ValueType != -1)
                     {
-                        opType = Enum.Parse<OpPropertyDef.OpDataType>(v.ValueType.ToString().Substring(1), true);
+                        opType = (OpPropertyDef.OpDataType)Enum.Parse(typeof(OpPropertyDef.OpDataType), v.ValueType.ToString().Substring(1), true);
                     }
 
                     var name = v.Name + "[" + v.SourceType + "]";

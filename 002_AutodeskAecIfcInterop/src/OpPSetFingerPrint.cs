@@ -3,7 +3,6 @@ using Autodesk.Aec.PropertyData.DatabaseServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 
-using Autodesk.Aec.Ifc.Internal.Metadata;
 using Autodesk.Aec.Ifc.Common;
 
 namespace Autodesk.Aec.Ifc.Interop

@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Customized;
-using Autodesk.Aec.Ifc.Customized.Utils;
 using Autodesk.Aec.Ifc.Interop.Utils;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.FrameWork;
@@ -14,7 +13,7 @@ using DictionaryRecord = Autodesk.Aec.DatabaseServices.DictionaryRecord;
 
 namespace Autodesk.Aec.Ifc.Interop
 {
-	public partial class OpProductBase : OpObjectBase
+	public abstract partial class OpProductBase : OpObjectBase, ILayerFactoryAdapter, IValidateStyle
 	{
 		#region generating frameworks from object database
 		#region Get body and fascia representation

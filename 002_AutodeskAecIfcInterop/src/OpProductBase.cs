@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Aec.Ifc.FrameWork;
 using res = Autodesk.Aec.Ifc.Interop.res;
 using Autodesk.Aec.Ifc.Customized;
-using Autodesk.Aec.Ifc.Customized.Utils;
 using Autodesk.Aec.Ifc.Interop.Utils;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Common;
@@ -292,7 +291,7 @@ namespace Autodesk.Aec.Ifc.Interop
 		}
 
 		#region display style helpers
-		protected OpGeneralStyleInfo GetGeneralStyleInfo<T>(DictionaryRecord dictRec)
+		protected OpGeneralStyleInfo GetGeneralStyleInfo<T>(T dictRec)
 			where T : DictionaryRecord
 		{
 			T ds = dictRec as T;
@@ -360,7 +359,7 @@ namespace Autodesk.Aec.Ifc.Interop
 			return val;
 		}
 
-		protected void SetGeneralStyleInfo<T>(DictionaryRecord dictRec, FwStyleBase fwStyle)
+		protected void SetGeneralStyleInfo<T>(T dictRec, FwStyleBase fwStyle)
 			where T : DictionaryRecord
 		{
 			T ds = dictRec as T;
@@ -395,7 +394,7 @@ namespace Autodesk.Aec.Ifc.Interop
 			}
 		}
 
-		protected void SetGeneralStyleInfoATF<T>(DictionaryRecord dictRec)
+		protected void SetGeneralStyleInfoATF<T>(T dictRec)
 			where T : DictionaryRecord
 		{
 			T ds = dictRec as T;

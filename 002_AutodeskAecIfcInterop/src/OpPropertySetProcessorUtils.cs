@@ -3,22 +3,16 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.PropertyData;
 using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.Structure.DatabaseServices;
 using Autodesk.Aec.Arch.DatabaseServices;
-using Autodesk.Aec.Structure;
 using Autodesk.Aec.Arch;
 using Autodesk.Aec.Geometry;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Framework;
-using Autodesk.Aec.Ifc.Utility;
-using Autodesk.Aec.Ifc.Internal.Metadata;
 
 using System;
 
 using IFC = Autodesk.Aec.Ifc;
 using C = Autodesk.Aec.Ifc.Common;
-using ACORECOMMON = Autodesk.AcadCoreCommon;
 
 namespace Autodesk.Aec.Ifc.Interop
 {

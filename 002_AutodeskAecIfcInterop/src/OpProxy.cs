@@ -20,7 +20,6 @@ namespace Autodesk.Aec.Ifc.Interop
     using aecStDb = Autodesk.Aec.Structural.DatabaseServices;
     using Autodesk.Aec.Ifc.Customized;
     using System.Collections.Specialized;
-    using Autodesk.Aec.Ifc.FrameWork.Facility;
 
     /// <summary>
     /// class used for an IfcProxy Object
@@ -1140,7 +1139,7 @@ namespace Autodesk.Aec.Ifc.Interop
                         }
                     }
 
-                    if (!base.ImportGeometryAsMvBlockATF(null))
+                    if (!base.ImportGeometryAsMvBlockATF())
                     {
                         UseATF = false;
                         AecAtfLogger.LogError(
@@ -2397,9 +2396,9 @@ namespace Autodesk.Aec.Ifc.Interop
             dScaleX = dScaleY = dScaleZ = 1.0;
 
             acDb.DBObject dbObj = proxyAcadId.GetObject(acDb.OpenMode.ForRead);
-            if (dbObj is aecDb.BlockReference)
+            if (dbObj is aecDb.MultiViewBlockReference)
             {
-                aecDb.BlockReference blkRef = dbObj as aecDb.BlockReference;
+                aecDb.MultiViewBlockReference blkRef = dbObj as aecDb.MultiViewBlockReference;
                 dScaleX = blkRef.Scale.X;
                 dScaleY = blkRef.Scale.Y;
                 dScaleZ = blkRef.Scale.Z;

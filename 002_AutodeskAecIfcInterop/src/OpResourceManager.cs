@@ -89,12 +89,13 @@ namespace Autodesk.Aec.Ifc.Interop
       Autodesk.Aec.Ifc.FrameWork.enumCompositionType iCompositionType = Autodesk.Aec.Ifc.FrameWork.enumCompositionType.ELEMENT;
       OpHostExtendedDataHelper.GetBuildingAttributes(db,
         out sGUID, out sName,
-        out sDescription, out sLongName, out sComposition, out sName2,
+        out sDescription, out sLongName, out sName2,
         out iCompositionType,
         out dtmpA, out dtmpB);
       this.IfcBuilding.GUID = sGUID;
       this.IfcBuilding.LongName = sLongName;
-      this.IfcBuilding.CompositionType = iCompositionType;
+      this.IfcBuilding.CompositionType = iCompositionType == Autodesk.Aec.Ifc.FrameWork.enumCompositionType.COMPLEX ? IfcBuildingProperty.enumCompositionTypeDisplay.COMPLEX
+        : iCompositionType == Autodesk.Aec.Ifc.FrameWork.enumCompositionType.PARTIAL ? IfcBuildingProperty.enumCompositionTypeDisplay.PARTIAL : IfcBuildingProperty.enumCompositionTypeDisplay.ELEMENT;
       this.IfcBuilding.ElevationOfRefHeight = dtmpA;
       this.IfcBuilding.ElevationOfTerrain = dtmpB;
       this.IfcBuilding.Description = sDescription;

@@ -5,6 +5,7 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Customized;
@@ -13,8 +14,8 @@ using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Interop.res;
 using Autodesk.Aec.Ifc.Interop.Utils;
 using Autodesk.Aec.DatabaseServices;
+using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 using Autodesk.Aec.Modeler;
-using Autodesk.Aec.ProjectBase.Expression;
 
 namespace Autodesk.Aec.Ifc.Interop
 {

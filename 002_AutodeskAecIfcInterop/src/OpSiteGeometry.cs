@@ -6,6 +6,7 @@ using res = Autodesk.Aec.Ifc.Interop.res;
 using Autodesk.AutoCAD.DatabaseServices;
 using acDB = Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Autodesk.Aec.Geometry;
 using Autodesk.Aec.Arch.DatabaseServices;
-using Autodesk.Aec.Arch.Geometry;
 using Autodesk.Aec.Modeler;
 using Autodesk.Aec.PropertyData.DatabaseServices;
 using AecArch = Autodesk.Aec.Arch.DatabaseServices;

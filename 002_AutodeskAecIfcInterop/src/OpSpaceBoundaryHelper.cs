@@ -13,7 +13,7 @@ using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Interop.res;
 
 using ObjectId = Autodesk.AutoCAD.DatabaseServices.ObjectId;
-using ObjectIdCollection = Autodesk.Aec.DatabaseServices.ObjectIdCollection;
+using ObjectIdCollection = Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection;
 
 namespace Autodesk.Aec.Ifc.Interop
 {

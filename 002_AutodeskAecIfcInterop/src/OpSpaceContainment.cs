@@ -2,14 +2,14 @@ using Autodesk.Aec.PropertyData;
 using Autodesk.Aec.PropertyData.DatabaseServices;
 
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Common.Utils;
 using Autodesk.Aec.Ifc.Interop.res;
 
 using Autodesk.AutoCAD.DatabaseServices;
-using Arch = Autodesk.Aec.Arch.DatabaseServices;
 
 namespace Autodesk.Aec.Ifc.Interop
 {
+    using Arch = Autodesk.Aec.Arch.DatabaseServices;
+
     /// <summary>
     /// OpSpaceContainment handles the retrieval of the Element Id which is contained or attached to a space object. 
     /// Retrieval follows the definition recommended by IAI, with the property definition

@@ -1,5 +1,4 @@
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Common.Utils;
 using Autodesk.Aec.Ifc.Interop.res;
 
 using Autodesk.AutoCAD.DatabaseServices;

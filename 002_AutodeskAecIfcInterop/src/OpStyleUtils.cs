@@ -4,7 +4,6 @@ using Autodesk.Aec.Arch.DatabaseServices;
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.FrameWork.ResourceClasses;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 

@@ -1,8 +1,8 @@
 using System;
-using Autodesk.Aec.Ifc.Interop.Exceptions;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 
 namespace Autodesk.Aec.Ifc.Interop

@@ -4,17 +4,13 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Aec.Arch.DatabaseServices;
-using Autodesk.Aec.Arch.Runtime;
 using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.BaseElements.Runtime;
-using Autodesk.Aec.ApplicationFramework;
 using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.Geometry;
 using Autodesk.Aec;
 
 
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.FrameWork.Interface;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Interop.res;
 using Autodesk.AutoCAD.Runtime;

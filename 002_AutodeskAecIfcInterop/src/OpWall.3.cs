@@ -1,11 +1,9 @@
 namespace Autodesk.Aec.Ifc.Interop
 {
     using Autodesk.Aec.Arch.DatabaseServices;
-    using Autodesk.Aec.Base.DatabaseServices;
     using Autodesk.Aec.Geometry;
     using Autodesk.Aec.Ifc.Customized;
     using Autodesk.Aec.Ifc.FrameWork;
-    using Autodesk.Aec.Ifc.Framework;
     using Autodesk.Aec.Ifc.Interop.res;
     using Autodesk.Aec.Ifc.Mapping.OpenIFC;
     using Autodesk.AutoCAD.DatabaseServices;

@@ -564,6 +564,52 @@ namespace Autodesk.Aec.Ifc.Interop
             return opening;
         }
 
+        /// <summary>
+        /// Exports an IfcOpeningElement voiding the wall for each door, window, window assembly and opening anchored
+        /// to it; the door, window or window assembly is exported with it, placed in the opening that it fills
+        /// </summary>
+        private void GenerateOpeningObjects(Wall aecWall, TransactionManager tm, bool generateFwObject)
+        {
+            FwWall fwWall = FwObject as FwWall;
+            foreach (ObjectId id in aecWall.GetAnchoredObjectsFor(false))
+            {
+                Geo filler = id.IsErased ? null : tm.GetObject(id, OpenMode.ForRead) as Geo;
+                if (!(filler is OpeningBase) && !(filler is WindowAssembly))
+                {
+                    continue;
+                }
+
+                // the factory gives an object once only, so that the export controller does not export it again
+                OpProductBase fillerObject = OpObjectFactory.GetInstance().CreateObject(id, m_transformation, tm, Container) as OpProductBase;
+                if (fillerObject == null)
+                {
+                    continue;
+                }
+
+                FwOpening opening = CreateOpening(aecWall, filler, tm);
+                if (generateFwObject)
+                {
+                    opening.Generate();
+                }
+                fwWall.AddOpening(opening);
+
+                // an AEC opening is the IfcOpeningElement itself, a door or a window fills it
+                if (filler is Opening || fillerObject.FwObject == null)
+                {
+                    fillerObject.Dispose();
+                    continue;
+                }
+                fillerObject.Container = Container;
+                UpdateDoorWindowPlacement(aecWall, filler, fillerObject, opening);
+                fillerObject.Export(generateFwObject);
+                if (fillerObject.FwObject != null)
+                {
+                    opening.AddFillin(fillerObject.FwObject as FwBuildingElementBase);
+                    OpMapAcDbObjectIdToIfcLineNumber.GetInstance().Add(id, fillerObject.FwObject.GetOdIfcLineNumber());
+                }
+            }
+        }
+
         #endregion Create Opening
 
         /// <summary>

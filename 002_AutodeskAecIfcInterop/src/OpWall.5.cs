@@ -4,10 +4,8 @@ namespace Autodesk.Aec.Ifc.Interop
     using System.IO;
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
-    using Autodesk.Aec.Common;
     using Autodesk.Aec.DatabaseServices;
     using Autodesk.Aec.Arch.DatabaseServices;
-    using Autodesk.Aec.Arch.StyleFilters;
     using Autodesk.Aec.Geometry;
     using Autodesk.Aec.PropertyData.DatabaseServices;
     using Autodesk.AutoCAD.Runtime;
@@ -15,10 +13,7 @@ namespace Autodesk.Aec.Ifc.Interop
     using Autodesk.AutoCAD.EditorInput;
     using Autodesk.AutoCAD.DatabaseServices;
     using Autodesk.AutoCAD.Geometry;
-    using Autodesk.AutoCAD.BoundaryRepresentation;
     using Autodesk.AutoCAD.Colors;
-    using Autodesk.AutoCAD.Interop;
-    using Autodesk.AutoCAD.Interop.Common;
     using Autodesk.AutoCAD.GraphicsInterface;
     using Autodesk.Aec.Ifc.FrameWork;
     using Autodesk.Aec.Ifc.Interop.Controllers;

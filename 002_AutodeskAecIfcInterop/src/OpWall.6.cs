@@ -13,7 +13,7 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.Aec.Ifc.Interop
 {
-    partial class OpWall : OpProductBase, IStyleFactoryAdapter, IValidateStyle, IStdStyleFactoryAdapter, IStyleFingerprintAdapter
+    internal partial class OpWall : OpProductBase, IStyleFactoryAdapter, IValidateStyle, IStdStyleFactoryAdapter, IStyleFingerprintAdapter
     {
         #region ========== Body Modifier ==========
 
@@ -201,7 +201,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     }
 
                     OpCustomGeometryOperationType opType = replace ?
-                        OpCustomGeometryOperationType.Replace : OpCustomGeometryOperationType.Additive;
+                        OpCustomGeometryOperationType.Replace : OpCustomGeometryOperationType.AdditiveCutOpening;
                     replace = false;
                     OpCustomGeometry customGeom = OpModifierHelper.CreateCustomGeometry(massElement,
                         OpCustomGeometryType.BuildingElementPart, opType, -1);
@@ -253,7 +253,7 @@ namespace Autodesk.Aec.Ifc.Interop
                             geom = solidObj.FirstOperand;
                         }
                         OpCustomGeometryOperationType opType = replace ?
-                                OpCustomGeometryOperationType.Replace : OpCustomGeometryOperationType.Additive;
+                                OpCustomGeometryOperationType.Replace : OpCustomGeometryOperationType.AdditiveCutOpening;
                         customGeom = OpModifierHelper.CreateCustomGeometry(geom, mRelativePlacement,
                                 -1, OpCustomGeometryType.BuildingElementPart, opType);
                         if (customGeom == null)

@@ -22,7 +22,7 @@ using Autodesk.Aec.Arch.DatabaseServices;
 
 namespace Autodesk.Aec.Ifc.Interop
 {
-    partial class OpWall : OpProductBase, IStyleFactoryAdapter, IValidateStyle, IStdStyleFactoryAdapter, IStyleFingerprintAdapter
+    internal partial class OpWall : OpProductBase, IStyleFactoryAdapter, IValidateStyle, IStdStyleFactoryAdapter, IStyleFingerprintAdapter
     {
         #region Private methods
 
@@ -530,6 +530,28 @@ namespace Autodesk.Aec.Ifc.Interop
                 dirVector = actualCoord.Zaxis;
             }
             offsetDifference = actualCoord.Origin.GetAsVector().DotProduct(dirVector) - openingCoord.Origin.GetAsVector().DotProduct(dirVector);
+        }
+
+        /// <summary>
+        /// Anchors the door, window or opening imported in the wall to the wall, leaving it where the IFC file places it
+        /// </summary>
+        private void CreateAnchor(Autodesk.Aec.Arch.DatabaseServices.Wall aecWall, OpOpeningBase openingBase)
+        {
+            TransactionManager tm = aecWall.Database.TransactionManager;
+            using (Transaction trans = tm.StartTransaction())
+            {
+                OpeningBase opening = tm.GetObject(openingBase.AcadObjectId, OpenMode.ForWrite) as OpeningBase;
+                if (opening != null)
+                {
+                    Matrix3d actualOpeningECS = opening.GeoEcs;
+                    AnchorEntityToWall anchor = new AnchorEntityToWall();
+                    anchor.WallId = aecWall.ObjectId;
+                    opening.UpdateFromAnchor(anchor);
+                    // the anchor moves the opening onto the wall: its offsets bring it back to its place
+                    AdjustAnchor(aecWall, opening, anchor, actualOpeningECS);
+                }
+                trans.Commit();
+            }
         }
 
         private void AdjustAnchor(Autodesk.Aec.Arch.DatabaseServices.Wall aecWall, Geo geo, AnchorEntityToWall anchor, Matrix3d actualOpeningECS)

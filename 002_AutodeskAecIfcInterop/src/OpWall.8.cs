@@ -7,7 +7,6 @@ using AecArchDB = Autodesk.Aec.Arch.DatabaseServices;
 using AecArchPropDB = Autodesk.Aec.PropertyData.DatabaseServices;
 
 using AecIfcCoreFwk = Autodesk.Aec.Ifc.FrameWork;
-using AutoCAD = Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using AcadOpenMode = Autodesk.AutoCAD.DatabaseServices.OpenMode;
 using AcadOpenCloseTransaction = Autodesk.AutoCAD.DatabaseServices.OpenCloseTransaction;
@@ -17,6 +16,8 @@ using Autodesk.Aec.Ifc.Interop.Controllers;
 using System.Linq;
 namespace Autodesk.Aec.Ifc.Interop
 {
+    using AutoCAD = Autodesk.AutoCAD.DatabaseServices;
+
     // Handles IfcWall->AutoCAD Wall Object logic
     internal partial class OpWall
        : OpProductBase, IStyleFactoryAdapter, IValidateStyle, IStdStyleFactoryAdapter, IStyleFingerprintAdapter
@@ -256,6 +257,75 @@ namespace Autodesk.Aec.Ifc.Interop
             return ret;
         }
 
+        /// <summary>
+        /// Creates the wall style of the IfcWallType of the wall, named after it, with its material layers;
+        /// the standard wall style when the wall has no IfcWallType
+        /// </summary>
+        public AutoCAD.ObjectId CreateAcadStyle()
+        {
+            AecIfcCoreFwk.FwWallStyle fwWallStyle = FwObject.Style as AecIfcCoreFwk.FwWallStyle;
+            if (UseATF || fwWallStyle == null)
+            {
+                return CreateAcadStdStyle();
+            }
+
+            AutoCAD.Database db = AutoCAD.HostApplicationServices.WorkingDatabase;
+            AutoCAD.TransactionManager tranMgr = db.TransactionManager;
+            AutoCAD.ObjectId ret;
+            using (AutoCAD.Transaction tran = tranMgr.StartTransaction())
+            {
+                AutoCAD.ObjectId defWallSty = AecArchDBStyles.DictionaryWallStyle.GetStandardStyle(db);
+                AecArchDBStyles.WallStyle pStyle = tranMgr.GetObject(defWallSty, AcadOpenMode.ForRead) as AecArchDBStyles.WallStyle;
+                this.RemovePropSetInStyleCreation(defWallSty);
+                AecArchDBStyles.DictionaryWallStyle dictStyle = new AecArchDBStyles.DictionaryWallStyle(db);
+                String strName = String.IsNullOrEmpty(fwWallStyle.Name) ? OpStaticCounters.GetIncrementedName(kCounterType.OpWallStyle) : fwWallStyle.Name;
+                while (dictStyle.Has(strName, tran))
+                {
+                    strName = OpUtils.GetIncrementedName(strName);
+                }
+                ret = dictStyle.CloneEntry(pStyle, strName);
+                AecArchDBStyles.WallStyle clnStyle = tranMgr.GetObject(ret, AcadOpenMode.ForWrite) as AecArchDBStyles.WallStyle;
+                for (int i = clnStyle.Components.Count - 1; i > 0; i--)
+                {
+                    clnStyle.Components.RemoveAt(i);
+                }
+                SetGeneralStyleInfo<AecArchDBStyles.WallStyle>(clnStyle, fwWallStyle);
+                AecIfcCoreFwk.FwMaterialSelect matComps = fwWallStyle.LayeredComponents ?? FwObject.MaterialComponents;
+                if (matComps != null)
+                {
+                    CreateAcadWallComponentsQUALENIX(ref clnStyle, matComps);
+                }
+                ImportStyleAttributes(s_propIfcWallType, clnStyle, fwWallStyle);
+                tran.Commit();
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// Creates the IfcWallType of the style of the wall, with its material layers and property sets
+        /// </summary>
+        public AecIfcCoreFwk.FwStyleBase CreateFwStyle()
+        {
+            AecArchDB.Wall aecWall = AcadObjectId.GetObject(AcadOpenMode.ForRead) as AecArchDB.Wall;
+            AecArchDBStyles.WallStyle wallStyle = aecWall.StyleId.GetObject(AcadOpenMode.ForRead) as AecArchDBStyles.WallStyle;
+            OpGeneralStyleInfo info = GetGeneralStyleInfo<AecArchDBStyles.WallStyle>(wallStyle);
+            String name = info.Name;
+            AecIfcCoreFwk.FwWallStyle fwWallStyle = new AecIfcCoreFwk.FwWallStyle(ref name);
+            fwWallStyle.Description = info.Description;
+            fwWallStyle.LayeredComponents = CreateWallComponents(aecWall);
+
+            ExportStyleAttributes(s_propIfcWallType, wallStyle, fwWallStyle);
+            OpStylePropertySetsExporter psetExporter = new OpStylePropertySetsExporter(aecWall, fwWallStyle);
+            psetExporter.Export();
+            return fwWallStyle;
+        }
+
+        public AecIfcCoreFwk.FwStyleBase CreateStandardFwStyle()
+        {
+            // not applicable: every wall style is exported by CreateFwStyle
+            return null;
+        }
+
         #endregion StyleCreation
 
 
@@ -305,7 +375,7 @@ namespace Autodesk.Aec.Ifc.Interop
            
             AecArchDBStyles.WallStyle wallStyle = tranMgr.GetObject(pAecWall.StyleId, AcadOpenMode.ForRead) as AecArchDBStyles.WallStyle;
 
-            IList<WallCompEdgeOffset> sortedComponents = this.GetSortedAecWallComponent(pAecWall);
+            IList<WallCompEdgeOffset> sortedComponents = GetSortedAecWallComponent(pAecWall);
 
             if (sortedComponents.Count != 0)
             {

@@ -18,10 +18,11 @@ using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Interop.res;
 using Exception = Autodesk.AutoCAD.Runtime.Exception;
 using WallProfile = Autodesk.Aec.Arch.DatabaseServices.WallPlanSectionProfile;
+using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 
 namespace Autodesk.Aec.Ifc.Interop
 {
-   partial class OpWall : OpProductBase, IStyleFactoryAdapter, IValidateStyle, IStdStyleFactoryAdapter, IStyleFingerprintAdapter
+   internal partial class OpWall : OpProductBase, IStyleFactoryAdapter, IValidateStyle, IStdStyleFactoryAdapter, IStyleFingerprintAdapter
    {
       #region static members
       private const string str_ADT_Extended_BaseCurve = "ADT_Extended_BaseCurve";

@@ -6,30 +6,25 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Aec.DatabaseServices;
 using adWin = Autodesk.AutoCAD.Windows;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 using Autodesk.Aec.Arch.DatabaseServices;
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Interop.res;
 using Autodesk.Aec.PropertyData.DatabaseServices;
 
-using Autodesk.Aec.Ifc.Interop.IfcToACISGeometry;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.Interop.CacheManagement;
-using Autodesk.AutoCAD.BoundaryRepresentation;
-using Autodesk.Aec.Ifc.Interop.ArchitecturalElements;
-using Autodesk.Aec.Ifc.Interop.StructureElements;
 using System.IO;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.Aec.PropertyData;
 
 using Autodesk.AutoCAD.ApplicationServices.Core;
 
-using Autodesk.AutoCAD.Internal.PropertyInspector;
 
 using Autodesk.Aec.ApplicationServices;
 using Autodesk.Aec.Geometry;
-using Autodesk.Aec.Ifc.Interop.PropertyFramework;
 
 namespace Autodesk.Aec.Ifc.Interop
 {

@@ -6,12 +6,10 @@ using System.Windows.Forms;
 
 using Autodesk.Aec.PropertyData;
 using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.PropertyData.DataClass.Extensions;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.Runtime;
 
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.FrameWork.Optimize;
 using Autodesk.Aec.Ifc.Interop.res;
 
 namespace Autodesk.Aec.Ifc.Interop

@@ -12,7 +12,7 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.GraphicsInterface
 {
-    public abstract class Drawable
+    public abstract class Drawable : Runtime.RXObject
     {
     }
 }

@@ -4,16 +4,10 @@ using System.Reflection;
 
 using Autodesk.Aec.Ifc;
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Common.Extensions;
 using Autodesk.Aec.Ifc.Customized;
 using Autodesk.Aec.Ifc.Interop;
 using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Interop.CacheManagement;
-using Autodesk.Aec.Ifc.Interop.Extensions;
-using Autodesk.Aec.Ifc.Interop.Factory;
-using Autodesk.Aec.Ifc.Interop.Rules;
-using Autodesk.Aec.Ifc.Interop.Schemas;
-using Autodesk.Aec.Ifc.Interop.Utilities;
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.EditorInput;
@@ -21,7 +15,6 @@ using Autodesk.AutoCAD.Runtime;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.Aec.Ifc.Interop.Wrappers;
 using Autodesk.Aec.Modeler;
 using Autodesk.Aec.DatabaseServices;
 using adwin = Autodesk.AutoCAD.Windows;

@@ -4,28 +4,17 @@ using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
 
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Common.Diagnostics;
-using Autodesk.Aec.Ifc.Common.Extensions;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.Customized;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.Interop.Schemas;
-using Autodesk.Aec.Ifc.Interop.Utilities;
-using Autodesk.Aec.Ifc.Interop.Factory;
 
-using Autodesk.Aec.Rpa.DatabaseServices;
 using adArch = Autodesk.Aec.Arch.DatabaseServices;
-using adMv = Autodesk.Aec.ModelView.DatabaseServices;
 
 using ua = Autodesk.Aec.PropertyData.DatabaseServices;
-using ur = Autodesk.Aec.Rpa.DatabaseServices;
-using upsm = Autodesk.Aec.PropertySetManager.DatabaseServices;
 
 using pd = Autodesk.Aec.PropertyData.DatabaseServices;
-using ps = Autodesk.Aec.Ifc.Schemas;
 using Autodesk.Aec.DatabaseServices;
 using res = Autodesk.Aec.Ifc.Interop.res;
-using Autodesk.Aec.Ifc.Common.Platform;
 
 
 

@@ -5,7 +5,6 @@ using Autodesk.Aec.Ifc.Common;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.Ifc.Controllers;
 using System.Diagnostics;
 
 

@@ -5,7 +5,6 @@ using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Arch.DatabaseServices;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.Core;
 
 
 namespace Autodesk.Aec.Ifc.Interop.Controllers

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 
-using AcadUi = Autodesk.Aec.Ifc.Interop.Utils.AcadUi;
+using AcadUi = Autodesk.Aec.Ifc.Interop.AcadUi;
 using AppLogger = Autodesk.Aec.Ifc.Common.AppLogger;
 using Application = System.Windows.Forms.Application;
 using BlockReference = Autodesk.AutoCAD.DatabaseServices.BlockReference;
@@ -40,32 +40,32 @@ using GeoLocationData = Autodesk.AutoCAD.DatabaseServices.GeoLocationData;
 using HostApplicationServices = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices;
 using IAecIfcExportData = Autodesk.Aec.Ifc.FrameWork.IAecIfcExportData;
 using ICollection = System.Collections.ICollection;
-using List = System.Collections.Generic.List<Autodesk.Aec.Ifc.Interop.Controllers.OpDwgRepository>;
+using List = System.Collections.Generic.List<Autodesk.Aec.Ifc.Interop.OpDwgRepository>;
 using Math = System.Math;
 using ObjectId = Autodesk.AutoCAD.DatabaseServices.ObjectId;
 using ObjectIdCollection = Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection;
-using OpCleanupController = Autodesk.Aec.Ifc.Interop.Controllers.OpCleanupController;
-using OpConfiguration = Autodesk.Aec.Ifc.Interop.Controllers.OpConfiguration;
+using OpCleanupController = Autodesk.Aec.Ifc.Interop.OpCleanupController;
+using OpConfiguration = Autodesk.Aec.Ifc.Interop.OpConfiguration;
 using OpDefaultStateController = Autodesk.Aec.Ifc.Interop.Controllers.OpDefaultStateController;
-using OpEscapeKeyHook = Autodesk.Aec.Ifc.Interop.Utils.OpEscapeKeyHook;
+using OpEscapeKeyHook = Autodesk.Aec.Ifc.Interop.OpEscapeKeyHook;
 using OpenMode = Autodesk.AutoCAD.DatabaseServices.OpenMode;
-using OpFileDescriptionHelper = Autodesk.Aec.Ifc.Interop.Utils.OpFileDescriptionHelper;
-using OpGuidGenerator = Autodesk.Aec.Ifc.Interop.Controllers.OpGuidGenerator;
-using OpHostExtendedDataHelper = Autodesk.Aec.Ifc.Interop.Utils.OpHostExtendedDataHelper;
-using OpMapAcDbObjectIdToIfcLineNumber = Autodesk.Aec.Ifc.Interop.Controllers.OpMapAcDbObjectIdToIfcLineNumber;
-using OpObjectCount = Autodesk.Aec.Ifc.Interop.Controllers.OpObjectCount;
-using OpObjectConfig = Autodesk.Aec.Ifc.Interop.Controllers.OpObjectConfig;
-using OpObjectConfigManager = Autodesk.Aec.Ifc.Interop.Controllers.OpObjectConfigManager;
-using OpObjectFactory = Autodesk.Aec.Ifc.Interop.Controllers.OpObjectFactory;
-using OpObjectFactoryBase = Autodesk.Aec.Ifc.Interop.Controllers.OpObjectFactoryBase;
-using OpObjectFactoryManager = Autodesk.Aec.Ifc.Interop.Controllers.OpObjectFactoryManager;
-using OpObjectFilter = Autodesk.Aec.Ifc.Interop.Controllers.OpObjectFilter;
-using OpProgressReport = Autodesk.Aec.Ifc.Interop.Utils.OpProgressReport;
-using OpPropertySetUtils = Autodesk.Aec.Ifc.Interop.Utils.OpPropertySetUtils;
-using OpPropertySetsExporter = Autodesk.Aec.Ifc.Interop.Utils.OpPropertySetsExporter;
-using OpResourceManager = Autodesk.Aec.Ifc.Interop.IfcParameters.OpResourceManager;
-using OpSpaceContainment = Autodesk.Aec.Ifc.Interop.Controllers.OpSpaceContainment;
-using OpUtils = Autodesk.Aec.Ifc.Interop.Utils.OpUtils;
+using OpFileDescriptionHelper = Autodesk.Aec.Ifc.Interop.OpFileDescriptionHelper;
+using OpGuidGenerator = Autodesk.Aec.Ifc.Interop.OpGuidGenerator;
+using OpHostExtendedDataHelper = Autodesk.Aec.Ifc.Interop.OpHostExtendedDataHelper;
+using OpMapAcDbObjectIdToIfcLineNumber = Autodesk.Aec.Ifc.Interop.OpMapAcDbObjectIdToIfcLineNumber;
+using OpObjectCount = Autodesk.Aec.Ifc.Interop.OpObjectCount;
+using OpObjectConfig = Autodesk.Aec.Ifc.Interop.OpObjectConfig;
+using OpObjectConfigManager = Autodesk.Aec.Ifc.Interop.OpObjectConfigManager;
+using OpObjectFactory = Autodesk.Aec.Ifc.Interop.OpObjectFactory;
+using OpObjectFactoryBase = Autodesk.Aec.Ifc.Interop.OpObjectFactoryBase;
+using OpObjectFactoryManager = Autodesk.Aec.Ifc.Interop.OpObjectFactoryManager;
+using OpObjectFilter = Autodesk.Aec.Ifc.Interop.OpObjectFilter;
+using OpProgressReport = Autodesk.Aec.Ifc.Interop.OpProgressReport;
+using OpPropertySetUtils = Autodesk.Aec.Ifc.Interop.OpPropertySetUtils;
+using OpPropertySetsExporter = Autodesk.Aec.Ifc.Interop.OpPropertySetsExporter;
+using OpResourceManager = Autodesk.Aec.Ifc.Interop.OpResourceManager;
+using OpSpaceContainment = Autodesk.Aec.Ifc.Interop.OpSpaceContainment;
+using OpUtils = Autodesk.Aec.Ifc.Interop.OpUtils;
 using PostExportEventArgs = Autodesk.Aec.Ifc.Interop.Controllers.PostExportEventArgs;
 using PostExportXrefEventArgs = Autodesk.Aec.Ifc.Interop.Controllers.PostExportXrefEventArgs;
 using PropertyDataServices = Autodesk.Aec.PropertyData.DatabaseServices.PropertyDataServices;
@@ -80,7 +80,7 @@ using Vector3d = Autodesk.AutoCAD.Geometry.Vector3d;
 using Point3d = Autodesk.AutoCAD.Geometry.Point3d;
 using Matrix3d = Autodesk.AutoCAD.Geometry.Matrix3d;
 
-using IfcBuildingProperty = Autodesk.Aec.Ifc.Interop.IfcParameters.IfcBuildingProperty;
+using IfcBuildingProperty = Autodesk.Aec.Ifc.Interop.IfcBuildingProperty;
 
 using Autodesk.Aec.PropertyData.DatabaseServices;
 using Autodesk.Aec.Ifc.Interop.Controllers;
@@ -211,7 +211,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                     AcadUi.PrintToCmdLine(res.AecIfcApp.Export_cancelled);
                     break;
                 case ControllerState.Error:
-                    if (ControllerSubState.ErrorThrownAvailableMemoryRunningLow == GetSubState())
+                    if (ControllerSubState.ErrorOOM == GetSubState())
                     {
                         AcadUi.PrintToCmdLine(res.AecIfcApp.Export_error_oom);
                     }
@@ -1228,7 +1228,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                 if (acDBObj != null)
                 {
                     PropertyValueUnitPair valUnitPair = OpPropertySetUtils.GetValueFromPropertySetByName(OpSpaceContainment.s_propSetDefName,
-                        OpSpaceContainment.s_propDefID, acDBObj);
+                        OpSpaceContainment.s_propDefID, acDBObj, null);
                     if (valUnitPair != null)
                     {
                         object val = valUnitPair.Value;

@@ -6,6 +6,7 @@ using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Arch.DatabaseServices;
 using Autodesk.Aec.Structural.DatabaseServices;
 using Autodesk.Aec.DatabaseServices;
+using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 
 namespace Autodesk.Aec.Ifc.Interop.Controllers {
 	/// <summary>

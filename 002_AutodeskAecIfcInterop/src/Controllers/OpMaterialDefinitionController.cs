@@ -8,9 +8,7 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.Customized;
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Interop.Utility;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.FrameWork.ATF;
 using MaterialDefinition = Autodesk.Aec.DatabaseServices.MaterialDefinition;
 using DictionaryMaterialDefinition = Autodesk.Aec.DatabaseServices.DictionaryMaterialDefinition;
 namespace Autodesk.Aec.Ifc.Interop.Controllers

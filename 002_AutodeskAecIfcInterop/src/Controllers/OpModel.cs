@@ -1,5 +1,4 @@
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Controllers;
 
 namespace Autodesk.Aec.Ifc.Interop.Controllers
 {

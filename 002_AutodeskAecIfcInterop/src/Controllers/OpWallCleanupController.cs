@@ -6,9 +6,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Aec.Ifc.Customized;
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Common.Extensions;
 using Autodesk.Aec.Ifc.Common.Interface;
-using Autodesk.Aec.Ifc.Interop.Schemas;
 using Autodesk.Aec.Modeler;
 
 

@@ -5,7 +5,6 @@ namespace Autodesk.Aec.Ifc.Interop.Views {
 	using System.Windows.Forms;
 	using Autodesk.AutoCAD.DatabaseServices;
 	using Autodesk.Aec.Ifc.Common;
-	using Autodesk.Aec.Ifc.PropertyData;
 	using Autodesk.Aec.Ifc.Interop.res;
 	using System.Collections.Generic;
 	using Autodesk.Aec.Ifc.Interop.Controls;

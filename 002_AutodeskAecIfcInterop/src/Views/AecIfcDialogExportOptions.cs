@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.Interop.Ifc.Acad;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.EditorInput;

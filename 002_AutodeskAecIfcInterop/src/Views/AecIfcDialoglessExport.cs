@@ -1,5 +1,4 @@
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Common.Native;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Aec.Ifc.Interop.res;         // We use our own version of localized strings

@@ -1,8 +1,10 @@
 // Stand-in for AutoCAD's database objects (Autodesk.AutoCAD.DatabaseServices): objects with an
-// owner and an extension dictionary, dictionaries of named entries, and Xrecords of typed values.
+// owner and an extension dictionary, that are opened for read or write and erased; dictionaries
+// of named entries, and Xrecords of typed values.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.AutoCAD.GraphicsInterface;
 
 namespace Autodesk.AutoCAD.DatabaseServices
@@ -19,6 +21,38 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public DuplicateRecordCloning MergeStyle { get; set; }
 
+        public ObjectId Id => ObjectId;
+
+        public Handle Handle => ObjectId.Handle;
+
+        public bool IsErased { get; private set; }
+
+        // How the object was last opened; the stand-in does not keep objects from being changed
+        // when they are open for read.
+        [Transient]
+        internal OpenMode OpenMode { get; set; } = OpenMode.ForWrite;
+
+        public void UpgradeOpen() { OpenMode = OpenMode.ForWrite; }
+
+        public void DowngradeOpen() { OpenMode = OpenMode.ForRead; }
+
+        public void Erase()
+        {
+            if (ObjectId.IsNull)
+                throw new Runtime.Exception(Runtime.ErrorStatus.NotApplicable, "The object is not in a database.");
+            IsErased = true;
+        }
+
+        // A copy of the object that is in no database.
+        public override object Clone()
+        {
+            var copy = (DBObject)MemberwiseClone();
+            copy.ObjectId = ObjectId.Null;
+            copy.OwnerId = ObjectId.Null;
+            copy.ExtensionDictionary = ObjectId.Null;
+            return copy;
+        }
+
         public void CreateExtensionDictionary()
         {
             if (!ExtensionDictionary.IsNull)
@@ -27,10 +61,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 throw new Runtime.Exception(Runtime.ErrorStatus.NotApplicable, "The object is not in a database.");
             ExtensionDictionary = Database.AddObject(new DBDictionary(), ObjectId);
         }
-    }
-
-    public abstract class Entity : DBObject
-    {
     }
 
     public struct DBDictionaryEntry
@@ -74,6 +104,26 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return newValue.ObjectId;
         }
 
+        public int Count => Entry.Count;
+
+        public bool Contains(string entryName) { return IndexOf(entryName) >= 0; }
+
+        // Takes the entry out of the dictionary; the object stays in the database.
+        public ObjectId Remove(string key)
+        {
+            var index = IndexOf(key);
+            if (index < 0)
+                throw new Runtime.Exception(Runtime.ErrorStatus.KeyNotFound, key);
+            var id = Entry[index].Value;
+            Entry.RemoveAt(index);
+            return id;
+        }
+
+        public void Remove(ObjectId id)
+        {
+            Entry.RemoveAll(entry => entry.Value == id);
+        }
+
         private int IndexOf(string key)
         {
             return Entry.FindIndex(entry => string.Equals(entry.Key, key, StringComparison.OrdinalIgnoreCase));
@@ -81,6 +131,31 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public IEnumerator<DBDictionaryEntry> GetEnumerator() { return Entry.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    // DXF group codes, the type codes of typed values.
+    public enum DxfCode
+    {
+        Invalid = -9999,
+        Start = 0,
+        Text = 1,
+        BlockName = 2,
+        Handle = 5,
+        LinetypeName = 6,
+        LayerName = 8,
+        XCoordinate = 10,
+        Real = 40,
+        Color = 62,
+        Int16 = 70,
+        Int32 = 90,
+        Bool = 290,
+        SoftPointerId = 330,
+        HardPointerId = 340,
+        ExtendedDataAsciiString = 1000,
+        ExtendedDataRegAppName = 1001,
+        ExtendedDataReal = 1040,
+        ExtendedDataInteger16 = 1070,
+        ExtendedDataInteger32 = 1071
     }
 
     public struct TypedValue

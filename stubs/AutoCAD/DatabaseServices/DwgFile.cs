@@ -9,8 +9,8 @@
 //   OwnerId=1
 //   LayoutName=Model
 //
-// An object's properties are those with a setter, but its id; only values other than a new
-// object's are written. Ids are handles (0: none), points "x,y,z", typed values "code,value",
+// An object's properties are those with a setter, but its id and those marked [Transient]; only
+// values other than a new object's are written, and erased objects not at all. Ids are handles (0: none), points "x,y,z", typed values "code,value",
 // strings with \n and \\ escaped. Lines that start with # are comments. A class not yet
 // loaded is looked for in the assemblies beside this one, as AutoCAD demand-loads an object
 // enabler.
@@ -42,7 +42,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 foreach (var variable in database.Variables)
                     writer.WriteLine("$" + variable.Key + "=" + ToText(variable.Value));
                 var classNames = ClassNames();
-                foreach (var obj in database.Objects)
+                foreach (var obj in database.Objects.Where(o => !o.IsErased))
                 {
                     var type = obj.GetType();
                     var name = classNames.Count(pair => pair.Value == type.Name) == 1 ? type.Name : type.FullName;
@@ -74,6 +74,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return ((ObjectId)value).Value.ToString(Invariant);
             if (value is Point2d)
                 return Numbers(((Point2d)value).X, ((Point2d)value).Y);
+            if (value is Vector2d)
+                return Numbers(((Vector2d)value).X, ((Vector2d)value).Y);
+            if (value is Scale3d)
+                return Numbers(((Scale3d)value).X, ((Scale3d)value).Y, ((Scale3d)value).Z);
+            if (value is double)
+                return Numbers((double)value);
             if (value is Point3d)
                 return Numbers(((Point3d)value).X, ((Point3d)value).Y, ((Point3d)value).Z);
             if (value is Vector3d)
@@ -164,6 +170,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return database.GetObjectId(long.Parse(text, Invariant));
             if (type == typeof(Point2d))
                 return new Point2d(Number(text, 2, 0), Number(text, 2, 1));
+            if (type == typeof(Vector2d))
+                return new Vector2d(Number(text, 2, 0), Number(text, 2, 1));
+            if (type == typeof(Scale3d))
+                return new Scale3d(Number(text, 3, 0), Number(text, 3, 1), Number(text, 3, 2));
+            if (type == typeof(Colors.Color))
+                return Colors.Color.Parse(text);
             if (type == typeof(Point3d))
                 return new Point3d(Number(text, 3, 0), Number(text, 3, 1), Number(text, 3, 2));
             if (type == typeof(Vector3d))
@@ -270,10 +282,28 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return classes;
         }
 
+        // The ids that the object refers to: its id properties, those in its lists and typed values.
+        public static IEnumerable<ObjectId> References(DBObject obj)
+        {
+            foreach (var property in Properties(obj.GetType()).Where(p => p.Name != "OwnerId"))
+            {
+                var value = property.GetValue(obj);
+                var items = value != null && IsList(property.PropertyType) != null ? ((IEnumerable)value).Cast<object>() : new[] { value };
+                foreach (var item in items)
+                    if (item is ObjectId)
+                        yield return (ObjectId)item;
+                    else if (item is DBDictionaryEntry)
+                        yield return ((DBDictionaryEntry)item).Value;
+                    else if (item is TypedValue && ((TypedValue)item).Value is ObjectId)
+                        yield return (ObjectId)((TypedValue)item).Value;
+            }
+        }
+
         private static IEnumerable<PropertyInfo> Properties(Type type)
         {
             return type.GetProperties(InstanceMembers)
                 .Where(p => p.CanRead && p.CanWrite && !p.SetMethod.IsPrivate && p.Name != "ObjectId" && p.GetIndexParameters().Length == 0)
+                .Where(p => !p.IsDefined(typeof(TransientAttribute), true))
                 .GroupBy(p => p.Name).Select(g => g.First());
         }
 
@@ -285,5 +315,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var add = type.GetMethods().FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1);
             return add?.GetParameters()[0].ParameterType;
         }
+    }
+
+    // Marks a property that a drawing file leaves out: one that only reflects others.
+    [AttributeUsage(AttributeTargets.Property)]
+    internal sealed class TransientAttribute : Attribute
+    {
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for AutoCAD's layouts, blocks and viewports (Autodesk.AutoCAD.DatabaseServices).
+// Stand-in for AutoCAD's layouts and viewports (Autodesk.AutoCAD.DatabaseServices).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,21 +59,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    // A block: the entities that it owns, in the order of their handles.
-    public class BlockTableRecord : DBObject, IEnumerable<ObjectId>
-    {
-        public string Name { get; set; }
-
-        public ObjectId LayoutId { get; internal set; }
-
-        public IEnumerator<ObjectId> GetEnumerator()
-        {
-            return Database.Objects.Where(obj => obj is Entity && obj.OwnerId == ObjectId).Select(obj => obj.ObjectId).GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
-
     // A viewport of a layout: its frame on the paper (centre, width, height) and the view it
     // shows (view centre and height in the view plane, target and direction).
     public class Viewport : Entity
@@ -95,13 +80,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d ViewTarget { get; set; }
 
         public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
-    }
-
-    public class Line : Entity
-    {
-        public Point3d StartPoint { get; set; }
-
-        public Point3d EndPoint { get; set; }
     }
 
     public class PlotSettingsValidator
