@@ -53,12 +53,19 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
         }
 
-        // A system variable of the working drawing, or null where it has none.
+        // The host's own system variables: CPROFILE, the current profile, is AutoCAD
+        // Architecture's unless the host is started with another one (acad /p).
+        internal static Dictionary<string, object> HostVariables { get; } =
+            new Dictionary<string, object>(System.StringComparer.OrdinalIgnoreCase) { { "CPROFILE", "AutoCAD Architecture" } };
+
+        // A system variable of the working drawing, else of the host, or null where none has it.
         public static object GetSystemVariable(string name)
         {
             object value;
             var database = HostApplicationServices.WorkingDatabase;
-            return database != null && database.Variables.TryGetValue(name, out value) ? value : null;
+            if (database != null && database.Variables.TryGetValue(name, out value))
+                return value;
+            return HostVariables.TryGetValue(name, out value) ? value : null;
         }
     }
 

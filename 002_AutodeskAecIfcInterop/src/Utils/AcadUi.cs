@@ -13,12 +13,13 @@ namespace Autodesk.Aec.Ifc.Interop
     {
         #region Host
         /// <summary>
-        /// Whether the host runs a plain AutoCAD profile rather than AutoCAD Architecture (a host setting of
-        /// the plug-in's settings file; AutoCAD Architecture by default).
+        /// Whether the host runs a plain AutoCAD profile rather than one of AutoCAD Architecture, whose
+        /// profiles carry its name (the host's CPROFILE).
         /// </summary>
         public static bool IsPureAcadProfile()
         {
-            return OpAecIfcRegistry.GetInstance().IFC_PureAcadProfile;
+            string profile = Convert.ToString(Application.GetSystemVariable("CPROFILE"));
+            return profile.IndexOf("Architecture", StringComparison.OrdinalIgnoreCase) < 0;
         }
         #endregion
 

@@ -180,15 +180,6 @@ namespace Autodesk.Aec.Ifc.Interop
             set { SetValue("IFC_Interops", value); }
         }
 
-        /// <summary>
-        /// Whether the host runs a plain AutoCAD profile rather than AutoCAD Architecture.
-        /// </summary>
-        public bool IFC_PureAcadProfile
-        {
-            get { return GetBoolean("IFC_PureAcadProfile", false); }
-            set { SetBoolean("IFC_PureAcadProfile", value); }
-        }
-
         public string IFC_LogSeverity
         {
             get { return GetValue("IFC_LogSeverity"); }

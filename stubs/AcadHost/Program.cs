@@ -1,0 +1,156 @@
+// Stand-in for AutoCAD's program (acad.exe), doing the host's part for a plug-in and no more:
+//
+//   AcadHost [/p <profile>] <plug-in.dll> <drawing> [<command> ...]
+//
+// It opens the drawing as the active document, loads the plug-in and calls Initialize on its
+// IExtensionApplication, then runs the commands given after the drawing or, where there are
+// none, the command names that standard input gives, one a line: the lines that follow a
+// command answer its prompts. A command is found by the global or the local name of its
+// [CommandMethod], in any case. At the end, the plug-in's Terminate is called.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Runtime;
+
+namespace Autodesk.AutoCAD.Host
+{
+    public class AcadHost
+    {
+        private readonly List<IExtensionApplication> m_applications = new List<IExtensionApplication>();
+        private readonly Dictionary<string, MethodInfo> m_commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<Type, object> m_commandObjects = new Dictionary<Type, object>();
+
+        // The current profile (CPROFILE), as acad /p sets it.
+        public static string Profile
+        {
+            get { return Convert.ToString(Application.GetSystemVariable("CPROFILE")); }
+            set { Application.HostVariables["CPROFILE"] = value; }
+        }
+
+        public static Document OpenDrawing(string fileName)
+        {
+            return Application.DocumentManager.Open(fileName);
+        }
+
+        // Loads the plug-in: initialises its applications and registers its commands; false, with
+        // the reason at the command line, where it fails to load.
+        public bool Load(string fileName)
+        {
+            try
+            {
+                var assembly = Assembly.LoadFrom(fileName);
+                var types = assembly.GetTypes();
+                foreach (var type in types.Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract))
+                {
+                    var application = (IExtensionApplication)Activator.CreateInstance(type);
+                    application.Initialize();
+                    m_applications.Add(application);
+                }
+                foreach (var method in types.SelectMany(t => t.GetMethods()))
+                {
+                    var command = (CommandMethodAttribute)Attribute.GetCustomAttribute(method, typeof(CommandMethodAttribute));
+                    if (command == null)
+                        continue;
+                    m_commands[command.GlobalName] = method;
+                    if (!string.IsNullOrEmpty(command.LocalizedNameId))
+                        m_commands[command.LocalizedNameId] = method;
+                }
+                return true;
+            }
+            catch (System.Exception ex)
+            {
+                var reason = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                WriteMessage("\nCannot load assembly. Error details: " + reason.GetType().FullName + ": " + reason.Message + "\n" + fileName + " failed to load.\n");
+                return false;
+            }
+        }
+
+        // Runs the command of that name; false where there is none.
+        public bool RunCommand(string name)
+        {
+            MethodInfo method;
+            if (!m_commands.TryGetValue(name, out method))
+            {
+                WriteMessage("\nUnknown command \"" + name.ToUpperInvariant() + "\".  Press F1 for help.\n");
+                return false;
+            }
+
+            object target = null;
+            if (!method.IsStatic && !m_commandObjects.TryGetValue(method.DeclaringType, out target))
+                m_commandObjects[method.DeclaringType] = target = Activator.CreateInstance(method.DeclaringType);
+            try
+            {
+                method.Invoke(target, null);
+            }
+            catch (TargetInvocationException ex)
+            {
+                WriteMessage("\n" + ex.InnerException.GetType().FullName + ": " + ex.InnerException.Message + "\n");
+            }
+            return true;
+        }
+
+        public void Terminate()
+        {
+            foreach (var application in m_applications)
+                application.Terminate();
+            m_applications.Clear();
+        }
+
+        private static void WriteMessage(string message)
+        {
+            var document = Application.DocumentManager.MdiActiveDocument;
+            if (document != null)
+                document.Editor.WriteMessage(message);
+            else
+                Console.Write(message);
+        }
+
+        public static int Main(string[] args)
+        {
+            var arguments = new List<string>(args);
+            if (arguments.Count > 1 && arguments[0].Equals("/p", StringComparison.OrdinalIgnoreCase))
+            {
+                Profile = arguments[1];
+                arguments.RemoveRange(0, 2);
+            }
+            if (arguments.Count < 2)
+            {
+                Console.WriteLine("Usage: AcadHost [/p <profile>] <plug-in.dll> <drawing> [<command> ...]");
+                return 1;
+            }
+
+            OpenDrawing(arguments[1]);
+            var host = new AcadHost();
+            if (!host.Load(Path.GetFullPath(arguments[0])))
+                return 2;
+
+            if (arguments.Count > 2)
+            {
+                foreach (var command in arguments.Skip(2))
+                    host.RunCommand(command);
+            }
+            else
+            {
+                while (true)
+                {
+                    WriteMessage("\nCommand: ");
+                    var line = Console.In.ReadLine();
+                    if (line == null)
+                        break;
+                    line = line.Trim();
+                    if (Console.IsInputRedirected)
+                        WriteMessage(line);
+                    if (line.Length > 0)
+                        host.RunCommand(line);
+                }
+            }
+
+            host.Terminate();
+            WriteMessage("\n");
+            return 0;
+        }
+    }
+}
