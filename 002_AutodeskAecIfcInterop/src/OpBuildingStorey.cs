@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.FrameWork;
-using Autodesk.Aec.Ifc.Interop.Controllers;
 using Autodesk.Aec.Ifc.Interop.res;
 
 namespace Autodesk.Aec.Ifc.Interop
@@ -76,14 +74,7 @@ namespace Autodesk.Aec.Ifc.Interop
 
         public override void Export()
         {
-            if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
-            {
-                AppLogger.LogDebug("Import/Export cancelled");
-                return;
-            }
-
-            int warningCount = AppLogger.GetMessageStackWarningCount();
-            try
+            OpUtils.RunExportOrImport(nameof(OpBuildingStorey), () => 0, true, AbortOperation, AppLogger.LogError, AppLogger.LogWarning, () =>
             {
                 // The storey is placed relative to its building
                 FwPlacement placement;
@@ -130,47 +121,12 @@ namespace Autodesk.Aec.Ifc.Interop
 
                 storey.Generate();
                 FwObject = storey;
-            }
-            catch (System.IO.IOException ex)
-            {
-                AppLogger.LogException(ex);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorIO);
-            }
-            catch (OutOfMemoryException ex)
-            {
-                AppLogger.LogException(ex);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorOOM);
-            }
-            catch (ExternalException ex)
-            {
-                AppLogger.LogException(ex);
-                AbortOperation(ControllerState.Error, ControllerSubState.Undefined);
-            }
-            catch (Exception ex)
-            {
-                AppLogger.LogException(ex);
-                string format = ex is FwException ? AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_SYSTEM_EXCEPTION;
-                AppLogger.LogError(string.Format(format, nameof(OpBuildingStorey), 0) + Environment.NewLine);
-            }
-            finally
-            {
-                if (warningCount != AppLogger.GetMessageStackWarningCount())
-                {
-                    AppLogger.LogWarning(string.Format(AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_WARNING, nameof(OpBuildingStorey), 0) + Environment.NewLine);
-                }
-            }
+            });
         }
 
         public override void Import()
         {
-            if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
-            {
-                AppLogger.LogDebug("Import/Export cancelled");
-                return;
-            }
-
-            int warningCount = AppLogger.GetMessageStackWarningCount();
-            try
+            OpUtils.RunExportOrImport(nameof(OpBuildingStorey), () => GetStepID(), false, AbortOperation, AppLogger.LogError, AppLogger.LogWarning, () =>
             {
                 if (UseATF)
                 {
@@ -201,35 +157,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 Description = GetImportDescription();
                 GUID = GetImportGuid();
                 LongName = GetImportLongName();
-            }
-            catch (System.IO.IOException ex)
-            {
-                AppLogger.LogException(ex);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorIO);
-            }
-            catch (OutOfMemoryException ex)
-            {
-                AppLogger.LogException(ex);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorOOM);
-            }
-            catch (ExternalException ex)
-            {
-                AppLogger.LogException(ex);
-                AbortOperation(ControllerState.Error, ControllerSubState.Undefined);
-            }
-            catch (Exception ex)
-            {
-                AppLogger.LogException(ex);
-                string format = ex is FwException ? AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_SYSTEM_EXCEPTION;
-                AppLogger.LogError(string.Format(format, nameof(OpBuildingStorey), GetStepID()) + Environment.NewLine);
-            }
-            finally
-            {
-                if (warningCount != AppLogger.GetMessageStackWarningCount())
-                {
-                    AppLogger.LogWarning(string.Format(AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_WARNING, nameof(OpBuildingStorey), GetStepID()) + Environment.NewLine);
-                }
-            }
+            });
         }
 
         public override OpSpatialContainerBase CreateSlimObject()

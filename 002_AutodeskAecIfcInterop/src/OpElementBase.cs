@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 using Autodesk.AutoCAD.DatabaseServices;
@@ -59,29 +58,13 @@ namespace Autodesk.Aec.Ifc.Interop
 
         public override ObjectId GetStyleId()
         {
-            if (!OpUtils.IsValidObjectId(AcadObjectId))
-                return ObjectId.Null;
-
-            using (Transaction tr = AcadObjectId.Database.TransactionManager.StartTransaction())
-            {
-                AecEntity entity = tr.GetObject(AcadObjectId, OpenMode.ForRead) as AecEntity;
-                ObjectId styleId = entity == null ? ObjectId.Null : entity.StyleId;
-                tr.Commit();
-                return styleId;
-            }
+            return OpUtils.ReadObject(AcadObjectId, (AecEntity entity) => entity.StyleId, ObjectId.Null);
         }
 
         #region Export
         public override void Export(bool generateFwObject)
         {
-            if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
-            {
-                AppLogger.LogDebug("Import/Export cancelled");
-                return;
-            }
-
-            int warningCount = AppLogger.GetMessageStackWarningCount();
-            try
+            OpUtils.RunExportOrImport(this, true, AbortOperation, () =>
             {
                 string guid = GetGUIDFromAECObject();
                 string name = GetNameFromAECObject(ElementLabel);
@@ -115,35 +98,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     FwObject.Generate();
                 }
-            }
-            catch (System.IO.IOException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorIO);
-            }
-            catch (OutOfMemoryException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorOOM);
-            }
-            catch (System.Runtime.InteropServices.ExternalException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.Undefined);
-            }
-            catch (Exception e)
-            {
-                OpLogger.LogAppException(this, e);
-                string format = e is FwException ? AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_SYSTEM_EXCEPTION;
-                OpLogger.LogAppError(this, string.Format(format, GetType().Name, AcadObjectId) + Environment.NewLine);
-            }
-            finally
-            {
-                if (warningCount != AppLogger.GetMessageStackWarningCount())
-                {
-                    OpLogger.LogAppWarning(this, string.Format(AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_WARNING, GetType().Name, AcadObjectId) + Environment.NewLine);
-                }
-            }
+            });
         }
 
         /// <summary>
@@ -173,14 +128,7 @@ namespace Autodesk.Aec.Ifc.Interop
         #region Import
         public override void Import()
         {
-            if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
-            {
-                AppLogger.LogDebug("Import/Export cancelled");
-                return;
-            }
-
-            int warningCount = AppLogger.GetMessageStackWarningCount();
-            try
+            OpUtils.RunExportOrImport(this, false, AbortOperation, () =>
             {
                 CounterType = ElementCounterType;
                 if (!UseATF || !ImportGeometryAsMvBlockATF())
@@ -200,35 +148,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 ImportProperties(FwObject, AcadObjectId);
                 ImportLayer();
                 SetPresentation();
-            }
-            catch (System.IO.IOException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorIO);
-            }
-            catch (OutOfMemoryException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorOOM);
-            }
-            catch (System.Runtime.InteropServices.ExternalException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.Undefined);
-            }
-            catch (Exception e)
-            {
-                OpLogger.LogAppException(this, e);
-                string format = e is FwException ? AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_SYSTEM_EXCEPTION;
-                OpLogger.LogAppError(this, string.Format(format, GetType().Name, GetStepID()) + Environment.NewLine);
-            }
-            finally
-            {
-                if (warningCount != AppLogger.GetMessageStackWarningCount())
-                {
-                    OpLogger.LogAppWarning(this, string.Format(AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_WARNING, GetType().Name, GetStepID()) + Environment.NewLine);
-                }
-            }
+            });
         }
         #endregion
     }

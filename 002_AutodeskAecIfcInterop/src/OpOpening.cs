@@ -166,14 +166,7 @@ namespace Autodesk.Aec.Ifc.Interop
         #region Export
         public override void Export(bool generateFwObject)
         {
-            if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
-            {
-                AppLogger.LogDebug("Import/Export cancelled");
-                return;
-            }
-
-            int warningCount = AppLogger.GetMessageStackWarningCount();
-            try
+            OpUtils.RunExportOrImport(this, true, AbortOperation, () =>
             {
                 string guid = GetGUIDFromAECObject();
                 string name = GetNameFromAECObject(AecIfcInteropCommon.OPENING);
@@ -209,35 +202,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     FwObject.Generate();
                 }
-            }
-            catch (System.IO.IOException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorIO);
-            }
-            catch (OutOfMemoryException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorOOM);
-            }
-            catch (System.Runtime.InteropServices.ExternalException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.Undefined);
-            }
-            catch (Exception e)
-            {
-                OpLogger.LogAppException(this, e);
-                string format = e is FwException ? AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_SYSTEM_EXCEPTION;
-                OpLogger.LogAppError(this, string.Format(format, "OpOpening", AcadObjectId) + Environment.NewLine);
-            }
-            finally
-            {
-                if (warningCount != AppLogger.GetMessageStackWarningCount())
-                {
-                    OpLogger.LogAppWarning(this, string.Format(AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_WARNING, "OpOpening", AcadObjectId) + Environment.NewLine);
-                }
-            }
+            });
         }
         #endregion
 
@@ -247,14 +212,7 @@ namespace Autodesk.Aec.Ifc.Interop
         /// </summary>
         public override void Import()
         {
-            if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
-            {
-                AppLogger.LogDebug("Import/Export cancelled");
-                return;
-            }
-
-            int warningCount = AppLogger.GetMessageStackWarningCount();
-            try
+            OpUtils.RunExportOrImport(this, false, AbortOperation, () =>
             {
                 if (FwObject != null)
                 {
@@ -297,35 +255,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 }
                 ImportProperties(FwObject, AcadObjectId);
                 ImportLayer();
-            }
-            catch (System.IO.IOException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorIO);
-            }
-            catch (OutOfMemoryException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorOOM);
-            }
-            catch (System.Runtime.InteropServices.ExternalException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.Undefined);
-            }
-            catch (Exception e)
-            {
-                OpLogger.LogAppException(this, e);
-                string format = e is FwException ? AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_SYSTEM_EXCEPTION;
-                OpLogger.LogAppError(this, string.Format(format, "OpOpening", GetStepID()) + Environment.NewLine);
-            }
-            finally
-            {
-                if (warningCount != AppLogger.GetMessageStackWarningCount())
-                {
-                    OpLogger.LogAppWarning(this, string.Format(AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_WARNING, "OpOpening", GetStepID()) + Environment.NewLine);
-                }
-            }
+            });
         }
         #endregion
     }

@@ -68,16 +68,7 @@ namespace Autodesk.Aec.Ifc.Interop
         /// </summary>
         public Matrix3d GetPosition()
         {
-            if (!OpUtils.IsValidObjectId(AcadObjectId))
-                return Matrix3d.Identity;
-
-            using (Transaction tr = AcadObjectId.Database.TransactionManager.StartTransaction())
-            {
-                Geo geo = tr.GetObject(AcadObjectId, OpenMode.ForRead) as Geo;
-                Matrix3d position = geo == null ? Matrix3d.Identity : GetPosition(geo);
-                tr.Commit();
-                return position;
-            }
+            return OpUtils.ReadObject(AcadObjectId, (Geo geo) => GetPosition(geo), Matrix3d.Identity);
         }
 
         /// <summary>
@@ -134,16 +125,7 @@ namespace Autodesk.Aec.Ifc.Interop
 
         private Matrix3d GetGeoEcs()
         {
-            if (!OpUtils.IsValidObjectId(AcadObjectId))
-                return Matrix3d.Identity;
-
-            using (Transaction tr = AcadObjectId.Database.TransactionManager.StartTransaction())
-            {
-                Geo geo = tr.GetObject(AcadObjectId, OpenMode.ForRead) as Geo;
-                Matrix3d ecs = geo == null ? Matrix3d.Identity : geo.GeoEcs;
-                tr.Commit();
-                return ecs;
-            }
+            return OpUtils.ReadObject(AcadObjectId, (Geo geo) => geo.GeoEcs, Matrix3d.Identity);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 using Autodesk.AutoCAD.DatabaseServices;
@@ -31,13 +30,7 @@ namespace Autodesk.Aec.Ifc.Interop
         #region ----- Export -----
         public override void Export(bool generateFwObject)
         {
-            if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
-            {
-                AppLogger.LogDebug("Import/Export cancelled");
-                return;
-            }
-            int previousWarningCount = AppLogger.GetMessageStackWarningCount();
-            try
+            OpUtils.RunExportOrImport(this, true, AbortOperation, () =>
             {
                 string elementName = GetNameFromAECObject(AecIfcInteropCommon.ROOFSLAB);
                 string elementGUID = GetGUIDFromAECObject();
@@ -93,35 +86,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     GenerateFasciaAndSoffit(aecRoofSlab, generateFwObject);
                     transaction.Commit();
                 }
-            }
-            catch (System.IO.IOException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorIO);
-            }
-            catch (OutOfMemoryException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.ErrorOOM);
-            }
-            catch (System.Runtime.InteropServices.ExternalException e)
-            {
-                OpLogger.LogAppException(this, e);
-                AbortOperation(ControllerState.Error, ControllerSubState.Undefined);
-            }
-            catch (Exception e)
-            {
-                OpLogger.LogAppException(this, e);
-                string format = e is FwException ? AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_SYSTEM_EXCEPTION;
-                OpLogger.LogAppError(this, string.Format(format, "OpRoofSlab", AcadObjectId) + Environment.NewLine);
-            }
-            finally
-            {
-                if (previousWarningCount != AppLogger.GetMessageStackWarningCount())
-                {
-                    OpLogger.LogAppWarning(this, string.Format(AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_WARNING, "OpRoofSlab", AcadObjectId) + Environment.NewLine);
-                }
-            }
+            });
         }
 
         /// <summary>

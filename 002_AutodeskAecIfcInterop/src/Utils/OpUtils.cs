@@ -9,6 +9,8 @@ using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.Arch.DatabaseServices;
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.FrameWork;
+using Autodesk.Aec.Ifc.Interop.Controllers;
+using Autodesk.Aec.Ifc.Interop.res;
 using AcColor = Autodesk.AutoCAD.Colors.Color;
 using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
@@ -559,6 +561,24 @@ namespace Autodesk.Aec.Ifc.Interop
         }
 
         /// <summary>
+        /// A value read from the object in a transaction of its own: the default where the id is not valid or the
+        /// object is not a T.
+        /// </summary>
+        public static TResult ReadObject<T, TResult>(ObjectId id, Func<T, TResult> read, TResult defaultValue) where T : DBObject
+        {
+            if (!IsValidObjectId(id))
+                return defaultValue;
+
+            using (Transaction tr = id.Database.TransactionManager.StartTransaction())
+            {
+                T obj = tr.GetObject(id, OpenMode.ForRead) as T;
+                TResult value = obj == null ? defaultValue : read(obj);
+                tr.Commit();
+                return value;
+            }
+        }
+
+        /// <summary>
         /// Whether the entity shows: it is visible and its layer is on and thawed.
         /// </summary>
         public static bool IsComponentVisible(ObjectId id)
@@ -672,6 +692,69 @@ namespace Autodesk.Aec.Ifc.Interop
             foreach (FwMaterialSelect.Material layer in materialSelect.ComponentList)
                 dThickness += layer.m_thickness;
             return GetJustifiedType(materialSelect.Offset, dThickness, enumDirectionSense.POSITIVE == materialSelect.DirectionSense);
+        }
+        #endregion
+
+        #region Export and Import
+        /// <summary>
+        /// Runs the export (or import) of the object unless the operation is cancelled: logs what fails, aborting the
+        /// operation on I/O, memory and external errors, and warns where the run added warnings. abortOperation is the
+        /// object's AbortOperation.
+        /// </summary>
+        internal static void RunExportOrImport(OpObjectBase obj, bool export, Action<ControllerState, ControllerSubState> abortOperation, Action run)
+        {
+            RunExportOrImport(obj.GetType().Name, () => export ? (object)obj.AcadObjectId : obj.GetStepID(), export, abortOperation,
+                message => OpLogger.LogAppError(obj, message), message => OpLogger.LogAppWarning(obj, message), run);
+        }
+
+        /// <summary>
+        /// The same for an object that logs its errors and warnings its own way: their messages name the class and the id
+        /// </summary>
+        internal static void RunExportOrImport(string className, Func<object> id, bool export, Action<ControllerState, ControllerSubState> abortOperation,
+            Action<string> logError, Action<string> logWarning, Action run)
+        {
+            if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
+            {
+                AppLogger.LogDebug("Import/Export cancelled");
+                return;
+            }
+
+            int warningCount = AppLogger.GetMessageStackWarningCount();
+            try
+            {
+                run();
+            }
+            catch (System.IO.IOException e)
+            {
+                AppLogger.LogException(e);
+                abortOperation(ControllerState.Error, ControllerSubState.ErrorIO);
+            }
+            catch (OutOfMemoryException e)
+            {
+                AppLogger.LogException(e);
+                abortOperation(ControllerState.Error, ControllerSubState.ErrorOOM);
+            }
+            catch (System.Runtime.InteropServices.ExternalException e)
+            {
+                AppLogger.LogException(e);
+                abortOperation(ControllerState.Error, ControllerSubState.Undefined);
+            }
+            catch (Exception e)
+            {
+                AppLogger.LogException(e);
+                string format = export
+                    ? (e is FwException ? AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_SYSTEM_EXCEPTION)
+                    : (e is FwException ? AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_EXCEPTION : AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_SYSTEM_EXCEPTION);
+                logError(string.Format(format, className, id()) + Environment.NewLine);
+            }
+            finally
+            {
+                if (warningCount != AppLogger.GetMessageStackWarningCount())
+                {
+                    string format = export ? AecIfcInteropCommon.MSG_ERR_EXPORT_WITH_WARNING : AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_WARNING;
+                    logWarning(string.Format(format, className, id()) + Environment.NewLine);
+                }
+            }
         }
         #endregion
     }

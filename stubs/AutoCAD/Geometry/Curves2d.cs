@@ -34,6 +34,14 @@ namespace Autodesk.AutoCAD.Geometry
         public bool Contains(double value) { return value >= LowerBound - Tolerance && value <= UpperBound + Tolerance; }
     }
 
+    // What the 2D and 3D curves share, for the math of their composites.
+    internal interface ICurve<TPoint>
+    {
+        Interval GetInterval();
+        TPoint EvaluatePoint(double parameter);
+        double GetParameterOf(TPoint point);
+    }
+
     public abstract class Entity2d : Runtime.RXObject
     {
         public abstract Entity2d TransformBy(Matrix2d transform);
@@ -56,7 +64,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Point2d Point => Curve.EvaluatePoint(Parameter);
     }
 
-    public abstract class Curve2d : Entity2d
+    public abstract class Curve2d : Entity2d, ICurve<Point2d>
     {
         public abstract Interval GetInterval();
 
@@ -338,29 +346,9 @@ namespace Autodesk.AutoCAD.Geometry
         public override Point2d StartPoint => m_curves[0].StartPoint;
         public override Point2d EndPoint => m_curves[m_curves.Count - 1].EndPoint;
 
-        public override Point2d EvaluatePoint(double parameter)
-        {
-            var index = Math.Max(0, Math.Min(m_curves.Count - 1, (int)Math.Floor(parameter)));
-            var interval = m_curves[index].GetInterval();
-            return m_curves[index].EvaluatePoint(interval.LowerBound + (parameter - index) * interval.Length);
-        }
+        public override Point2d EvaluatePoint(double parameter) { return CurveMath.EvaluateComposite(m_curves, parameter); }
 
-        public override double GetParameterOf(Point2d point)
-        {
-            var best = 0.0;
-            var distance = double.MaxValue;
-            for (var index = 0; index < m_curves.Count; index++)
-            {
-                var onCurve = m_curves[index].GetClosestPointTo(point);
-                var d = onCurve.Point.GetDistanceTo(point);
-                if (d >= distance)
-                    continue;
-                var interval = m_curves[index].GetInterval();
-                distance = d;
-                best = index + (interval.Length == 0 ? 0 : (onCurve.Parameter - interval.LowerBound) / interval.Length);
-            }
-            return best;
-        }
+        public override double GetParameterOf(Point2d point) { return CurveMath.CompositeParameterOf(m_curves, point, (a, b) => a.GetDistanceTo(b)); }
 
         public override Entity2d TransformBy(Matrix2d transform)
         {
@@ -464,6 +452,32 @@ namespace Autodesk.AutoCAD.Geometry
             if (angle <= end)
                 return angle;
             return distance(start) <= distance(end) ? start : end;
+        }
+
+        // A composite's point at the parameter: its i-th curve's, i to i + 1 spanning that curve's interval.
+        public static TPoint EvaluateComposite<TPoint>(IReadOnlyList<ICurve<TPoint>> curves, double parameter)
+        {
+            var index = Math.Max(0, Math.Min(curves.Count - 1, (int)Math.Floor(parameter)));
+            var interval = curves[index].GetInterval();
+            return curves[index].EvaluatePoint(interval.LowerBound + (parameter - index) * interval.Length);
+        }
+
+        // A composite's parameter of the point closest to the given one: the closest of its curves'.
+        public static double CompositeParameterOf<TPoint>(IReadOnlyList<ICurve<TPoint>> curves, TPoint point, Func<TPoint, TPoint, double> distanceOf)
+        {
+            var best = 0.0;
+            var distance = double.MaxValue;
+            for (var index = 0; index < curves.Count; index++)
+            {
+                var parameter = curves[index].GetParameterOf(point);
+                var d = distanceOf(curves[index].EvaluatePoint(parameter), point);
+                if (d >= distance)
+                    continue;
+                var interval = curves[index].GetInterval();
+                distance = d;
+                best = index + (interval.Length == 0 ? 0 : (parameter - interval.LowerBound) / interval.Length);
+            }
+            return best;
         }
 
         // Where p + t v meets q + s w; false for parallel lines.

@@ -32,7 +32,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Point3d Point => Curve.EvaluatePoint(Parameter);
     }
 
-    public abstract class Curve3d : Entity3d
+    public abstract class Curve3d : Entity3d, ICurve<Point3d>
     {
         public abstract Interval GetInterval();
 
@@ -309,29 +309,9 @@ namespace Autodesk.AutoCAD.Geometry
         public override Point3d StartPoint => m_curves[0].StartPoint;
         public override Point3d EndPoint => m_curves[m_curves.Count - 1].EndPoint;
 
-        public override Point3d EvaluatePoint(double parameter)
-        {
-            var index = Math.Max(0, Math.Min(m_curves.Count - 1, (int)Math.Floor(parameter)));
-            var interval = m_curves[index].GetInterval();
-            return m_curves[index].EvaluatePoint(interval.LowerBound + (parameter - index) * interval.Length);
-        }
+        public override Point3d EvaluatePoint(double parameter) { return CurveMath.EvaluateComposite(m_curves, parameter); }
 
-        public override double GetParameterOf(Point3d point)
-        {
-            var best = 0.0;
-            var distance = double.MaxValue;
-            for (var index = 0; index < m_curves.Count; index++)
-            {
-                var onCurve = m_curves[index].GetClosestPointTo(point);
-                var d = onCurve.Point.DistanceTo(point);
-                if (d >= distance)
-                    continue;
-                var interval = m_curves[index].GetInterval();
-                distance = d;
-                best = index + (interval.Length == 0 ? 0 : (onCurve.Parameter - interval.LowerBound) / interval.Length);
-            }
-            return best;
-        }
+        public override double GetParameterOf(Point3d point) { return CurveMath.CompositeParameterOf(m_curves, point, (a, b) => a.DistanceTo(b)); }
 
         public override Entity3d TransformBy(Matrix3d transform)
         {
