@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using Autodesk.Windows;
 using Autodesk.Aec.Ifc.Common;
-using Autodesk.Aec.Ifc.Interop.Controls.Dialogs;
 using Autodesk.Aec.Ifc.Interop.res;
 
 namespace Autodesk.Aec.Ifc.Interop.Views
