@@ -2,8 +2,8 @@
 //
 //   AcadHost [/p <profile>] <plug-in.dll> <drawing> [<command> ...]
 //
-// It opens the drawing as the active document, loads the plug-in and calls Initialize on its
-// IExtensionApplication, then runs the commands given after the drawing or, where there are
+// It loads the plug-in and calls Initialize on its IExtensionApplication, opens the drawing as
+// the active document, then runs the commands given after the drawing or, where there are
 // none, the command names that standard input gives, one a line: the lines that follow a
 // command answer its prompts. A command is found by the global or the local name of its
 // [CommandMethod], in any case. At the end, the plug-in's Terminate is called.
@@ -122,10 +122,12 @@ namespace Autodesk.AutoCAD.Host
                 return 1;
             }
 
-            OpenDrawing(arguments[1]);
+            // The plug-in first, as AutoCAD Architecture loads its object enablers at start-up:
+            // the drawing's classes come with it.
             var host = new AcadHost();
             if (!host.Load(Path.GetFullPath(arguments[0])))
                 return 2;
+            OpenDrawing(arguments[1]);
 
             if (arguments.Count > 2)
             {
