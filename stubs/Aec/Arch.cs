@@ -634,12 +634,14 @@ namespace Autodesk.Aec.Arch.DatabaseServices
             var section = new WallPlanSection();
             if (cutHeight < 0 || cutHeight > BaseHeight)
                 return section;
+            // A profile a component, by its index in the style's components.
+            var index = 0;
             foreach (var component in Components())
             {
                 var profile = new Profile();
                 profile.AddRing(new Ring(new Point2dCollection(Band(component.Item2, component.Item3).ToArray())));
                 profile.ConsistentlyOrientRings();
-                section.WallPlanSectionProfiles.Add(new WallPlanSectionProfile(profile, component.Item1));
+                section.WallPlanSectionProfiles.Add(new WallPlanSectionProfile(profile, index++));
             }
             return section;
         }

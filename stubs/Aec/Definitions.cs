@@ -598,6 +598,12 @@ namespace Autodesk.Aec.DatabaseServices
     public class DisplayConfiguration : DictionaryRecord
     {
         public ObjectId DisplaySetId { get; set; }
+
+        // The standard configuration shows the standard display set.
+        public override void SetToStandard(Database db)
+        {
+            DisplaySetId = DictionaryDisplaySet.GetStandardDefinition(db);
+        }
     }
 
     public class DictionaryDisplayRepresentation : Dictionary
@@ -608,11 +614,15 @@ namespace Autodesk.Aec.DatabaseServices
     public class DictionaryDisplaySet : Dictionary
     {
         public DictionaryDisplaySet(Database database) : base(database, "AEC_DISPLAY_SETS") { }
+
+        public static ObjectId GetStandardDefinition(Database database) { return GetStandard<DisplaySet>(new DictionaryDisplaySet(database)); }
     }
 
     public class DictionaryDisplayConfiguration : Dictionary
     {
         public DictionaryDisplayConfiguration(Database database) : base(database, "AEC_DISPLAY_CONFIGS") { }
+
+        public static ObjectId GetStandardDefinition(Database database) { return GetStandard<DisplayConfiguration>(new DictionaryDisplayConfiguration(database)); }
     }
 
     public class DisplayRepresentationManager
@@ -627,7 +637,7 @@ namespace Autodesk.Aec.DatabaseServices
         // The current display configuration, the standard one unless set.
         public ObjectId DisplayConfigurationId
         {
-            get { return new DictionaryDisplayConfiguration(m_database).GetAt(Dictionary.StandardName); }
+            get { return DictionaryDisplayConfiguration.GetStandardDefinition(m_database); }
         }
 
         // The display representations that draw objects of the class (or of a class it derives from).

@@ -78,9 +78,12 @@ namespace Autodesk.Aec.Ifc.FrameWork
             }
         }
 
+        // Releasing an object leaves the model as it is: only one not yet in the model leaves its
+        // parent.
         public virtual void Dispose()
         {
-            AggregationParent = null;
+            if (GetOdIfcLineNumber() == 0)
+                AggregationParent = null;
         }
     }
 
