@@ -109,6 +109,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput, fileName + " is not a stand-in drawing.");
 
             object current = database;
+            List<KeyValuePair<Type, string>> classes = null;
             for (var index = 1; index < lines.Length; index++)
             {
                 var line = lines[index].Trim();
@@ -120,7 +121,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     {
                         var end = line.IndexOf(']');
                         var handle = long.Parse(line.Substring(1, end - 1), Invariant);
-                        var obj = (DBObject)Activator.CreateInstance(FindClass(line.Substring(end + 1).Trim()), true);
+                        var obj = (DBObject)Activator.CreateInstance(FindClass(line.Substring(end + 1).Trim(), ref classes), true);
                         database.AddObject(obj, ObjectId.Null, handle);
                         current = obj;
                         continue;
@@ -237,9 +238,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return text;
         }
 
-        private static Type FindClass(string name)
+        // The class of that name among the loaded ones; the list of those, made on first need, serves
+        // the rest of the file.
+        private static Type FindClass(string name, ref List<KeyValuePair<Type, string>> classes)
         {
-            var type = ClassNames().FirstOrDefault(pair => pair.Key.FullName == name || pair.Value == name).Key;
+            var type = (classes = classes ?? ClassNames()).FirstOrDefault(pair => pair.Key.FullName == name || pair.Value == name).Key;
             if (type == null)
             {
                 // Demand-load the assemblies beside this one, then look again.
@@ -252,7 +255,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     catch (BadImageFormatException)
                     {
                     }
-                type = ClassNames().FirstOrDefault(pair => pair.Key.FullName == name || pair.Value == name).Key;
+                type = (classes = ClassNames()).FirstOrDefault(pair => pair.Key.FullName == name || pair.Value == name).Key;
             }
             if (type == null)
                 throw new FormatException("unknown class " + name);
