@@ -1,7 +1,8 @@
 // Stand-in for AutoCAD Architecture's building objects (Autodesk.Aec.Arch.DatabaseServices): walls
 // with their styles, components, cut lines and custom geometry; openings, doors and windows with their
 // styles; slabs, roof slabs and roofs with their faces; spaces and zones; stairs and railings; anchors.
-// Each object holds what it is given; walls and slabs also give their bodies and plan sections.
+// Each object holds what it is given and gives the body of its model display; walls also their
+// plan sections.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -593,6 +594,16 @@ namespace Autodesk.Aec.Arch.DatabaseServices
                         : body.BooleanOperation(custom.Body, BooleanOperatorType.BoolSubtract);
         }
 
+        internal override Body ModelBody
+        {
+            get
+            {
+                Body body;
+                GetShrinkWrapBody(out body, true, true, true, true, false);
+                return body.Transform(Ecs);
+            }
+        }
+
         // A body for each component of the wall's style, in the wall's coordinates.
         public void GetComponentBodies(ref BodyCollection bodies, bool addCustom, bool subtractOpenings, bool addInterferences, bool useCleanup, bool useCache, bool mergeComponents, bool withHatches)
         {
@@ -715,6 +726,21 @@ namespace Autodesk.Aec.Arch.DatabaseServices
         {
             Anchor = anchor;
             AnchorWallId = anchor.WallId;
+        }
+
+        // A box of the object's width and height through the wall it stands in: its origin is the
+        // bottom left corner on the wall's base line, its X axis along the wall; a door or window
+        // stands in the middle of its rough opening.
+        internal override Body ModelBody
+        {
+            get
+            {
+                var wall = AnchorWallId.IsNull ? null : AnchorWallId.GetObject(OpenMode.ForRead) as Wall;
+                if (wall == null)
+                    return new Body();
+                double left = Math.Max(0, RoughWidth - Width) / 2, right = left + Width, side = wall.InstanceWidth / 2;
+                return SlabBase.Prism(new[] { new Point2d(left, -side), new Point2d(right, -side), new Point2d(right, side), new Point2d(left, side) }, Height).Transform(GeoEcs);
+            }
         }
     }
 
@@ -1129,6 +1155,22 @@ namespace Autodesk.Aec.Arch.DatabaseServices
             return body;
         }
 
+        internal override Body ModelBody => GetShrinkWrapBody(true, true, true, true, false).Transform(Ecs);
+
+        // The solid rings of the profile extruded by the height.
+        internal static Body Prism(Profile profile, double height)
+        {
+            var body = new Body();
+            foreach (var ring in profile.Rings.Where(r => !r.IsVoid))
+            {
+                var outline = ring.Segments.SelectMany(segment => segment.Samples(false)).ToList();
+                if (ring.Area < 0)
+                    outline.Reverse();
+                body = body.Combine(Prism(outline, height));
+            }
+            return body;
+        }
+
         internal static Body Prism(IList<Point2d> outline, double height)
         {
             var faces = new List<IEnumerable<Point3d>>();
@@ -1189,6 +1231,14 @@ namespace Autodesk.Aec.Arch.DatabaseServices
         public SpaceSurfaceCollection Surfaces { get; } = new SpaceSurfaceCollection();
 
         public List<SpaceSurfaceFreeForm> SurfacesFreeForm { get; } = new List<SpaceSurfaceFreeForm>();
+
+        // The base profile, as profile text, and the height of the space.
+        internal string ProfileData { get; set; }
+
+        internal double Height { get; set; }
+
+        // The base profile extruded by the height, in the drawing's coordinates.
+        internal override Body ModelBody => SlabBase.Prism(ProfileText.Read(ProfileData), Height).Transform(GeoEcs);
 
         public ObjectIdCollection FindSurfaceBoundingOpenings(SpaceSurface surface)
         {

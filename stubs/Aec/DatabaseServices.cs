@@ -95,6 +95,21 @@ namespace Autodesk.Aec.DatabaseServices
     // A placed Aec entity: its location and axes are its entity coordinate system.
     public class Geo : Entity
     {
+        private Modeler.Body m_modelBody;
+
+        // The body that the object's model display shows, in the drawing's coordinates. AutoCAD
+        // Architecture's display engine makes it from the object and its style; the stand-in makes
+        // it of the object's own data where that gives it, else takes the body that the drawing
+        // keeps for the object in its coordinates.
+        internal virtual Modeler.Body ModelBody => m_modelBody == null ? new Modeler.Body() : m_modelBody.Copy().Transform(GeoEcs);
+
+        // The kept body in the drawing, a line for each face.
+        internal TextLines ModelBodyLines
+        {
+            get { return new TextLines(() => m_modelBody == null ? Enumerable.Empty<string>() : m_modelBody.ToLines(), f => (m_modelBody = m_modelBody ?? new Modeler.Body()).AddLine(string.Join("\t", f))); }
+            set { }
+        }
+
         // The name of the kind of object, as shown to the user.
         public virtual string DisplayName => GetType().Name;
 

@@ -372,6 +372,8 @@ namespace Autodesk.Aec.DatabaseServices
         {
             EcsMatrix = Matrix3d.Displacement(offset) * Ecs;
         }
+
+        internal override Body ModelBody => Body.Transform(GeoEcs);
     }
 
     public enum ViewDirection

@@ -1,10 +1,12 @@
 // Stand-in for AutoCAD Architecture's structural members (Autodesk.Aec.Structural.DatabaseServices):
 // beams, columns and braces with their styles and components, member shapes (named profiles), and
 // column grids (rectangular, radial and custom) with their nodes.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.Geometry;
+using Autodesk.Aec.Modeler;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 
@@ -42,11 +44,37 @@ namespace Autodesk.Aec.Structural.DatabaseServices
     public class MemberStyle : DictionaryRecord
     {
         public List<MemberComponent> Components { get; } = new List<MemberComponent>();
+
+        // The cross-section of the style's members, as profile text, centred on their axis.
+        internal string SectionData { get; set; }
     }
 
     public class Member : Geo
     {
         public MemberType MemberType { get; set; }
+
+        // The ends of the member's axis, in the drawing's coordinates.
+        internal Point3d StartPoint { get; set; }
+
+        internal Point3d EndPoint { get; set; }
+
+        // The style's section swept from the start to the end: the section's Y axis points up
+        // (its X axis along the drawing's X axis for a vertical member).
+        internal override Body ModelBody
+        {
+            get
+            {
+                var style = StyleId.IsNull ? null : StyleId.GetObject(OpenMode.ForRead) as MemberStyle;
+                var axis = EndPoint - StartPoint;
+                if (style == null || axis.Length == 0)
+                    return new Body();
+                var z = axis.GetNormal();
+                var x = Math.Abs(z.Z) > 0.999 ? Vector3d.XAxis : Vector3d.ZAxis.CrossProduct(z).GetNormal();
+                var y = z.CrossProduct(x);
+                var frame = new Matrix3d(new[] { x.X, y.X, z.X, StartPoint.X, x.Y, y.Y, z.Y, StartPoint.Y, x.Z, y.Z, z.Z, StartPoint.Z, 0, 0, 0, 1 });
+                return Arch.DatabaseServices.SlabBase.Prism(ProfileText.Read(style.SectionData), axis.Length).Transform(frame);
+            }
+        }
     }
 
     // A named cross-section shape of members, one profile for each level of detail.

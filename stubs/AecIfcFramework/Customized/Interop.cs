@@ -33,11 +33,12 @@ namespace Autodesk.Aec.Ifc.Customized
     public static class InteropUtils
     {
         #region Materials and colours
-        /// The colour and layer of the first drawn component of the material's display properties.
+        /// The colour and layer of the first drawn component of the material's display properties;
+        /// by layer "0" where they have none.
         public static MaterialInformation GetMaterialInformation(MaterialDefinition material)
         {
             AcColor color = AcColor.FromColorIndex(AcColorMethod.ByLayer, 256);
-            ObjectId layerId = ObjectId.Null;
+            ObjectId layerId = material == null ? ObjectId.Null : ((LayerTable)material.Database.LayerTableId.GetObject(OpenMode.ForRead))["0"];
             if (material != null && material.DisplayPropertiesId.IsValid)
             {
                 var display = material.DisplayPropertiesId.GetObject(OpenMode.ForRead) as DisplayProperties;

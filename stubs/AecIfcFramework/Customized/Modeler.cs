@@ -397,25 +397,24 @@ namespace Autodesk.Aec.Ifc.Customized
             return new FwBrepSolid(shell);
         }
 
-        /// The bodies of the drawing object in world coordinates.
+        /// The bodies of the drawing object in world coordinates: the body of an AEC object's model
+        /// display, or of a 3D solid.
         public static IList<Body> GetBody(ObjectId entityId, ObjectId displayRepSetId)
         {
             var bodies = new List<Body>();
             Autodesk.AutoCAD.DatabaseServices.DBObject obj = entityId.GetObject(OpenMode.ForRead);
-            var mass = obj as MassElement;
-            var slab = obj as SlabBase;
-            var wall = obj as Wall;
-            if (mass != null)
-                bodies.Add(mass.Body.Copy().Transform(mass.GeoEcs));
-            else if (slab != null)
-                bodies.Add(slab.GetShrinkWrapBody(true, true, true, true, false));
-            else if (wall != null)
+            var geo = obj as Geo;
+            var solid = obj as Solid3d;
+            if (geo != null)
+                bodies.Add(geo.ModelBody);
+            else if (solid != null)
             {
-                Body body;
-                wall.GetShrinkWrapBody(out body, true, true, true, true, false);
+                var body = new Body();
+                foreach (string line in solid.BodyLines)
+                    body.AddLine(line);
                 bodies.Add(body);
             }
-            else
+            if (bodies.All(b => b.IsNull))
                 AppLogger.LogWarning(string.Format("No body can be read of the object {0} ({1}).", entityId.Handle, obj.GetType().Name));
             return bodies.Where(b => b != null && !b.IsNull).ToList();
         }

@@ -59,7 +59,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
         public string Name { get; set; }
         public string Description { get; set; }
         public string ObjectType { get; set; }
-        public FwPropertySet PropertySets { get; set; }
+        public FwPropertySet PropertySets { get; set; } = new FwPropertySet();
         public IList<FwClassificationReference> ClassificationRefs { get; } = new List<FwClassificationReference>();
         public IList<FwObjectBase> AggregationChildren { get; } = new List<FwObjectBase>();
         public FwStyleBase Style { get; set; }

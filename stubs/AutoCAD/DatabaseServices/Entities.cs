@@ -475,8 +475,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
     }
 
-    // A 3D solid; without a modeler, the stand-in's solids have no body.
+    // A 3D solid. Without a modeler, the stand-in's solid keeps its body as the drawing gives it: a
+    // line for each planar face, "lump:x,y,z;x,y,z;..." (counter-clockwise seen from outside).
     public class Solid3d : Entity
     {
+        internal List<string> BodyLines { get; set; } = new List<string>();
     }
 }

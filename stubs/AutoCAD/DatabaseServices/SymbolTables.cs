@@ -150,8 +150,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 .Where(reference => reference.BlockTableRecord == ObjectId && !reference.IsErased).Select(reference => reference.ObjectId).ToArray());
         }
 
+        // The entities of the block; those of an xref are the ones of its drawing's model space.
         public BlockTableRecordEnumerator GetEnumerator()
         {
+            var xref = GetXrefDatabase(false);
+            if (xref != null)
+                return ((BlockTableRecord)xref.GetObjectInternal(xref.CurrentSpaceId)).GetEnumerator();
             return new BlockTableRecordEnumerator(Database.Objects.Where(obj => obj is Entity && obj.OwnerId == ObjectId && !obj.IsErased).Select(obj => obj.ObjectId).ToList());
         }
 
