@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
@@ -34,6 +35,17 @@ namespace Autodesk.AutoCAD.AcImpressionUI.Example
                 Console.WriteLine("  {0} {1}", name, id);
             }
             Console.WriteLine("Current layout: {0} {1}", AcadUtility.CurrentLayoutName, AcadUtility.CurrentLayoutId);
+            AcadUtility.OpenLayout(firstLayout, OpenMode.ForRead, delegate (Layout layout)
+            {
+                Console.WriteLine("Opened {0}: plot style table {1}", layout.LayoutName, layout.CurrentStyleSheet);
+            });
+            AcadUtility.OpenLayout(AcadUtility.CurrentLayoutId, OpenMode.ForRead, delegate (Layout layout)
+            {
+                Console.WriteLine("Opened by its id: {0}", layout.LayoutName);
+            });
+            var opened = false;
+            AcadUtility.OpenLayout("NoSuchLayout", OpenMode.ForRead, delegate { opened = true; });
+            Console.WriteLine(opened ? "Opened NoSuchLayout" : "NoSuchLayout: not in the drawing, passed over");
 
             //Plot styles.
 
@@ -79,6 +91,20 @@ namespace Autodesk.AutoCAD.AcImpressionUI.Example
                 var previewName = Path.ChangeExtension(newName, ".png");
                 preview.Save(previewName, ImageFormat.Png);
                 Console.WriteLine("Preview: {0} x {1} pixels on {2}, written to {3}", preview.Width, preview.Height, background.Name, previewName);
+            }
+
+            //Host helpers.
+
+            AcadUtility.SetMoreHideWarningDialogs(1, true);
+            Console.WriteLine("More hide warning dialogs of type 1: {0}", AcadUtility.GetMoreHideWarningDialogs(1));
+            var toolTip = AcadUtility.GenerateCommandToolTip("Saves the drawing under a new name", "SAVEAS", "SAVEAS");
+            Console.WriteLine("Command tool tip: {0} | {1} | {2}", ((Autodesk.Windows.CommandToolTipContent)toolTip.BasicContent).Text, toolTip.CommandName, toolTip.HelpTopic);
+            AcadUtility.UpdateScreen();
+            Console.WriteLine("Screen updated");
+            using (var form = new Form { Text = "AcImpressionUI example" })
+            {
+                form.Shown += delegate { form.DialogResult = DialogResult.OK; };
+                Console.WriteLine("Modal dialog: {0}", AcadUtility.ShowModalDialog(form));
             }
 
             //Save under the new name.
