@@ -12,6 +12,7 @@ using Door = Autodesk.Aec.Arch.DatabaseServices.Door;
 using Window = Autodesk.Aec.Arch.DatabaseServices.Window;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 using Opening = Autodesk.Aec.Arch.DatabaseServices.Opening;
+using WindowAssembly = Autodesk.Aec.Arch.DatabaseServices.WindowAssembly;
 
 namespace Autodesk.Aec.Ifc.Interop
 {
@@ -96,10 +97,12 @@ namespace Autodesk.Aec.Ifc.Interop
         }
 
         /// <summary>
-        /// Rough width of a door, window or opening
+        /// Rough width of a door, window, opening or window assembly
         /// </summary>
         public static double GetWidth(Geo geo)
         {
+            if (geo is WindowAssembly)
+                return (geo as WindowAssembly).Length;
             if (geo is Door)
                 return (geo as Door).RoughWidth;
             if (geo is Window)
@@ -110,10 +113,12 @@ namespace Autodesk.Aec.Ifc.Interop
         }
 
         /// <summary>
-        /// Rough height of a door, window or opening
+        /// Rough height of a door, window, opening or window assembly
         /// </summary>
         public static double GetHeight(Geo geo)
         {
+            if (geo is WindowAssembly)
+                return (geo as WindowAssembly).Height;
             if (geo is Door)
                 return (geo as Door).RoughHeight;
             if (geo is Window)

@@ -1,6 +1,6 @@
 // Stand-in for the IFC framework's configurator (Autodesk.Aec.Ifc.FrameWork): FwConfigurator
 // initialises and releases the framework and keeps the model of one file (its entities by line
-// number, header, owner history, schema, units, true north, map conversion) for a writer to walk;
+// number, header, owner history, schema, units, true north, map conversion) that Flush writes;
 // with it the units, the product factory that finds products by line number, the cleanup
 // controller, the framework's exceptions and utilities.
 using System;
@@ -100,8 +100,8 @@ namespace Autodesk.Aec.Ifc.FrameWork
             return m_byLineNumber.TryGetValue(lineNumber, out entity) ? entity : null;
         }
 
-        /// Completes the model before the file is written: every object reachable from the project
-        /// that is not in the model yet is generated into it.
+        /// Completes the model: every object reachable from the project that is not in the model yet
+        /// is generated into it; then writes the file (when it has a name).
         public void Flush()
         {
             FwProject project = Project;
@@ -120,6 +120,8 @@ namespace Autodesk.Aec.Ifc.FrameWork
                     foreach (FwElementBase element in spatial.ContainedElements)
                         pending.Push(element);
             }
+            if (!string.IsNullOrEmpty(FileNameFullPath))
+                new FwStepWriter(this).Write(FileNameFullPath);
         }
 
         /// The project of the model loaded for reading.

@@ -476,11 +476,13 @@ namespace Autodesk.Aec.Ifc.FrameWork
         public FwRepresentation(string identifier) { RepresentationIdentifier = identifier; }
 
         public string RepresentationIdentifier { get; private set; }
-        public enumRepresentationType RepresentationType { get; set; }
+        /// The kind of shape; none when the writer is to tell it from the items.
+        public enumRepresentationType? RepresentationType { get; set; }
         public IList<FwGeometry> GeometryList { get; set; } = new List<FwGeometry>();
         public FwLayer Layer { get; set; }
 
-        public void Dispose() { GeometryList = new List<FwGeometry>(); }
+        /// Releasing a representation leaves the model as it is.
+        public void Dispose() { }
     }
 
     /// A representation defined once (in a type) and mapped into its instances.

@@ -20,8 +20,12 @@ namespace Autodesk.Aec.Ifc.FrameWork
         public ulong GetStepID() { return m_lineNumber; }
         internal void SetOdIfcLineNumber(ulong lineNumber) { m_lineNumber = lineNumber; }
 
-        /// The IFC class of the entity, e.g. IfcWall for FwWall.
-        public virtual string GetOdIfcClassName() { return "Ifc" + GetType().Name.Substring(2); }
+        /// The IFC class of the entity, e.g. IfcWall for FwWall (IfcDistributionElement for FwDistributionElementBase).
+        public virtual string GetOdIfcClassName()
+        {
+            string name = GetType().Name.Substring(2);
+            return "Ifc" + (name.EndsWith("Base", StringComparison.Ordinal) ? name.Substring(0, name.Length - 4) : name);
+        }
 
         /// Writes the entity into the model (once); it gets its line number there.
         public virtual void Generate() { FwConfigurator.GetInstance().AddToModel(this); }
@@ -90,6 +94,8 @@ namespace Autodesk.Aec.Ifc.FrameWork
     /// A product: placed, with shape representations, a layer, materials and presentation.
     public abstract class FwProductBase : FwObjectBase
     {
+        private IList<FwRepresentation> m_generated;
+
         protected FwProductBase() { }
         protected FwProductBase(string globalId, string name) : base(globalId, name) { }
 
@@ -100,6 +106,9 @@ namespace Autodesk.Aec.Ifc.FrameWork
         public FwGeneralPresentation ObjectPresentation { get; set; }
         public FwGeneralPresentation MaterialPresentation { get; set; }
 
+        /// Its representations; once the plug-in has released them, those it was generated into the model with.
+        public IList<FwRepresentation> Representations { get { return GeoRep != null && GeoRep.Count > 0 ? GeoRep : m_generated ?? new List<FwRepresentation>(); } }
+
         /// The representation named "Body".
         public FwRepresentation BodyRepresentation { get { return GetRepresentation("Body"); } }
         /// The representation named "Axis".
@@ -107,9 +116,16 @@ namespace Autodesk.Aec.Ifc.FrameWork
 
         public bool HasMaterial() { return MaterialComponents != null; }
 
+        public override void Generate()
+        {
+            base.Generate();
+            if (GeoRep != null && GeoRep.Count > 0)
+                m_generated = GeoRep.ToList();
+        }
+
         public FwRepresentation GetRepresentation(string identifier)
         {
-            return GeoRep == null ? null : GeoRep.FirstOrDefault(r => string.Equals(r.RepresentationIdentifier, identifier, StringComparison.OrdinalIgnoreCase));
+            return Representations.FirstOrDefault(r => string.Equals(r.RepresentationIdentifier, identifier, StringComparison.OrdinalIgnoreCase));
         }
 
         /// Adds a geometry to the body representation, making that representation if there is none.
@@ -279,6 +295,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
     public class FwRoofSlab : FwSlab
     {
         public FwRoofSlab(ref string globalId, ref string name) : base(ref globalId, ref name) { SlabInstanceType = enumSlabInstanceType.ROOF; }
+        public override string GetOdIfcClassName() { return "IfcSlab"; }
     }
 
     public class FwRoof : FwBuildingElementBase
@@ -379,6 +396,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
         public bool Recess { get; set; }
 
         public bool IsRecess() { return Recess; }
+        public override string GetOdIfcClassName() { return "IfcOpeningElement"; }
 
         public void AddFillin(FwBuildingElementBase filling)
         {

@@ -82,6 +82,11 @@ namespace Autodesk.Aec.Ifc.FrameWork
         /// Takes the elements out of the temporary container that held them.
         public void RemoveOdTempContainment(ulong containerLine, IList<ulong> elements)
         {
+            foreach (FwElementBase element in elements.Select(FwConfigurator.GetInstance().GetEntity).OfType<FwElementBase>())
+            {
+                if (element.Container != null && element.Container.GetOdIfcLineNumber() == containerLine)
+                    element.Container = null;
+            }
             foreach (FwRelationship r in FwRelationships.All.Where(r => r.Relating == containerLine))
                 r.Related.RemoveAll(elements.Contains);
             FwRelationships.RemoveAll(r => r.Relating == containerLine && r.Related.Count == 0);
