@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
 
@@ -41,6 +42,14 @@ namespace Autodesk.AutoCAD.Host
         {
             try
             {
+                // The assemblies that the plug-in brings are found beside it, in whatever version
+                // is asked for (the reader of its dialogs' resources among them).
+                var folder = Path.GetDirectoryName(fileName);
+                AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+                {
+                    var path = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                    return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+                };
                 var assembly = Assembly.LoadFrom(fileName);
                 var types = assembly.GetTypes();
                 foreach (var type in types.Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract))
@@ -108,6 +117,17 @@ namespace Autodesk.AutoCAD.Host
                 Console.Write(message);
         }
 
+        // The next line of standard input. Meanwhile, as AutoCAD's window does between commands,
+        // the forms still open (a progress dialog that a command left to close) get their messages.
+        private static string ReadCommandLine()
+        {
+            var line = Task.Run(() => Console.In.ReadLine());
+            while (!line.Wait(50))
+                if (System.Windows.Forms.Application.OpenForms.Count > 0)
+                    System.Windows.Forms.Application.DoEvents();
+            return line.Result;
+        }
+
         public static int Main(string[] args)
         {
             var arguments = new List<string>(args);
@@ -139,7 +159,7 @@ namespace Autodesk.AutoCAD.Host
                 while (true)
                 {
                     WriteMessage("\nCommand: ");
-                    var line = Console.In.ReadLine();
+                    var line = ReadCommandLine();
                     if (line == null)
                         break;
                     line = line.Trim();

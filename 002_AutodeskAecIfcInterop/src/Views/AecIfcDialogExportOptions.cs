@@ -273,6 +273,8 @@ namespace Autodesk.Aec.Ifc.Interop.Views
                     }
                 }
             }
+            // A list in details view shows its items in its columns only: one, as wide as the list.
+            this.lstObjects.Columns.Add(string.Empty, -2);
         }
 
         private void btnCancel_Click(object sender, EventArgs e)

@@ -50,11 +50,12 @@ namespace Autodesk.Aec.Ifc.Common
             return next;
         }
 
+        /// "Level (2)" with a separator, "Swap2" without (the first of those is the text alone).
         public override string ToString()
         {
-            if (m_value <= 1)
-                return m_base;
-            return m_style == enFormatStyle.Seperator ? m_base + "_" + m_value : m_base + m_value;
+            if (m_style == enFormatStyle.Seperator)
+                return string.Format("{0} ({1})", m_base, m_value);
+            return m_value <= 1 ? m_base : m_base + m_value;
         }
     }
 
