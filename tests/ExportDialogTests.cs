@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Interop;
@@ -50,36 +49,15 @@ namespace Tests
             m_settings.IFC_QuantityOption = m_quantities;
         }
 
-        // Runs IFCEXPORT; each step is done, in turn, on the dialog of its type once that is shown.
+        // Runs IFCEXPORT, the steps done on its dialogs.
         private void Export(params (Type dialog, Action<Form> step)[] steps)
         {
-            int next = 0;
-            ExceptionDispatchInfo failure = null;
-            using (var timer = new Timer { Interval = 100 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    var form = next < steps.Length ? Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType() == steps[next].dialog) : null;
-                    if (form == null)
-                        return;
-                    var step = steps[next++].step;
-                    // Outside the tick, so that the timer goes on in a dialog that the step opens.
-                    form.BeginInvoke((Action)(() =>
-                    {
-                        try { step(form); }
-                        catch (Exception ex) { failure = ExceptionDispatchInfo.Capture(ex); form.Close(); }
-                    }));
-                };
-                timer.Start();
-                m_host.RunCommand("IFCEXPORT");
-            }
-            failure?.Throw();
-            Assert.Equal(steps.Length, next);
+            DialogSteps.Run(m_host, "IFCEXPORT", steps);
         }
 
         private static void Press(Form form, string button)
         {
-            ((Button)form.Controls.Find(button, true).Single()).PerformClick();
+            DialogSteps.Find<Button>(form, button).PerformClick();
         }
 
         private void FillIn(Form dialog)
@@ -107,7 +85,7 @@ namespace Tests
             var ifc = File.ReadAllText(m_file);
             Assert.Contains("FILE_SCHEMA(('IFC2X3'));", ifc);
             Assert.Contains("IFCPROJECT(", ifc);
-            Assert.Contains("IFCWALL(", ifc);
+            Assert.Contains("IFCWALLSTANDARDCASE(", ifc);
         }
 
         [Fact]
@@ -116,7 +94,7 @@ namespace Tests
             Export((typeof(AecIfcDialogExport), dialog => { FillIn(dialog); Press(dialog, "btnOptions"); }),
                    (typeof(AecIfcDialogExportOptions), options =>
                    {
-                       ((ComboBox)options.Controls.Find("cmbIfcSchema", true).Single()).SelectedIndex = 1;
+                       DialogSteps.Find<ComboBox>(options, "cmbIfcSchema").SelectedIndex = 1;
                        Press(options, "btnOK");
                    }),
                    (typeof(AecIfcDialogExport), dialog => Press(dialog, "btnOK")));

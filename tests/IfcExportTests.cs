@@ -65,10 +65,10 @@ namespace Tests
             Assert.Contains("'P-001'", entities["IFCPROJECT"].Single()[1]);
             Assert.Contains("'Level (1)'", entities["IFCBUILDINGSTOREY"].Single()[1]);
             // Each kind of element of the sample, each with its shape (the representation after the placement).
-            foreach (var kind in new[] { "IFCWALL", "IFCDOOR", "IFCWINDOW", "IFCOPENINGELEMENT", "IFCSLAB", "IFCSPACE", "IFCCOLUMN", "IFCBEAM",
+            foreach (var kind in new[] { "IFCWALLSTANDARDCASE", "IFCDOOR", "IFCWINDOW", "IFCOPENINGELEMENT", "IFCSLAB", "IFCSPACE", "IFCCOLUMN", "IFCBEAM",
                 "IFCMEMBER", "IFCSTAIR", "IFCRAILING", "IFCCURTAINWALL", "IFCROOF", "IFCBUILDINGELEMENTPROXY" })
                 Assert.All(entities[kind], e => Assert.Matches(@"^\w+\('[^']+',#\d+,'[^']*',[^,]*,[^,]*,#\d+,#\d+", e[1]));
-            Assert.Equal(8, entities["IFCWALL"].Count());
+            Assert.Equal(8, entities["IFCWALLSTANDARDCASE"].Count());
             Assert.Equal(3, entities["IFCSLAB"].Count());
             Assert.Equal(3, entities["IFCBUILDINGELEMENTPROXY"].Count());
 
@@ -82,14 +82,14 @@ namespace Tests
             var fills = entities["IFCRELFILLSELEMENT"].Select(e => e[1]).Single(e => e.EndsWith("," + door + ")"));
             var opening = Regex.Match(fills, @",(#\d+)," + door + @"\)$").Groups[1].Value;
             var voids = entities["IFCRELVOIDSELEMENT"].Select(e => e[1]).Single(e => e.EndsWith("," + opening + ")"));
-            Assert.StartsWith("IFCWALL(", line(Regex.Match(voids, @",(#\d+)," + opening + @"\)$").Groups[1].Value));
+            Assert.StartsWith("IFCWALLSTANDARDCASE(", line(Regex.Match(voids, @",(#\d+)," + opening + @"\)$").Groups[1].Value));
 
             // The property set of the west wall with its values.
             Assert.Contains("IFCPROPERTYSINGLEVALUE('FireRating',$,IFCLABEL('F90'),$)", text);
             Assert.Contains("IFCPROPERTYSINGLEVALUE('IsExternal',$,IFCBOOLEAN(.T.),$)", text);
             var pset = entities["IFCPROPERTYSET"].Single(e => e[1].Contains("'Pset_WallCommon'"))[0];
             var defines = entities["IFCRELDEFINESBYPROPERTIES"].Select(e => e[1]).Single(e => e.EndsWith("," + pset + ")"));
-            Assert.StartsWith("IFCWALL(", line(Regex.Match(defines, @"\((#\d+)\)," + pset + @"\)$").Groups[1].Value));
+            Assert.StartsWith("IFCWALLSTANDARDCASE(", line(Regex.Match(defines, @"\((#\d+)\)," + pset + @"\)$").Groups[1].Value));
         }
 
         [Fact]

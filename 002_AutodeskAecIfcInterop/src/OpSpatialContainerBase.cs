@@ -138,6 +138,14 @@ namespace Autodesk.Aec.Ifc.Interop
         #endregion
 
         #region Methods
+        /// <summary>
+        /// The spatial containers under this one
+        /// </summary>
+        public IList<OpSpatialContainerBase> SpatialElements
+        {
+            get { return m_spatialElements; }
+        }
+
         public void AddSpatialElement(OpSpatialContainerBase spatialElement)
         {
             if (spatialElement == null || m_spatialElements.Contains(spatialElement))

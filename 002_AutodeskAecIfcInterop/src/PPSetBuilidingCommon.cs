@@ -229,7 +229,7 @@ namespace Autodesk.Aec.Ifc.Interop
             strPropName = AecIfcDNTResource.GrossPlannedArea;
             value = new FwPropertySingleValue(ref strPropName);
             FwValue.SingleValue objAreaValue = new FwValue.SingleValue();
-            objAreaValue.m_objvaluetype = enumValueType.POSITIVE_LENGTH_MEASURE;
+            objAreaValue.m_objvaluetype = enumValueType.AreaMeasureValue;
             objAreaValue.m_objvalue = new object[] { dGrossPlannedArea };
             value.Value = new FwValue(objAreaValue);
             propList.Add(value);

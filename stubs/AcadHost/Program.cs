@@ -6,7 +6,8 @@
 // the active document, then runs the commands given after the drawing or, where there are
 // none, the command names that standard input gives, one a line: the lines that follow a
 // command answer its prompts. A command is found by the global or the local name of its
-// [CommandMethod], in any case. At the end, the plug-in's Terminate is called.
+// [CommandMethod], in any case; of AutoCAD's own commands it plays SAVE, QSAVE and SAVEAS. At
+// the end, the plug-in's Terminate is called.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,6 +82,8 @@ namespace Autodesk.AutoCAD.Host
         public bool RunCommand(string name)
         {
             MethodInfo method;
+            if (RunSaveCommand(name))
+                return true;
             if (!m_commands.TryGetValue(name, out method))
             {
                 WriteMessage("\nUnknown command \"" + name.ToUpperInvariant() + "\".  Press F1 for help.\n");
@@ -98,6 +101,28 @@ namespace Autodesk.AutoCAD.Host
             {
                 WriteMessage("\n" + ex.InnerException.GetType().FullName + ": " + ex.InnerException.Message + "\n");
             }
+            return true;
+        }
+
+        // AutoCAD's own SAVE and QSAVE write the active drawing to its file, SAVEAS to the file that
+        // the next line names (its file by default); false for another command.
+        private static bool RunSaveCommand(string name)
+        {
+            var document = Application.DocumentManager.MdiActiveDocument;
+            var saveAs = name.Equals("SAVEAS", StringComparison.OrdinalIgnoreCase);
+            if (document == null || !saveAs && !name.Equals("SAVE", StringComparison.OrdinalIgnoreCase) && !name.Equals("QSAVE", StringComparison.OrdinalIgnoreCase))
+                return false;
+
+            var fileName = document.Database.Filename ?? document.Name;
+            if (saveAs)
+            {
+                var answer = document.Editor.GetString(new EditorInput.PromptStringOptions("\nSave drawing as") { DefaultValue = fileName, UseDefaultValue = true, AllowSpaces = true });
+                if (answer.Status != EditorInput.PromptStatus.OK)
+                    return true;
+                fileName = answer.StringResult;
+            }
+            document.Database.SaveAs(fileName, DatabaseServices.DwgVersion.Current);
+            WriteMessage("\nSaved " + document.Database.Filename + "\n");
             return true;
         }
 

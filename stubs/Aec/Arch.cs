@@ -379,6 +379,17 @@ namespace Autodesk.Aec.Arch.DatabaseServices
         }
 
         public ObjectId ShrinkwrapBodyMaterialId { get; set; }
+
+        // The standard style: one component as wide as the wall, on its middle.
+        public override void SetToStandard(Database db)
+        {
+            Components.Clear();
+            var component = new WallStyleComponent(1, "Unnamed");
+            component.Position.InstanceWidth.UseInstanceValue = true;
+            component.Position.InstanceEdgeOffset.UseInstanceValue = true;
+            component.Position.InstanceEdgeOffset.InstanceFactor = -0.5;
+            Components.Add(component);
+        }
     }
 
     // A body added to, subtracted from or replacing a wall.
@@ -920,6 +931,15 @@ namespace Autodesk.Aec.Arch.DatabaseServices
         }
 
         public ObjectId ShrinkwrapBodyMaterialId { get; set; }
+
+        // The standard style: one component as thick as the slab.
+        public override void SetToStandard(Database db)
+        {
+            Components.Clear();
+            var component = new SlabStyleComponent { ComponentId = 1, Name = "Unnamed" };
+            component.Position.Thickness.UseInstanceValue = true;
+            Components.Add(component);
+        }
     }
 
     public class RoofSlabStyle : SlabStyle
@@ -1191,6 +1211,11 @@ namespace Autodesk.Aec.Arch.DatabaseServices
 
     public class RoofSlab : SlabBase
     {
+        // A roof slab of the standard roof slab style.
+        public override void SetToStandard(Database db)
+        {
+            StyleId = DictionaryRoofSlabStyle.GetStandardStyle(db);
+        }
     }
 
     public class Roof : Geo

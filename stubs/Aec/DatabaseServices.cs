@@ -268,7 +268,8 @@ namespace Autodesk.Aec.DatabaseServices
         public static ObjectId Id(AcDb.DBObject owner, string[] fields, int index)
         {
             var handle = Number(fields, index);
-            return handle == 0 ? ObjectId.Null : owner.Database.GetObjectId(true, new Handle((long)handle), 0);
+            // A record's copy that is no database's yet refers to the working drawing's objects.
+            return handle == 0 ? ObjectId.Null : (owner.Database ?? HostApplicationServices.WorkingDatabase).GetObjectId(true, new Handle((long)handle), 0);
         }
     }
 

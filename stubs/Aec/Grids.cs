@@ -187,6 +187,22 @@ namespace Autodesk.Aec.Arch.DatabaseServices
     // A style built of a nested grid: its components and the materials of its parts.
     public abstract class GridAssemblyStyle : DictionaryRecord
     {
+        // A style has its default horizontal and vertical divisions, infill, boundary and interior
+        // edges; its grid is divided by the first division and assigns the edges.
+        protected GridAssemblyStyle()
+        {
+            ComponentSet.DivisionComponents.Add(new NestedGridDivisionDivideBy { Name = "Primary Grid", DivisionDirection = DivisionDirection.Horizontal });
+            ComponentSet.DivisionComponents.Add(new NestedGridDivisionDivideBy { Name = "Secondary Grid", DivisionDirection = DivisionDirection.Vertical });
+            ComponentSet.InfillComponents.Add(new NestedGridInfillDefinition { Name = "Default Infill" });
+            ((NestedGridDefinition)GridAssemblyDefinition).GridDivisionId = ComponentSet.DivisionComponents[0].Id;
+            var boundaryEdge = new NestedGridEdgeDefinition { Name = "Default" };
+            var interiorEdge = new NestedGridEdgeDefinition { Name = "Default" };
+            ComponentSet.BoundaryEdgeComponents.Add(boundaryEdge);
+            ComponentSet.InteriorEdgeComponents.Add(interiorEdge);
+            GridAssemblyDefinition.SpecificBoundaryEdgeAssignments.Default.EdgeDefinitionId = boundaryEdge.Id;
+            GridAssemblyDefinition.SpecificInteriorEdgeAssignments.Default.EdgeDefinitionId = interiorEdge.Id;
+        }
+
         public GridComponentSet ComponentSet { get; } = new GridComponentSet();
 
         public GridAssemblyDefinition GridAssemblyDefinition { get; private set; } = new NestedGridDefinition();

@@ -348,7 +348,16 @@ namespace Autodesk.Aec.PropertyData.DatabaseServices
             return ids;
         }
 
+        // The object's property set of the definition; KeyNotFound where it has none.
         public static ObjectId GetPropertySet(DBObject obj, ObjectId propertySetDefinitionId)
+        {
+            var id = FindPropertySet(obj, propertySetDefinitionId);
+            if (id.IsNull)
+                throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.KeyNotFound, Key(propertySetDefinitionId));
+            return id;
+        }
+
+        private static ObjectId FindPropertySet(DBObject obj, ObjectId propertySetDefinitionId)
         {
             var sets = Sets(obj, false);
             return sets == null ? ObjectId.Null : sets.GetAt(Key(propertySetDefinitionId));
@@ -356,7 +365,7 @@ namespace Autodesk.Aec.PropertyData.DatabaseServices
 
         public static ObjectId AddPropertySet(DBObject obj, ObjectId propertySetDefinitionId)
         {
-            var id = GetPropertySet(obj, propertySetDefinitionId);
+            var id = FindPropertySet(obj, propertySetDefinitionId);
             return id.IsNull ? Sets(obj, true).SetAt(Key(propertySetDefinitionId), new PropertySet { PropertySetDefinition = propertySetDefinitionId }) : id;
         }
 

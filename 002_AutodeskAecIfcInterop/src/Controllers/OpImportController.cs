@@ -1,14 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.EditorInput;
 
+using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.Common.Interface;
 using Autodesk.Aec.Ifc.FrameWork;
+using Autodesk.Aec.Ifc.Interop.Views;
+using AcadApplication = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace Autodesk.Aec.Ifc.Interop.Controllers
 {
@@ -71,7 +78,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
 
             if (OpDefaultStateController.GetInstance().GetControllerState() == ControllerState.Stopped)
             {
-                Common.AppLogger.LogDebug("Import cancelled");
+                AppLogger.LogDebug("Import cancelled");
                 return;
             }
 
@@ -118,7 +125,10 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
         #endregion
 
         #region Execute
-        private const string IFC_DIALOG_NAME = "AecIfcImportDialog";
+        private AecIfcProgressDialog m_progressDlg;
+        private OpEscapeKeyHook m_EscapeKeyHook = new OpEscapeKeyHook();
+        private OpProgressReport m_progressReport = new OpProgressReport();
+        private AecIfcDialogImportDataEnteredEvent m_importEvent;
 
         /// <summary>
         /// The IFC file that the user picked for the import
@@ -126,20 +136,327 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
         public string FileName { get; private set; }
 
         /// <summary>
-        /// Runs the IFC import: asks for the IFC file to import
+        /// The drawing that the import made
+        /// </summary>
+        public string DwgFileName { get; private set; }
+
+        /// <summary>
+        /// Runs the IFC import: asks for the IFC file, the drawing template and the drawing to create
+        /// (in the import dialog or at the command line), then imports the file into a new drawing
         /// </summary>
         public void Execute()
         {
             SetState(ControllerState.Started);
-            string sTitle = res.AecIfcDialoglessImport.IMPORT_FROM_IFC;
-            PromptFileNameResult result = Views.AecIfcDialoglessBase.PromptOpenFileDialog(sTitle, IFC_DIALOG_NAME,
-                "IFC (*.ifc;*.ifczip)|*.ifc;*.ifczip", 0, AcadUi.GetDialogsInitialDirectory(IFC_DIALOG_NAME), string.Empty);
-            if (result != null && result.Status == PromptStatus.OK && !string.IsNullOrEmpty(result.StringResult))
+            Initialize();
+            try
             {
-                FileName = result.StringResult;
-                Common.AppLogger.LogDebug("Import of " + FileName);
+                AppLogger.SeverityLevel = OpConfiguration.LogSeverity;
+
+                IIfcDialogImport dialog;
+                DialogResult dr;
+                if (AecIfcInterop.Commands.IsDialogless)
+                {
+                    AecIfcDialoglessImport importDialogless = new AecIfcDialoglessImport();
+                    dialog = importDialogless;
+                    dialog.ValidateIfcEvent += OnValidateIfc;
+                    dialog.ImportInitiated += OnImportInitiated;
+                    dr = importDialogless.Show();
+                }
+                else
+                {
+                    AecIfcDialogImport importDialog = new AecIfcDialogImport();
+                    dialog = importDialog;
+                    dialog.ValidateIfcEvent += OnValidateIfc;
+                    dialog.ImportInitiated += OnImportInitiated;
+                    dr = AcadApplication.ShowModalDialog(importDialog);
+                }
+
+                if (DialogResult.OK != dr || m_importEvent == null)
+                {
+                    SetState(ControllerState.Stopped);
+                    return;
+                }
+
+                try
+                {
+                    m_EscapeKeyHook.BeginHook();
+                    m_progressDlg = new AecIfcProgressDialog(m_progressReport);
+                    m_progressDlg.ButtonCancelPressed += (sender, e) => SetState(ControllerState.Stopped);
+                    m_progressDlg.Text = res.AecIfcProgressDialog.TITLE_DRAWING_CREATION_PROGRESS;
+                    m_progressDlg.Show();
+                    System.Windows.Forms.Application.DoEvents();
+
+                    DoImport(m_importEvent);
+                    m_progressDlg.CloseMe();
+
+                    if (ControllerState.Started == GetState())
+                    {
+                        SetState(ControllerState.Completed);
+                    }
+                }
+                finally
+                {
+                    m_EscapeKeyHook.EndHook();
+                }
             }
-            SetState(ControllerState.Stopped);
+            catch (System.Exception exc)
+            {
+                AppLogger.LogException(exc);
+                SetState(ControllerState.Error);
+            }
+            finally
+            {
+                if (m_progressDlg != null && !m_progressDlg.IsDisposed)
+                {
+                    m_progressDlg.CloseMe();
+                }
+                AppLogger.DumpMessageStack();
+                Cleanup();
+            }
+        }
+
+        /// <summary>
+        /// Resets the framework and the plug-in's caches for a new import and makes this controller the active one
+        /// </summary>
+        private void Initialize()
+        {
+            OpCleanupController.GetInstance().Initialize();
+            FwCleanupController.GetInstance().Initialize();
+            OpCleanupController.GetInstance().InitializeAll();
+            FwCleanupController.GetInstance().InitializeAll();
+            s_importedObjects.Clear();
+            s_currentContainerPlacement = null;
+
+            // The counters that number the names of the imported objects, blocks, layers and styles: a
+            // counter of each kind, from 0; the kinds without a class of their own count as styles
+            foreach (Type type in typeof(OpCounterBase).Assembly.GetTypes().Where(t => typeof(OpCounterBase).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null))
+            {
+                OpStaticCounters.AddCounter(Activator.CreateInstance(type) as ICounter);
+            }
+            OpStaticCounters.AddCounter(new OpLayerCounter(kCounterType.OpLayerCounter));
+            foreach (kCounterType counterType in Enum.GetValues(typeof(kCounterType)))
+            {
+                OpStaticCounters.AddCounter(new OpStyleCounter(counterType));
+            }
+            OpStaticCounters.Initialize();
+
+            OpDefaultStateController.GetInstance().Initialize();
+            OpDefaultStateController.GetInstance().RegisterMe(this);
+
+            foreach (Assembly assembly in OpAssmeblyManager.GetInstance().OtherInterops)
+            {
+                foreach (Type type in assembly.GetTypes())
+                {
+                    if (type.GetInterface("IControllerCustomizer") != null)
+                    {
+                        IControllerCustomizer customizer = type.GetMethod("GetInstance").Invoke(null, null) as IControllerCustomizer;
+                        if (customizer != null)
+                        {
+                            customizer.Initialize();
+                            customizer.CustomizeImportController(this);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Says at the command line how the import ended
+        /// </summary>
+        private void Cleanup()
+        {
+            switch (GetState())
+            {
+                case ControllerState.Completed:
+                    AcadUi.PrintToCmdLine(string.Format("\n{0}: {1}\n", res.AecIfcDialoglessImport.IMPORT, DwgFileName));
+                    break;
+                case ControllerState.Error:
+                    AcadUi.PrintToCmdLine(ControllerSubState.ErrorOOM == GetSubState() ? res.AecIfcApp.Export_error_oom : res.AecIfcApp.Export_error);
+                    break;
+                default:
+                    AppLogger.LogDebug("Import was not completed.");
+                    break;
+            }
+            OpCleanupController.GetInstance().OverallCleanUp();
+            FwCleanupController.GetInstance().OverallCleanUp();
+            FwConfigurator.GetInstance().CloseFile();
+        }
+
+        /// <summary>
+        /// The file that the user gave is read by the framework: valid when it holds an IFC project
+        /// </summary>
+        private void OnValidateIfc(object sender, EventArgs e)
+        {
+            AecIfcDialogImportDataEnteredEvent data = e as AecIfcDialogImportDataEnteredEvent;
+            IIfcDialogImport dialog = sender as IIfcDialogImport;
+            bool bIsValid = false;
+            string fileName = data == null ? string.Empty : data.m_ifcFileName;
+            FwConfigurator fwConfig = FwConfigurator.GetInstance();
+            try
+            {
+                fwConfig.SetFileNameFullPath(ref fileName);
+                bIsValid = fwConfig.Load() != null;
+            }
+            catch (System.IO.IOException ex)
+            {
+                AppLogger.LogException(ex);
+                AcadUi.PrintToCmdLine(res.AecIfcDialoglessImport.IFC_FILE_NOT_FOUND + "\n");
+            }
+            catch (FwException ex)
+            {
+                AppLogger.LogException(ex);
+                AcadUi.PrintToCmdLine(res.AecIfcDialoglessImport.IFC_FILE_NOT_SUPPORTED + "\n");
+            }
+            if (dialog != null)
+            {
+                dialog.SetIsIfcFileValid(bIsValid);
+            }
+        }
+
+        private void OnImportInitiated(object sender, EventArgs e)
+        {
+            m_importEvent = e as AecIfcDialogImportDataEnteredEvent;
+        }
+
+        /// <summary>
+        /// Imports the IFC file into a new drawing made from the template: the project and its spatial
+        /// structure, then the elements of each container, placed relative to it; the drawing is saved
+        /// under the name given
+        /// </summary>
+        private void DoImport(AecIfcDialogImportDataEnteredEvent data)
+        {
+            FileName = data.m_ifcFileName;
+            AppLogger.SetLogFile(Path.ChangeExtension(data.m_dwgFileName, ".log"), false);
+            AppLogger.startEmptyLogging();
+            AppLogger.Log("Import started: " + DateTime.Now.ToString() + Environment.NewLine);
+
+            string fileName = FileName;
+            FwConfigurator.GetInstance().SetFileNameFullPath(ref fileName);
+            OpObjectFilter.GetInstance().UpDateImportSelectionOption();
+
+            using (OpProject opProject = new OpProject(Path.GetFileNameWithoutExtension(data.m_dwgFileName)))
+            {
+                m_progressReport.MainProgressDesc = res.AecIfcProgressDialog.LABEL_PROCESSING_SPATIAL_STRUCTURE;
+                m_progressDlg.RaiseMainProgressChangedEvent();
+                opProject.Import();
+                if (ControllerState.Started != GetState())
+                {
+                    return;
+                }
+
+                // The template: its units are checked against the file's, the user may pick another
+                OpValidator.GetInstance().SetUserPreferredTemplate(data.m_templatePath);
+                OpValidator.GetInstance().SetUnitsToTemplate(opProject);
+                if (ControllerState.Started != GetState())
+                {
+                    return;
+                }
+
+                string templatePath = OpValidator.GetInstance().TemplatePath;
+                Document document = DocumentCollectionExtension.Add(AcadApplication.DocumentManager, templatePath);
+                AcadApplication.DocumentManager.MdiActiveDocument = document;
+                OpValidator.GetInstance().SetUserPreferredTemplate(templatePath);
+
+                foreach (OpSpatialContainerBase container in opProject.SpatialElements)
+                {
+                    ImportContainer(container, opProject);
+                }
+
+                OpHostExtendedDataHelper.AttachToDatabase(document.Database, opProject.CreateSlimObject());
+                if (ControllerState.Started != GetState())
+                {
+                    document.CloseAndDiscard();
+                    return;
+                }
+
+                document.CloseAndSave(data.m_dwgFileName);
+                AcadApplication.DocumentManager.Open(data.m_dwgFileName);
+                DwgFileName = data.m_dwgFileName;
+            }
+            OpObjectCount.GetInstance().LogObjectCount();
+            AppLogger.Log("Import ended: " + DateTime.Now.ToString() + Environment.NewLine);
+        }
+
+        /// <summary>
+        /// Imports the container, its own body (the site's) and the elements in it, then the containers
+        /// under it. The elements of a building's storeys are placed relative to the building, so that
+        /// the storeys stand one above the other in the drawing.
+        /// </summary>
+        private void ImportContainer(OpSpatialContainerBase container, OpSpatialContainerBase drawingContainer)
+        {
+            if (ControllerState.Started != GetState())
+            {
+                return;
+            }
+
+            m_progressReport.MainProgressDesc = container.FwObject is FwSite ? res.AecIfcProgressDialog.LABEL_PROCESSING_SITE
+                : container.FwObject is FwBuilding ? res.AecIfcProgressDialog.LABEL_PROCESSING_BUILDING
+                : res.AecIfcProgressDialog.LABEL_PROCESSING_BUILDING_LEVEL;
+            m_progressDlg.RaiseMainProgressChangedEvent();
+            System.Windows.Forms.Application.DoEvents();
+
+            container.Import();
+            if (!(container.FwObject is FwBuildingStorey))
+            {
+                drawingContainer = container;
+            }
+            FwProductBase fwContainer = container.FwObject as FwProductBase;
+            CurrentContainerPlacement = (drawingContainer.FwObject as FwProductBase)?.Placement;
+            if (container is OpSite)
+            {
+                (container as OpSite).ImportSiteGeometry();
+            }
+            else if (container is OpBuilding)
+            {
+                OpHostExtendedDataHelper.AttachToDatabase(HostApplicationServices.WorkingDatabase, container.CreateSlimObject());
+            }
+
+            // The elements in the container: its spaces, grids and contained elements, kind by kind
+            List<FwProductBase> elements = new List<FwProductBase>();
+            elements.AddRange(fwContainer.AggregationChildren.OfType<FwSpace>());
+            elements.AddRange(FwConfigurator.GetInstance().Entities.OfType<FwGrid>().Where(g => g.Container == fwContainer));
+            FwSpatialElementBase fwSpatial = fwContainer as FwSpatialElementBase;
+            if (fwSpatial != null)
+            {
+                elements.AddRange(fwSpatial.ContainedElements);
+            }
+
+            m_progressReport.DetailElementTotal = elements.Count;
+            m_progressReport.DetailElementCount = 0;
+            using (FwObjectCategorizer categorizer = new FwObjectCategorizer())
+            {
+                foreach (Type type in categorizer.SequenceIndex.Values)
+                {
+                    if (!OpObjectFilter.GetInstance().ImportObject(type))
+                    {
+                        continue;
+                    }
+                    foreach (FwProductBase element in elements.Where(e => e.GetType() == type))
+                    {
+                        if (ControllerState.Started != GetState())
+                        {
+                            return;
+                        }
+                        m_progressReport.DetailElementCount++;
+                        m_progressReport.DetailProgressDesc = string.Format(res.AecIfcProgressDialog.LABEL_PROCESSING_OBJECT,
+                            m_progressReport.DetailElementCount, m_progressReport.DetailElementTotal);
+                        m_progressDlg.RaiseDetailProgressChangedEvent();
+                        System.Windows.Forms.Application.DoEvents();
+
+                        if (s_importedObjects.Contains(element.GetStepID()))
+                        {
+                            continue;
+                        }
+                        ImportBuildingElement(OpObjectFactoryManager.GetInstance().CreateObject(element));
+                        CurrentContainerPlacement = (drawingContainer.FwObject as FwProductBase)?.Placement;
+                    }
+                }
+            }
+
+            foreach (OpSpatialContainerBase child in container.SpatialElements)
+            {
+                ImportContainer(child, drawingContainer);
+            }
         }
         #endregion
 

@@ -72,7 +72,8 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
 
         #region Import
         /// <summary>
-        /// AEC style of the key: made by the adapter the first time, or each time when forced
+        /// AEC style of the key: the first time, a similar style of the drawing for the key's IFC type
+        /// (whose name the adapter makes unique), else one made by the adapter; made each time when forced
         /// </summary>
         public ObjectId GetAcadStyle(object styleKey, IStyleFactoryAdapter adapter, bool forceNew = false)
         {
@@ -82,7 +83,12 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                 return styleId;
             }
 
-            styleId = CreateAcadStyle(adapter);
+            OpKeyStyleImport importKey = styleKey as OpKeyStyleImport;
+            styleId = forceNew || importKey == null || importKey.FwStyle == null ? ObjectId.Null : adapter.validateStyle(importKey.FwStyle);
+            if (!OpUtils.IsValidObjectId(styleId))
+            {
+                styleId = CreateAcadStyle(adapter);
+            }
             m_acadStylesByKey[styleKey] = styleId;
             return styleId;
         }

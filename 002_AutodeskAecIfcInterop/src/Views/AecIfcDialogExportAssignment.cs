@@ -805,7 +805,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
             //获取只读字段
             FieldInfo reatonlyField = readonlyAttr.GetField("isReadOnly",
-                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance);
+                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance) ?? readonlyAttr.GetField("<IsReadOnly>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
 
             //修改默认只读属性
             reatonlyField.SetValue(tempAttrC[readonlyAttr], isUser);
@@ -815,7 +815,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
             //获取只读字段
             reatonlyField = readonlyAttr.GetField("isReadOnly",
-                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance);
+                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance) ?? readonlyAttr.GetField("<IsReadOnly>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
 
             //修改默认只读属性
             reatonlyField.SetValue(tempAttrC[readonlyAttr], isUser);

@@ -26,10 +26,10 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
     public override DialogResult Show()
     {
-      PrintToAcadCmdLine(AecIfcDialoglessImport.TEMPLATE_UNITS_DONOT_MATCH_IFC + "\n");
+      PrintToAcadCmdLine(res.AecIfcDialoglessImport.TEMPLATE_UNITS_DONOT_MATCH_IFC + "\n");
 
       bool bUseTemplate;
-      string sQuestion = AecIfcDialogValidate.SelectCurrent + " (" + AecIfcDialoglessImport.SELECT_DIFFERENT_TEMPLATE.Trim() + ")";
+      string sQuestion = AecIfcDialogValidate.SelectCurrent + " (" + res.AecIfcDialoglessImport.SELECT_DIFFERENT_TEMPLATE.Trim() + ")";
       if (PromptStatus.OK != PromptYesNo(sQuestion, true, out bUseTemplate))
       {
         if (CancelEvent != null)
@@ -42,7 +42,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
       {
         string templatePath = OpValidator.GetInstance().GetQNEWTemplatePath();
         string sInitialDirectory = string.IsNullOrEmpty(templatePath) ? string.Empty : Path.GetDirectoryName(templatePath);
-        PromptFileNameResult pRes = PromptOpenFileDialog(AecIfcDialoglessImport.SELECT_DRAWING_TEMPLATE, AecIfcDialogValidate.Title,
+        PromptFileNameResult pRes = PromptOpenFileDialog(res.AecIfcDialoglessImport.SELECT_DRAWING_TEMPLATE, AecIfcDialogValidate.Title,
                                                          TEMPLATE_FILTER, 0, sInitialDirectory, string.Empty);
         if (null == pRes || PromptStatus.OK != pRes.Status)
           return DialogResult.Abort;

@@ -1,6 +1,6 @@
 // Stand-in for the IFC framework's configurator (Autodesk.Aec.Ifc.FrameWork): FwConfigurator
 // initialises and releases the framework and keeps the model of one file (its entities by line
-// number, header, owner history, schema, units, true north, map conversion) that Flush writes;
+// number, header, owner history, schema, units, true north, map conversion) that Flush writes and Load reads;
 // with it the units, the product factory that finds products by line number, the cleanup
 // controller, the framework's exceptions and utilities.
 using System;
@@ -17,6 +17,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
         private readonly List<FwEntity> m_entities = new List<FwEntity>();
         private readonly Dictionary<ulong, FwEntity> m_byLineNumber = new Dictionary<ulong, FwEntity>();
         private ulong m_lastLineNumber;
+        private string m_loadedFile;
         private bool m_initialized;
         private enumOdIfcSchema m_schema = enumOdIfcSchema.enumOdBim2x3Ifc2x3;
         #endregion
@@ -87,11 +88,17 @@ namespace Autodesk.Aec.Ifc.FrameWork
         /// Puts the entity into the model under the next line number (once).
         public void AddToModel(FwEntity entity)
         {
-            if (entity == null || entity.GetOdIfcLineNumber() != 0)
-                return;
-            entity.SetOdIfcLineNumber(++m_lastLineNumber);
+            if (entity != null && entity.GetOdIfcLineNumber() == 0)
+                AddToModel(entity, m_lastLineNumber + 1);
+        }
+
+        /// Puts the entity into the model under the line number (the #n of the file it was read from).
+        internal void AddToModel(FwEntity entity, ulong lineNumber)
+        {
+            entity.SetOdIfcLineNumber(lineNumber);
             m_entities.Add(entity);
-            m_byLineNumber[m_lastLineNumber] = entity;
+            m_byLineNumber[lineNumber] = entity;
+            m_lastLineNumber = Math.Max(m_lastLineNumber, lineNumber);
         }
 
         public FwEntity GetEntity(ulong lineNumber)
@@ -124,8 +131,28 @@ namespace Autodesk.Aec.Ifc.FrameWork
                 new FwStepWriter(this).Write(FileNameFullPath);
         }
 
-        /// The project of the model loaded for reading.
-        public FwProject Load() { return Project; }
+        /// The project of the file named: read into a fresh model the first time (an .ifczip unzipped first), then kept
+        /// until the name changes or the model is reset. IOException when the file can't be opened, FwException when it
+        /// is not IFC, is cut short or holds no project.
+        public FwProject Load()
+        {
+            if (!string.IsNullOrEmpty(FileNameFullPath) && FileNameFullPath != m_loadedFile)
+            {
+                ResetModel();
+                try
+                {
+                    new FwStepReader(this).Read(FileNameFullPath);
+                }
+                catch
+                {
+                    ResetModel();
+                    throw;
+                }
+                m_entities.Sort((a, b) => a.GetOdIfcLineNumber().CompareTo(b.GetOdIfcLineNumber()));
+                m_loadedFile = FileNameFullPath;
+            }
+            return Project;
+        }
 
         /// The project of the model that the technology-preview translator made.
         public FwProject LoadQUALENIX() { return Project; }
@@ -142,6 +169,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
             m_entities.Clear();
             m_byLineNumber.Clear();
             m_lastLineNumber = 0;
+            m_loadedFile = null;
             FwRelationships.Clear();
         }
         #endregion
@@ -233,7 +261,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
         public enumDimensionUnits Dimension { get; private set; }
         public enumMassUnits? MassUnit { get; private set; }
         public enumTimeUnits? TimeUnit { get; private set; }
-        public FwConversionBasedUnit ConversionBasedUnit { get; private set; }
+        public FwConversionBasedUnit ConversionBasedUnit { get; internal set; }
 
         public enumDrawingUnits GetDrawingUnitType() { return m_drawingUnit; }
         public enumAngleMeasure GetAngleUnitType() { return m_angleUnit; }

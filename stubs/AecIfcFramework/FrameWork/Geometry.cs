@@ -194,7 +194,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
         public override enumGeoType GeometryType { get { return enumGeoType.Ellipse; } }
     }
 
-    /// A piece of a basis curve between two trims, given as parameters (angles) or points.
+    /// A piece of a basis curve between two trims, given as parameters (angles in degrees, as the plug-in gives and reads them) or points.
     public class FwTrimmedCurve : FwCurve
     {
         public FwTrimmedCurve(FwCurve baseCurve, double startAngle, double endAngle, bool senseAgreement)
@@ -235,7 +235,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
         private static FwPoint PointOnCircle(FwCircle c, double angle)
         {
             FwCoordinate p = c.Position;
-            double cos = c.Radius * Math.Cos(angle), sin = c.Radius * Math.Sin(angle);
+            double cos = c.Radius * Math.Cos(angle * Math.PI / 180), sin = c.Radius * Math.Sin(angle * Math.PI / 180);
             return new FwPoint(p.Location.X + cos * p.XDir.X + sin * p.YDir.X, p.Location.Y + cos * p.XDir.Y + sin * p.YDir.Y,
                 p.Location.Z + cos * p.XDir.Z + sin * p.YDir.Z);
         }
@@ -243,8 +243,8 @@ namespace Autodesk.Aec.Ifc.FrameWork
         private static double AngleOnCircle(FwCircle c, FwPoint point)
         {
             FwVector d = point.Subtract(c.Position.Location);
-            double angle = Math.Atan2(d.DotProduct(c.Position.YDir), d.DotProduct(c.Position.XDir));
-            return angle < 0 ? angle + 2 * Math.PI : angle;
+            double angle = Math.Atan2(d.DotProduct(c.Position.YDir), d.DotProduct(c.Position.XDir)) * 180 / Math.PI;
+            return angle < 0 ? angle + 360 : angle;
         }
     }
 

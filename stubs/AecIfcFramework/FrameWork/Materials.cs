@@ -121,11 +121,11 @@ namespace Autodesk.Aec.Ifc.FrameWork
     /// axis in a direction from an offset.
     public class FwMaterialSelect : FwEntity
     {
-        /// What the select holds.
+        /// What the select holds (the slab import names one material MATERIAL_NONE, and a layer set's usage MATERIAL_LAYER).
         public enum enumHoldingHandle
         {
-            MATERIAL_NONE, kMaterial, kMaterialList, MATERIAL_LAYER, MaterialSetLayer = MATERIAL_LAYER,
-            MATERIAL_LAYER_SET, kMaterialLayerSet = MATERIAL_LAYER_SET, MaterialSet = MATERIAL_LAYER_SET, kMaterialLayerSetUsage
+            kMaterial, MATERIAL_NONE = kMaterial, kMaterialList, kMaterialLayerSet, MATERIAL_LAYER_SET = kMaterialLayerSet, MaterialSet = kMaterialLayerSet,
+            kMaterialLayerSetUsage, MATERIAL_LAYER = kMaterialLayerSetUsage, MaterialSetLayer = kMaterialLayerSetUsage
         }
 
         /// One component of the material: a material and (for layers) its thickness.

@@ -259,14 +259,17 @@ namespace Autodesk.Aec.Ifc.FrameWork
         /// A wall of one straight axis, one material layer set and one extruded body (IfcWallStandardCase).
         public bool IsWallStandardCase()
         {
-            FwRepresentation body = BodyRepresentation;
-            FwRepresentation axis = AxisRepresentation;
-            return MaterialComponents != null && MaterialComponents.MaterialType == FwMaterialSelect.enumHoldingHandle.kMaterialLayerSetUsage
-                && body != null && body.GeometryList.Count == 1 && body.GeometryList[0] is FwExtrudedAreaSolid
-                && axis != null && axis.GeometryList.Count == 1 && axis.GeometryList[0] is FwPolyline;
+            return IsExportedAsWallStandardCase() && MaterialComponents != null && MaterialComponents.MaterialType == FwMaterialSelect.enumHoldingHandle.kMaterialLayerSetUsage;
         }
 
-        public bool IsExportedAsWallStandardCase() { return IsWallStandardCase(); }
+        /// A wall of the shape of a standard case, which the export then gives its layer set usage.
+        public bool IsExportedAsWallStandardCase()
+        {
+            FwRepresentation body = BodyRepresentation;
+            FwRepresentation axis = AxisRepresentation;
+            return body != null && body.GeometryList.Count == 1 && body.GeometryList[0] is FwExtrudedAreaSolid
+                && axis != null && axis.GeometryList.Count == 1 && axis.GeometryList[0] is FwPolyline;
+        }
 
         /// The half-spaces and other solids that cut the body of the wall (the second operands of its boolean results).
         public IList<FwGeometry> IdentifyBodyModifierGeometry()

@@ -33,12 +33,25 @@ namespace Autodesk.Aec.Ifc.FrameWork
 
         public FwValue(enumSimpleValue kind, ref string value) { SimpleValueKind = kind; m_value = value; m_valueType = enumValueType._UNKNOWN; }
         public FwValue(enumSimpleValue kind, bool value) { SimpleValueKind = kind; m_value = value; m_valueType = enumValueType._IFCLOGICAL; }
-        public FwValue(enumSimpleValue kind, int value) { SimpleValueKind = kind; m_value = value; m_valueType = enumValueType.INTEGER; }
-        public FwValue(enumSimpleValue kind, double value) { SimpleValueKind = kind; m_value = value; m_valueType = enumValueType.REAL; }
+        /// A logical is 0 (false), 1 (unknown) or 2 (true).
+        public FwValue(enumSimpleValue kind, int value) { SimpleValueKind = kind; m_value = value; m_valueType = kind == enumSimpleValue.LOGICAL ? enumValueType._IFCLOGICAL : enumValueType._IFCINTEGER; }
+        public FwValue(enumSimpleValue kind, double value) { SimpleValueKind = kind; m_value = value; m_valueType = enumValueType._IFCREAL; }
+
+        /// The framework's own names ("_" and the IFC type) of the value types that the plug-in gives
+        /// a measure value, as a value read from a file has them.
+        private static readonly Dictionary<enumValueType, enumValueType> s_ifcTypes = new Dictionary<enumValueType, enumValueType>
+        {
+            { enumValueType.AreaMeasureValue, enumValueType._IFCAREAMEASURE }, { enumValueType.IfcMonetaryMeasureValue, enumValueType._IFCMONETARYMEASURE },
+            { enumValueType.IfcNormalisedRatioMeasureValue, enumValueType._IFCNORMALISEDRATIOMEASURE }, { enumValueType.IfcVolumeMeasureValue, enumValueType._IFCVOLUMEMEASURE },
+            { enumValueType.IfcInteger, enumValueType._IFCINTEGER }, { enumValueType.IfcReal, enumValueType._IFCREAL },
+            { enumValueType.POSITIVE_LENGTH_MEASURE, enumValueType._IFCPOSITIVELENGTHMEASURE }, { enumValueType.COUNTERREAL, enumValueType._IFCPOSITIVERATIOMEASURE },
+            { enumValueType.VOLUMERATIOREAL, enumValueType._IFCVOLUMEMEASURE }
+        };
 
         public FwValue(SingleValue value)
         {
-            m_valueType = value.m_objvaluetype;
+            if (!s_ifcTypes.TryGetValue(value.m_objvaluetype, out m_valueType))
+                m_valueType = value.m_objvaluetype;
             m_value = value.m_objvalue != null && value.m_objvalue.Length > 0 ? value.m_objvalue[0] : null;
             SimpleValueKind = m_value is string ? enumSimpleValue.LABEL : enumSimpleValue.REAL;
         }

@@ -16,10 +16,10 @@ namespace Autodesk.Aec.Ifc.FrameWork
     internal class FwStepWriter
     {
         #region Schema tables
-        /// The attributes that follow an element's common ones, in IFC2X3|IFC4.
+        /// The attributes that follow an element's common ones, in IFC2X3|IFC4 (the reader reads them by the same table).
         // P its predefined type (NOTDEFINED when it has none), p the same but optional, H/W overall height/width,
         // A assembly place, C pile construction, w/n capacity by weight/number, d/l nominal diameter/length, $ no value.
-        private static readonly Dictionary<string, string[]> s_elementTails = Table(
+        internal static readonly Dictionary<string, string[]> s_elementTails = Table(
             "Wall:|p WallStandardCase:|p Slab:p|p Roof:P|p Stair:P|p Ramp:P|p CurtainWall:|p Beam:|p Column:|p Member:|p Plate:|p " +
             "Railing:p|p Pile:PC|pC Footing:P|p Covering:p|p BuildingElementProxy:$|p BuildingElementPart:|p OpeningElement:|p " +
             "Door:HW|HW$$$ Window:HW|HW$$$ ElementAssembly:AP|Ap TransportElement:pwn|p DiscreteAccessory:|p Fastener:|p " +
@@ -28,15 +28,30 @@ namespace Autodesk.Aec.Ifc.FrameWork
             "ReinforcingBar:$$$$P$|$$$$p$ ReinforcingMesh:$$$$$$$$$|$$$$$$$$$p TendonAnchor:$|$p Tendon:$P$$$$$$$|$p$$$$$$$");
 
         /// The element types in IFC2X3|IFC4: P with a predefined type, - without, x not in the schema.
-        private static readonly Dictionary<string, string[]> s_types = Table(
+        internal static readonly Dictionary<string, string[]> s_types = Table(
             "Wall:P|P Slab:P|P CurtainWall:P|P Covering:P|P Plate:P|P Railing:P|P BuildingElementProxy:P|P TransportElement:P|P " +
             "RampFlight:P|P StairFlight:P|P DistributionChamberElement:P|P DiscreteAccessory:-|P Fastener:-|P MechanicalFastener:-|P " +
             "FurnishingElement:-|- DistributionElement:-|- DistributionControlElement:-|- DistributionFlowElement:-|- " +
             "ElementAssembly:x|P BuildingElementPart:x|P Footing:x|P Pile:x|P Roof:x|P Stair:x|P Ramp:x|P");
 
+        /// The kinds of element type that the styles stand for (IfcWallType for FwWallStyle...).
+        internal static readonly Dictionary<Type, string> s_styleKinds = new Dictionary<Type, string>
+        {
+            { typeof(FwWallStyle), "Wall" }, { typeof(FwSlabStyle), "Slab" }, { typeof(FwCurtainWallStyle), "CurtainWall" }, { typeof(FwCoveringStyle), "Covering" },
+            { typeof(FwPlateStyle), "Plate" }, { typeof(FwRailingStyle), "Railing" }, { typeof(FwProxyStyle), "BuildingElementProxy" },
+            { typeof(FwTransportElementStyle), "TransportElement" }
+        };
+
+        /// The IFC names of the members of enumDoorConstructionType, enumMaterialLayerSetAxis, enumWallConnectionType
+        /// and enumPhysicalSimpleQuantityType, in their order.
+        internal static readonly string[] s_doorConstructions = { "NOTDEFINED", "ALUMINIUM", "ALUMINIUM_PLASTIC", "ALUMINIUM_WOOD", "HIGH_GRADE_STEEL", "PLASTIC", "STEEL", "USERDEFINED", "WOOD" };
+        internal static readonly string[] s_layerAxes = { "AXIS1", "AXIS2", "AXIS3" };
+        internal static readonly string[] s_connectionTypes = { "NOTDEFINED", "ATSTART", "ATEND", "ATPATH" };
+        internal static readonly string[] s_quantityTypes = { null, "IfcQuantityLength", "IfcQuantityArea", "IfcQuantityVolume", "IfcQuantityCount", "IfcQuantityWeight", "IfcQuantityTime" };
+
         private static Dictionary<string, string[]> Table(string text)
         {
-            return text.Split(' ').Select(t => t.Split(':')).ToDictionary(t => "Ifc" + t[0], t => t[1].Split('|'));
+            return text.Split(' ').Select(t => t.Split(':')).ToDictionary(t => "Ifc" + t[0], t => t[1].Split('|'), StringComparer.OrdinalIgnoreCase);
         }
         #endregion
 
@@ -221,7 +236,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
                 Ref(entity);
         }
 
-        /// The line of the object, written the first time it is asked for.
+        /// The line of the object, written the first time it is asked for (one that its holder writes, as a shell, is not kept).
         private string Ref(object obj)
         {
             var handle = obj as FwStyleHandle;
@@ -230,9 +245,9 @@ namespace Autodesk.Aec.Ifc.FrameWork
             if (obj == null || obj is FwStyleNull)
                 return "$";
             string id;
-            if (!m_refs.TryGetValue(obj, out id))
+            if (!m_refs.TryGetValue(obj, out id) && (id = WriteObject(obj)) != "$")
             {
-                m_refs[obj] = id = WriteObject(obj);
+                m_refs[obj] = id;
                 if (obj is FwObjectBase)
                     m_objects.Add((FwObjectBase)obj);
                 if (obj is FwMaterial)
@@ -310,7 +325,9 @@ namespace Autodesk.Aec.Ifc.FrameWork
                         : role.Role == enumIfcRole.COMMISSIONINGENGINEER && !m_ifc4 ? "COMISSIONINGENGINEER" : role.Role.ToString();
                     return Add("IfcActorRole", Enum(roleName), Str(role.UserdefinedRole), Str(role.RoleDescription));
                 case FwPostalAddress postal:
-                    return Add("IfcPostalAddress", "$", Str(postal.Description), "$", Str(postal.InternalLocation), OptionalList(postal.BuildingAddress), Str(postal.PostalBox),
+                    // The address lines, that BuildingAddress holds separated by ';'.
+                    return Add("IfcPostalAddress", "$", Str(postal.Description), "$", Str(postal.InternalLocation),
+                        OptionalList((postal.BuildingAddress ?? "").Split(';').Where(line => line.Length > 0).Select(Str)), Str(postal.PostalBox),
                         Str(postal.Town), Str(postal.Region), Str(postal.PostalCode), Str(postal.Country));
                 case FwTelecomAddress telecom:
                     return Add("IfcTelecomAddress", "$", Str(telecom.Description), "$", OptionalList(telecom.TelephoneNumbers), OptionalList(telecom.FacsimileNumbers),
@@ -430,8 +447,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
                 foreach (FwDoorPanel panel in door.DoorPanels ?? new List<FwDoorPanel>())
                     propertySets.Add(Add("IfcDoorPanelProperties", Root(null, null, null), PositiveLength(panel.Depth), Enum(panel.OperationType.ToString()),
                         panel.Width > 0 ? Real(panel.Width) : "$", Enum(panel.PositionType.ToString()), "$"));
-                string[] constructions = { "NOTDEFINED", "ALUMINIUM", "ALUMINIUM_PLASTIC", "ALUMINIUM_WOOD", "HIGH_GRADE_STEEL", "PLASTIC", "STEEL", "USERDEFINED", "WOOD" };
-                return Add("IfcDoorStyle", head, OptionalList(propertySets), tail.Substring(1), Enum(door.OperationType.ToString()), Enum(constructions[(int)door.ConstructionType]),
+                return Add("IfcDoorStyle", head, OptionalList(propertySets), tail.Substring(1), Enum(door.OperationType.ToString()), Enum(s_doorConstructions[(int)door.ConstructionType]),
                     Bool(door.ParameterTakesPrecedence), Bool(door.Sizeable));
             }
             if (window != null)
@@ -446,9 +462,9 @@ namespace Autodesk.Aec.Ifc.FrameWork
                 return Add("IfcWindowStyle", head, OptionalList(propertySets), tail.Substring(1), Enum(window.ConstructionType.ToString()), Enum(operation),
                     Bool(window.ParameterTakesPrecedence), Bool(window.Sizeable));
             }
-            string kind = style is FwWallStyle ? "Wall" : style is FwSlabStyle ? "Slab" : style is FwCurtainWallStyle ? "CurtainWall" : style is FwCoveringStyle ? "Covering"
-                : style is FwPlateStyle ? "Plate" : style is FwRailingStyle ? "Railing" : style is FwProxyStyle ? "BuildingElementProxy" : style is FwTransportElementStyle ? "TransportElement"
-                : style is FwProxyElementStyle ? ((FwProxyElementStyle)style).GenericElementType.ToString() : "";
+            string kind;
+            if (!s_styleKinds.TryGetValue(style.GetType(), out kind))
+                kind = style is FwProxyElementStyle ? ((FwProxyElementStyle)style).GenericElementType.ToString() : "";
             string[] kinds;
             string form = s_types.TryGetValue("Ifc" + kind, out kinds) ? kinds[m_ifc4 ? 1 : 0] : "x";
             head += "," + OptionalList(propertySets) + tail;
@@ -493,10 +509,11 @@ namespace Autodesk.Aec.Ifc.FrameWork
                 case FwEllipse ellipse:
                     return Add("IfcEllipse", Ref(ellipse.Position), Real(ellipse.SemiAxis1), Real(ellipse.SemiAxis2));
                 case FwTrimmedCurve trimmed:
-                    // A trim by parameter is the angle as the plug-in gives it, in the project's angle unit.
+                    // A trim by parameter on a circle or an ellipse is the angle that the plug-in gives in degrees, in the project's angle unit.
                     bool cartesian = trimmed.Prefer == enumTrimPreferrence.Cartesian && trimmed.StartPoint != null && trimmed.EndPoint != null;
-                    return Add("IfcTrimmedCurve", Ref(trimmed.BaseCurve), List(cartesian ? Ref(trimmed.StartPoint) : "IFCPARAMETERVALUE(" + Real(trimmed.StartAngle) + ")"),
-                        List(cartesian ? Ref(trimmed.EndPoint) : "IFCPARAMETERVALUE(" + Real(trimmed.EndAngle) + ")"), Bool(trimmed.SenseAgreement),
+                    double unit = trimmed.BaseCurve is FwCircle || trimmed.BaseCurve is FwEllipse ? DegreeInAngleUnit() : 1.0;
+                    return Add("IfcTrimmedCurve", Ref(trimmed.BaseCurve), List(cartesian ? Ref(trimmed.StartPoint) : "IFCPARAMETERVALUE(" + Real(trimmed.StartAngle * unit) + ")"),
+                        List(cartesian ? Ref(trimmed.EndPoint) : "IFCPARAMETERVALUE(" + Real(trimmed.EndAngle * unit) + ")"), Bool(trimmed.SenseAgreement),
                         cartesian ? ".CARTESIAN." : ".PARAMETER.");
                 case FwCompositeCurve composite:
                     return Add("IfcCompositeCurve", List(composite.CurveList.Select((c, i) => Add("IfcCompositeCurveSegment", ".CONTINUOUS.",
@@ -537,6 +554,16 @@ namespace Autodesk.Aec.Ifc.FrameWork
                 default:
                     return "$";
             }
+        }
+
+        /// A degree in the plane angle unit of the project: a degree (or a unit of another size) that it converts, else a radian.
+        private double DegreeInAngleUnit()
+        {
+            FwUnit degree = (m_config.Project.Units ?? new List<FwUnit>()).FirstOrDefault(u => u.GetAngleUnitType() == FwUnit.enumAngleMeasure.DEGREE);
+            double radians = Math.PI / 180.0;
+            if (degree != null && degree.ConversionBasedUnit != null)
+                degree.ConversionBasedUnit.ConversionValue.GetValue(ref radians);
+            return degree == null ? Math.PI / 180.0 : Math.PI / 180.0 / radians;
         }
 
         /// A boolean difference that cuts a swept solid (or such a difference) by a half-space.
@@ -651,8 +678,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
                 case FwMaterialSelect.enumHoldingHandle.kMaterialLayerSetUsage:
                     if (forType)
                         return Ref(select.MaterialLayerSet);
-                    string[] axes = { ".AXIS1.", ".AXIS2.", ".AXIS3." };
-                    return Memo(select, () => Add("IfcMaterialLayerSetUsage", Ref(select.MaterialLayerSet), axes[(int)select.Axis],
+                    return Memo(select, () => Add("IfcMaterialLayerSetUsage", Ref(select.MaterialLayerSet), Enum(s_layerAxes[(int)select.Axis]),
                         select.DirectionSense == enumDirectionSense.NEGATIVE ? ".NEGATIVE." : ".POSITIVE.", Real(select.Offset) + (m_ifc4 ? ",$" : "")));
                 case FwMaterialSelect.enumHoldingHandle.kMaterialLayerSet:
                     return Ref(select.MaterialLayerSet);
@@ -739,6 +765,11 @@ namespace Autodesk.Aec.Ifc.FrameWork
                 return "$";
             double number = 0.0;
             bool isNumber = value.GetValue(ref number) && !(value.Value is bool);
+            // A value typed as the file that it was read from typed it (_IFCLENGTHMEASURE...): the same type (a logical of 0, 1, 2: .F., .U., .T.).
+            string type = value.GetValueType().ToString();
+            if (type.StartsWith("_IFC", StringComparison.Ordinal) && !(value.Value is bool))
+                return type.Substring(1) + "(" + (value.Value is string ? Str((string)value.Value) : !(value.Value is int) ? Real(number)
+                    : type == "_IFCLOGICAL" ? ((int)value.Value == 0 ? ".F." : (int)value.Value == 2 ? ".T." : ".U.") : Int((int)value.Value)) + ")";
             switch (value.GetValueType())
             {
                 case enumValueType.AreaMeasureValue: return Typed("IFCAREAMEASURE", value, isNumber, number);
@@ -786,8 +817,7 @@ namespace Autodesk.Aec.Ifc.FrameWork
 
         private string Quantity(FwPhysicalSimpleQuantity quantity)
         {
-            string[] types = { null, "IfcQuantityLength", "IfcQuantityArea", "IfcQuantityVolume", "IfcQuantityCount", "IfcQuantityWeight", "IfcQuantityTime" };
-            string type = types[(int)quantity.QuantityType] ?? "IfcQuantityCount";
+            string type = s_quantityTypes[(int)quantity.QuantityType] ?? "IfcQuantityCount";
             return Add(type, Str(quantity.Name), "$", "$", Real(Convert.ToDouble(quantity.Value, CultureInfo.InvariantCulture)) + (m_ifc4 ? ",$" : ""));
         }
         #endregion
@@ -873,9 +903,8 @@ namespace Autodesk.Aec.Ifc.FrameWork
                         isVirtual ? ".VIRTUAL." : ".PHYSICAL.", Enum(relationship.InternalOrExternal.ToString()));
                     break;
                 case FwRelationship.WallConnection:
-                    string[] types = { ".NOTDEFINED.", ".ATSTART.", ".ATEND.", ".ATPATH." };
                     Rel("IfcRelConnectsPathElements", relationship.CommonEdge == null ? "$" : Add("IfcConnectionCurveGeometry", Ref(relationship.CommonEdge), "$"),
-                        relating, related[0], "()", "()", types[(int)relationship.RelatedConnectionType], types[(int)relationship.RelatingConnectionType]);
+                        relating, related[0], "()", "()", Enum(s_connectionTypes[(int)relationship.RelatedConnectionType]), Enum(s_connectionTypes[(int)relationship.RelatingConnectionType]));
                     break;
             }
         }

@@ -340,6 +340,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             m_blockTableId = m_layerTableId = m_namedObjectsDictionaryId = ObjectId.Null;
             DwgFile.Read(this, fileName);
             Filename = Path.GetFullPath(fileName);
+
+            // AutoCAD Architecture keeps its data on the drawing in model space's extension
+            // dictionary, which its drawings have: one is made where the file has none.
+            GetObjectInternal(CurrentSpaceId).CreateExtensionDictionary();
         }
 
     }

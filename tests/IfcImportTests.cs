@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Aec.Arch.DatabaseServices;
+using Autodesk.Aec.Ifc.Interop;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Host;
+using Xunit;
+
+namespace Tests
+{
+    // -IFCIMPORT as the host runs it: the plug-in's sample building exported, then imported into a new
+    // drawing made from the metric template, its prompts answered from standard input.
+    public class IfcImportTests : IDisposable
+    {
+        private readonly AcadHost m_host = new AcadHost();
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "IfcImportTests");
+        private readonly string m_ifc, m_template;
+        private readonly OpAecIfcRegistry m_settings = OpAecIfcRegistry.GetInstance();
+        private readonly string m_objects;
+        private readonly TextReader m_oldIn = Console.In;
+        private readonly TextWriter m_oldOut = Console.Out;
+        private readonly StringWriter m_output = new StringWriter();
+
+        public IfcImportTests()
+        {
+            if (Directory.Exists(m_folder))
+                Directory.Delete(m_folder, true);
+            Directory.CreateDirectory(m_folder);
+            m_ifc = Path.Combine(m_folder, "Building.ifc");
+            m_template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Metric.dwt");
+            m_objects = m_settings.IFC_ImportObjectOption;
+            Console.SetOut(m_output);
+            m_host.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AecIfcInterop.dll"));
+            AcadHost.OpenDrawing(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Building.dwg"));
+            Run("-IFCEXPORT", "P-001\nSample building\n" + m_ifc + "\n\n");
+        }
+
+        public void Dispose()
+        {
+            m_host.Terminate();
+            m_settings.IFC_ImportObjectOption = m_objects;
+            Console.SetIn(m_oldIn);
+            Console.SetOut(m_oldOut);
+        }
+
+        private string Run(string command, string answers)
+        {
+            m_output.GetStringBuilder().Clear();
+            Console.SetIn(new StringReader(answers));
+            m_host.RunCommand(command);
+            return m_output.ToString();
+        }
+
+        // Imports the file into the drawing of that name; the objects of its model space.
+        private List<DBObject> Import(string ifc, string template, string answers = "\n")
+        {
+            var drawing = Path.Combine(m_folder, "Imported.dwg");
+            Run("-IFCIMPORT", ifc + "\n" + template + "\n" + drawing + "\n" + answers);
+            if (!File.Exists(drawing))
+                return null;
+            var db = new Database(false, true);
+            db.ReadDwgFile(drawing, FileShare.Read, false, null);
+            var modelSpace = (BlockTableRecord)((BlockTable)db.BlockTableId.GetObject(OpenMode.ForRead))[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForRead);
+            return modelSpace.Cast<ObjectId>().Select(id => id.GetObject(OpenMode.ForRead)).ToList();
+        }
+
+        [Fact]
+        public void Import_MakesTheDrawingOfTheFile()
+        {
+            var objects = Import(m_ifc, m_template);
+
+            var walls = objects.OfType<Wall>().ToList();
+            Assert.Equal(8, walls.Count);
+            Assert.All(walls, w => Assert.Equal(3000, w.BaseHeight));
+            Assert.Equal(new[] { 4000.0, 4000, 4000, 4000, 6000, 6000, 6000, 6000 }, walls.Select(w => Math.Round(w.StartPoint.DistanceTo(w.EndPoint))).OrderBy(l => l));
+            // The upper storey stands on the ground floor, as the file places it.
+            Assert.Equal(4, walls.Count(w => w.Ecs.CoordinateSystem3d.Origin.Z == 3200));
+            var door = objects.OfType<Door>().Single();
+            Assert.Contains(door.AnchorWallId, walls.Select(w => w.ObjectId));
+            Assert.Equal(1000, door.Width);
+            Assert.True(objects.OfType<Window>().Count(w => walls.Any(wall => wall.ObjectId == w.AnchorWallId)) >= 2);
+            Assert.Equal(2, objects.OfType<Slab>().Count());
+            Assert.Single(objects.OfType<RoofSlab>());
+            Assert.Contains(objects.OfType<Autodesk.Aec.DatabaseServices.MultiViewBlockReference>(), m => m.Description == "Space");
+        }
+
+        [Fact]
+        public void Import_OfAMissingOrCorruptedFile_IsRefused()
+        {
+            var corrupted = Path.Combine(m_folder, "Corrupted.ifc");
+            File.WriteAllText(corrupted, File.ReadAllText(m_ifc).Substring(0, 2000));
+
+            Assert.Null(Import(Path.Combine(m_folder, "Missing.ifc") + "\n" + corrupted, m_template, ""));
+            Assert.Contains("ERROR: Could not open the specified IFC file", m_output.ToString());
+            Assert.Contains("ERROR: The file selected seems to be corrupted or could not be read", m_output.ToString());
+        }
+
+        [Fact]
+        public void Import_LeavesOutTheTypesLeftOutInTheOptions()
+        {
+            var objects = Import(m_ifc, m_template, "O\nO\nA\nN\nR\n\n");
+
+            Assert.Empty(objects.OfType<Wall>());
+            Assert.Empty(objects.OfType<Slab>());
+        }
+
+        [Fact]
+        public void Import_IntoATemplateOfOtherUnits_SaysSoAndKeepsItWhenAsked()
+        {
+            var inches = Path.Combine(m_folder, "Imperial.dwt");
+            File.WriteAllText(inches, File.ReadAllText(m_template).Replace("LinearUnit=Millimeter", "LinearUnit=Inches"));
+
+            var objects = Import(m_ifc, inches, "\nY\n");
+
+            Assert.Contains("Units of drawing template do not match the units of the imported IFC data", m_output.ToString());
+            Assert.Equal(8, objects.OfType<Wall>().Count());
+        }
+    }
+}
