@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Autodesk.Aec.Arch.DatabaseServices;
 using Autodesk.Aec.Ifc.Interop;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -84,6 +85,14 @@ namespace Tests
             Assert.Equal(2, objects.OfType<Slab>().Count());
             Assert.Single(objects.OfType<RoofSlab>());
             Assert.Contains(objects.OfType<Autodesk.Aec.DatabaseServices.MultiViewBlockReference>(), m => m.Description == "Space");
+
+            // The new drawing, left open, exports again.
+            var again = Path.Combine(m_folder, "Again.ifc");
+            Run("-IFCEXPORT", "P-001\nSample building\n" + again + "\n\n");
+            var text = File.ReadAllText(again);
+            Assert.Equal(8, Regex.Matches(text, @"IFCWALLSTANDARDCASE\(").Count);
+            Assert.Contains("IFCDOOR(", text);
+            Assert.Contains("IFCCURTAINWALL(", text);
         }
 
         [Fact]

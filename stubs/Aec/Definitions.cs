@@ -563,6 +563,9 @@ namespace Autodesk.Aec.DatabaseServices
 
         public List<DisplayComponent> Components { get; } = new List<DisplayComponent>();
 
+        // The block that draws the overridden object in place of its model, kept in the drawing.
+        internal ObjectId BlockId { get; set; }
+
         public DisplayComponent[] GetDisplayComponents(ref StringCollection names)
         {
             foreach (var component in Components)

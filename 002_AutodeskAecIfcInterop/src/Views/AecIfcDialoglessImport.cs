@@ -85,7 +85,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
       string sIfcFileName = string.Empty;
       do
       {
-        PromptFileNameResult fileResult = PromptOpenFileDialog(r.ENTER_IFC_FILENAME, IFC_DIALOG_NAME, "IFC (*.ifc;*.ifczip)|ifc;ifczip",
+        PromptFileNameResult fileResult = PromptOpenFileDialog(r.ENTER_IFC_FILENAME.TrimEnd(' ', ':'), IFC_DIALOG_NAME, "IFC (*.ifc;*.ifczip)|ifc;ifczip",
                                                                0, AcadUi.GetDialogsInitialDirectory(IFC_DIALOG_NAME), string.Empty);
         if (null == fileResult || PromptStatus.OK != fileResult.Status)
           return DialogResult.Cancel;
@@ -104,7 +104,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
       {
         string sInitialDirectory = OpUtils.IsValidFileName(sTemplatePath) ? Path.GetDirectoryName(sTemplatePath) : string.Empty;
         string sInitialFileName = OpUtils.IsValidFileName(sTemplatePath) ? Path.GetFileName(sTemplatePath) : string.Empty;
-        PromptFileNameResult templateResult = PromptOpenFileDialog(r.SELECT_DRAWING_TEMPLATE, TEMPLATE_DIALOG_NAME, "dwt|Drawing Template (*.dwt)",
+        PromptFileNameResult templateResult = PromptOpenFileDialog(r.SELECT_DRAWING_TEMPLATE.TrimEnd(' ', ':'), TEMPLATE_DIALOG_NAME, "dwt|Drawing Template (*.dwt)",
                                                                    0, sInitialDirectory, sInitialFileName);
         if (null == templateResult || PromptStatus.OK != templateResult.Status)
           return DialogResult.Cancel;

@@ -352,6 +352,13 @@ namespace Autodesk.Aec.Ifc.Customized
             DisplayProperties props = OverrideOf(objectId);
             props.Components.RemoveAll(c => c is DisplayComponentBlock && ((DisplayComponentBlock)c).ComponentIndex == componentIndex);
             props.Components.Add(new DisplayComponentBlock { Name = "Custom Block", BlockId = blockId, ComponentIndex = componentIndex });
+            props.BlockId = blockId;
+        }
+
+        /// The block that draws the object in place of its model; null for none.
+        internal static ObjectId OverrideBlockOf(ObjectId objectId)
+        {
+            return OverridesOf(objectId).Select(p => p.BlockId).FirstOrDefault(id => !id.IsNull);
         }
 
         public static bool hasDoorDisplayOverrideModel(ObjectId doorId) { return OverridesOf(doorId).Any(); }

@@ -398,14 +398,23 @@ namespace Autodesk.Aec.Ifc.Customized
         }
 
         /// The bodies of the drawing object in world coordinates: the body of an AEC object's model
-        /// display, or of a 3D solid.
+        /// display (or those of the block that its display override draws it by), of a 3D solid, or
+        /// of the entities of a block reference.
         public static IList<Body> GetBody(ObjectId entityId, ObjectId displayRepSetId)
         {
             var bodies = new List<Body>();
             Autodesk.AutoCAD.DatabaseServices.DBObject obj = entityId.GetObject(OpenMode.ForRead);
             var geo = obj as Geo;
             var solid = obj as Solid3d;
-            if (geo != null)
+            var reference = obj as BlockReference;
+            ObjectId overrideBlockId = geo == null ? ObjectId.Null : CmOverride.OverrideBlockOf(entityId);
+            if (!overrideBlockId.IsNull)
+            {
+                // A display override draws the object by a block, in the object's coordinates.
+                foreach (ObjectId id in (BlockTableRecord)overrideBlockId.GetObject(OpenMode.ForRead))
+                    bodies.AddRange(GetBody(id, displayRepSetId).Select(b => b.Transform(geo.GeoEcs)));
+            }
+            else if (geo != null)
                 bodies.Add(geo.ModelBody);
             else if (solid != null)
             {
@@ -413,6 +422,11 @@ namespace Autodesk.Aec.Ifc.Customized
                 foreach (string line in solid.BodyLines)
                     body.AddLine(line);
                 bodies.Add(body);
+            }
+            else if (reference != null)
+            {
+                foreach (ObjectId id in (BlockTableRecord)reference.BlockTableRecord.GetObject(OpenMode.ForRead))
+                    bodies.AddRange(GetBody(id, displayRepSetId).Select(b => b.Transform(reference.BlockTransform)));
             }
             if (bodies.All(b => b.IsNull))
                 AppLogger.LogWarning(string.Format("No body can be read of the object {0} ({1}).", entityId.Handle, obj.GetType().Name));
