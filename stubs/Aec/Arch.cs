@@ -1161,14 +1161,7 @@ namespace Autodesk.Aec.Arch.DatabaseServices
         // The outline of the slab: its face extruded by the thickness, in the slab's coordinates.
         public Body GetShrinkWrapBody(bool addCustom, bool addFascia, bool addSoffit, bool subtractInterferences, bool useCache)
         {
-            var body = new Body();
-            foreach (var loop in Face.Loops.Where(l => !l.Ring.IsVoid))
-            {
-                var ring = loop.Ring.Area < 0 ? loop.Ring.Clone() : loop.Ring;
-                if (ring != loop.Ring)
-                    ring.Reverse(true);
-                body = body.Combine(Prism(ring.Segments.SelectMany(s => s.Samples(false)).ToList(), BaseThickness));
-            }
+            var body = Prism(Face.Loops.Select(l => l.Ring), BaseThickness);
             if (addCustom)
                 foreach (var custom in CustomGeometries)
                     body = custom.OperationType == SlabCustomGeometryOperationType.Subtractive ? body.BooleanOperation(custom.Body, BooleanOperatorType.BoolSubtract) : body.Combine(custom.Body);
@@ -1177,11 +1170,11 @@ namespace Autodesk.Aec.Arch.DatabaseServices
 
         internal override Body ModelBody => GetShrinkWrapBody(true, true, true, true, false).Transform(Ecs);
 
-        // The solid rings of the profile extruded by the height.
-        internal static Body Prism(Profile profile, double height)
+        // The solid rings extruded by the height.
+        internal static Body Prism(IEnumerable<Ring> rings, double height)
         {
             var body = new Body();
-            foreach (var ring in profile.Rings.Where(r => !r.IsVoid))
+            foreach (var ring in rings.Where(r => !r.IsVoid))
             {
                 var outline = ring.Segments.SelectMany(segment => segment.Samples(false)).ToList();
                 if (ring.Area < 0)
@@ -1263,7 +1256,7 @@ namespace Autodesk.Aec.Arch.DatabaseServices
         internal double Height { get; set; }
 
         // The base profile extruded by the height, in the drawing's coordinates.
-        internal override Body ModelBody => SlabBase.Prism(ProfileText.Read(ProfileData), Height).Transform(GeoEcs);
+        internal override Body ModelBody => SlabBase.Prism(ProfileText.Read(ProfileData).Rings, Height).Transform(GeoEcs);
 
         public ObjectIdCollection FindSurfaceBoundingOpenings(SpaceSurface surface)
         {

@@ -72,7 +72,7 @@ namespace Autodesk.Aec.Structural.DatabaseServices
                 var x = Math.Abs(z.Z) > 0.999 ? Vector3d.XAxis : Vector3d.ZAxis.CrossProduct(z).GetNormal();
                 var y = z.CrossProduct(x);
                 var frame = new Matrix3d(new[] { x.X, y.X, z.X, StartPoint.X, x.Y, y.Y, z.Y, StartPoint.Y, x.Z, y.Z, z.Z, StartPoint.Z, 0, 0, 0, 1 });
-                return Arch.DatabaseServices.SlabBase.Prism(ProfileText.Read(style.SectionData), axis.Length).Transform(frame);
+                return Arch.DatabaseServices.SlabBase.Prism(ProfileText.Read(style.SectionData).Rings, axis.Length).Transform(frame);
             }
         }
     }

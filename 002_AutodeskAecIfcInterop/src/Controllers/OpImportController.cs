@@ -448,7 +448,6 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                             continue;
                         }
                         ImportBuildingElement(OpObjectFactoryManager.GetInstance().CreateObject(element));
-                        CurrentContainerPlacement = (drawingContainer.FwObject as FwProductBase)?.Placement;
                     }
                 }
             }
