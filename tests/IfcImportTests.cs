@@ -20,6 +20,7 @@ namespace Tests
         private readonly string m_ifc, m_template;
         private readonly OpAecIfcRegistry m_settings = OpAecIfcRegistry.GetInstance();
         private readonly string m_objects;
+        private readonly bool m_asProject;
         private readonly TextReader m_oldIn = Console.In;
         private readonly TextWriter m_oldOut = Console.Out;
         private readonly StringWriter m_output = new StringWriter();
@@ -32,6 +33,7 @@ namespace Tests
             m_ifc = Path.Combine(m_folder, "Building.ifc");
             m_template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Metric.dwt");
             m_objects = m_settings.IFC_ImportObjectOption;
+            m_asProject = m_settings.IFC_ImportAsProject;
             Console.SetOut(m_output);
             m_host.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AecIfcInterop.dll"));
             AcadHost.OpenDrawing(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Building.dwg"));
@@ -42,6 +44,7 @@ namespace Tests
         {
             m_host.Terminate();
             m_settings.IFC_ImportObjectOption = m_objects;
+            m_settings.IFC_ImportAsProject = m_asProject;
             Console.SetIn(m_oldIn);
             Console.SetOut(m_oldOut);
         }
@@ -59,8 +62,11 @@ namespace Tests
         {
             var drawing = Path.Combine(m_folder, "Imported.dwg");
             Run("-IFCIMPORT", ifc + "\n" + template + "\n" + drawing + "\n" + answers);
-            if (!File.Exists(drawing))
-                return null;
+            return File.Exists(drawing) ? Read(drawing) : null;
+        }
+
+        private static List<DBObject> Read(string drawing)
+        {
             var db = new Database(false, true);
             db.ReadDwgFile(drawing, FileShare.Read, false, null);
             var modelSpace = (BlockTableRecord)((BlockTable)db.BlockTableId.GetObject(OpenMode.ForRead))[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForRead);
@@ -93,6 +99,25 @@ namespace Tests
             Assert.Equal(8, Regex.Matches(text, @"IFCWALLSTANDARDCASE\(").Count);
             Assert.Contains("IFCDOOR(", text);
             Assert.Contains("IFCCURTAINWALL(", text);
+        }
+
+        [Fact]
+        public void Import_AsProject_MakesADrawingOfEachStorey_ThatTheBuildingReferences()
+        {
+            var objects = Import(m_ifc, m_template, "O\nP\nY\nR\n\n");
+
+            Assert.Equal(4, objects.OfType<Wall>().Count());
+            var xref = objects.OfType<BlockReference>().Single();
+            Assert.Equal(3200, xref.BlockTransform.CoordinateSystem3d.Origin.Z);
+            var storey = Read(Path.Combine(m_folder, "Imported-Level (1).dwg"));
+            Assert.Equal(4, storey.OfType<Wall>().Count(w => w.Ecs.CoordinateSystem3d.Origin.Z == 0));
+
+            // The building's drawing exports the storey again, named as it was.
+            var again = Path.Combine(m_folder, "Again.ifc");
+            Run("-IFCEXPORT", "P-001\nSample building\n" + again + "\n\n");
+            var text = File.ReadAllText(again);
+            Assert.Equal(8, Regex.Matches(text, @"IFCWALLSTANDARDCASE\(").Count);
+            Assert.Matches(@"IFCBUILDINGSTOREY\('[^']*',#\d+,'Level \(1\)'.*3200\.\);", text);
         }
 
         [Fact]

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 
+using Autodesk.Aec.PropertyData;
+using Autodesk.Aec.PropertyData.DatabaseServices;
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Interop.res;
@@ -195,6 +198,34 @@ namespace Autodesk.Aec.Ifc.Interop
 
             // Remove the attributes PSet from the PSet list after copying the attributes
             PropertySets.PropertyDictionary.Remove(ObjectAttributesPSetName());
+        }
+
+        /// <summary>
+        /// Attaches the storey's attribute property set and its property sets to the reference of the drawing
+        /// that holds the storey (on import as project), where the export finds the storey again
+        /// </summary>
+        public void AttachToXref(BlockReference xref)
+        {
+            Database db = xref.Database;
+            StringCollection filters = new StringCollection();
+            filters.Add(xref.GetRXClass().Name);
+            ObjectId idPPsetDef = OpPropertySetUtils.GetOrCreatePropertySetDef(db, ObjectAttributesPSetName(), filters, false);
+            foreach (string propName in new[] { s_propDefGUID, s_propDefName, s_propDefDescription, s_propDefLongName, s_propDefObjectType, s_propDefCompositionType, PROPERTY_NAME_ELEVATION })
+            {
+                DataType dataType;
+                if (OpPropertySetUtils.HasPropertyInPSetDefinition(idPPsetDef, propName, out dataType))
+                    continue;
+
+                PropertyDefinition propDef = new PropertyDefinition();
+                propDef.SetToStandard(db);
+                propDef.SubSetDatabaseDefaults(db);
+                propDef.Name = propName;
+                propDef.DataType = propName == PROPERTY_NAME_ELEVATION ? DataType.Real : DataType.Text;
+                OpPropertySetUtils.CreatePropertyDefinition(db, idPPsetDef, propDef);
+            }
+            OpPropertySetUtils.CreatePropertySet(db, xref, idPPsetDef);
+            getAttributes(idPPsetDef, xref);
+            new OpPropertySetsImporter(FwObject as FwProductBase, xref).Import(false);
         }
 
         protected override void getAttributes(ObjectId idPPsetDef, DBObject aecObject)

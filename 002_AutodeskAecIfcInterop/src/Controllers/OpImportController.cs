@@ -8,6 +8,7 @@ using System.Windows.Forms;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.EditorInput;
 
@@ -184,6 +185,10 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                     m_progressDlg.ButtonCancelPressed += (sender, e) => SetState(ControllerState.Stopped);
                     m_progressDlg.Text = res.AecIfcProgressDialog.TITLE_DRAWING_CREATION_PROGRESS;
                     m_progressDlg.Show();
+                    if (OpAecIfcRegistry.GetInstance().IFC_ImportAsProject)
+                    {
+                        m_progressDlg.SetProjectFolder(Path.GetDirectoryName(m_importEvent.m_dwgFileName));
+                    }
                     System.Windows.Forms.Application.DoEvents();
 
                     DoImport(m_importEvent);
@@ -380,7 +385,9 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
         /// <summary>
         /// Imports the container, its own body (the site's) and the elements in it, then the containers
         /// under it. The elements of a building's storeys are placed relative to the building, so that
-        /// the storeys stand one above the other in the drawing.
+        /// the storeys stand one above the other in the drawing; on import as project, a storey's
+        /// elements go into a drawing of its own, relative to the storey, which the building's drawing
+        /// references where the storey stands.
         /// </summary>
         private void ImportContainer(OpSpatialContainerBase container, OpSpatialContainerBase drawingContainer)
         {
@@ -396,7 +403,16 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
             System.Windows.Forms.Application.DoEvents();
 
             container.Import();
-            if (!(container.FwObject is FwBuildingStorey))
+            OpSpatialContainerBase parentDrawingContainer = drawingContainer;
+            Document storeyDocument = null;
+            if (container is OpBuildingStorey && OpAecIfcRegistry.GetInstance().IFC_ImportAsProject)
+            {
+                storeyDocument = DocumentCollectionExtension.Add(AcadApplication.DocumentManager, OpValidator.GetInstance().TemplatePath);
+                AcadApplication.DocumentManager.MdiActiveDocument = storeyDocument;
+                OpCleanupController.GetInstance().StoreyCleanUp();
+                drawingContainer = container;
+            }
+            else if (!(container.FwObject is FwBuildingStorey))
             {
                 drawingContainer = container;
             }
@@ -456,6 +472,46 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
             {
                 ImportContainer(child, drawingContainer);
             }
+
+            if (storeyDocument != null)
+            {
+                AttachStoreyDrawing(container as OpBuildingStorey, storeyDocument, parentDrawingContainer);
+            }
+        }
+
+        /// <summary>
+        /// Saves the drawing of the storey beside the drawing being made, named after both (numbered where
+        /// a file of that name is there already), and references it in that drawing where the storey
+        /// stands, with the storey's attributes and property sets on the reference. The caches of the
+        /// objects of a drawing are emptied on each change of drawing.
+        /// </summary>
+        private void AttachStoreyDrawing(OpBuildingStorey storey, Document storeyDocument, OpSpatialContainerBase drawingContainer)
+        {
+            string dwgFileName = m_importEvent.m_dwgFileName;
+            string baseName = Path.Combine(Path.GetDirectoryName(dwgFileName), Path.GetFileNameWithoutExtension(dwgFileName) + "-" +
+                string.Join("_", storey.Name.Split(Path.GetInvalidFileNameChars())));
+            string storeyDwgFileName = baseName + ".dwg";
+            for (int i = 2; File.Exists(storeyDwgFileName); i++)
+            {
+                storeyDwgFileName = string.Format("{0} ({1}).dwg", baseName, i);
+            }
+            storeyDocument.CloseAndSave(storeyDwgFileName);
+            OpCleanupController.GetInstance().StoreyCleanUp();
+
+            Database db = HostApplicationServices.WorkingDatabase;
+            BlockReference xref;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                ObjectId xrefBlockId = db.AttachXref(storeyDwgFileName, Path.GetFileNameWithoutExtension(storeyDwgFileName));
+                xref = new BlockReference(Point3d.Origin, xrefBlockId);
+                xref.BlockTransform = OpUtils.FwCoordToAcadMatrix3d(OpUtils.GetRelativePlacement((storey.FwObject as FwProductBase).Placement,
+                    (drawingContainer.FwObject as FwProductBase).Placement));
+                BlockTableRecord modelSpace = tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
+                modelSpace.AppendEntity(xref);
+                tr.AddNewlyCreatedDBObject(xref, true);
+                tr.Commit();
+            }
+            storey.AttachToXref(xref);
         }
         #endregion
 

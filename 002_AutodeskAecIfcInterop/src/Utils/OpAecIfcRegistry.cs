@@ -163,6 +163,15 @@ namespace Autodesk.Aec.Ifc.Interop
             set { SetBoolean("IFC_ImportWarnUnitsDifferent", value); }
         }
 
+        /// <summary>
+        /// The import makes a project: the building drawing and a drawing of each storey, which it references.
+        /// </summary>
+        public bool IFC_ImportAsProject
+        {
+            get { return GetBoolean("IFC_ImportAsProject", false); }
+            set { SetBoolean("IFC_ImportAsProject", value); }
+        }
+
         public string ImportTemplatePath
         {
             get { return GetValue("IFC_ImportTemplatePath"); }

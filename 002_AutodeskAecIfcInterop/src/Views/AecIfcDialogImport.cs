@@ -10,7 +10,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 {
     /// <summary>
     /// Dialog to import an IFC file: the IFC file, the drawing template and the drawing to create, then the
-    /// import options (objects, duplicate styles, units). The check of the drawing template browses through
+    /// import options (objects, duplicate styles, units, import as project). The check of the drawing template browses through
     /// it for another template.
     /// </summary>
     public class AecIfcDialogImport : AecIfcDialogBase, IIfcDialogImport
@@ -58,6 +58,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
             rdoRenameToUnique.Checked = !rdoLeaveExisting.Checked;
             rdoUnitsWarn.Checked = OpAecIfcRegistry.GetInstance().IFC_ImportWarnUnitsDifferent;
             rdoUnitsIgnore.Checked = !rdoUnitsWarn.Checked;
+            chkImportAsProject.Checked = OpAecIfcRegistry.GetInstance().IFC_ImportAsProject;
 
             string sTemplatePath = OpAecIfcRegistry.GetInstance().ImportTemplatePath;
             if (string.IsNullOrEmpty(sTemplatePath))
@@ -206,6 +207,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
             OpValidator.GetInstance().UseFirstStyle = rdoLeaveExisting.Checked;
             registry.IFC_UseFirstStyle = rdoLeaveExisting.Checked;
             registry.IFC_ImportWarnUnitsDifferent = rdoUnitsWarn.Checked;
+            registry.IFC_ImportAsProject = chkImportAsProject.Checked;
         }
 
         private DialogResult PerformBrowseIfcFile(string sInitialFilePath)
@@ -337,6 +339,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
             this.grpUnits = new System.Windows.Forms.GroupBox();
             this.rdoUnitsWarn = new System.Windows.Forms.RadioButton();
             this.rdoUnitsIgnore = new System.Windows.Forms.RadioButton();
+            this.chkImportAsProject = new System.Windows.Forms.CheckBox();
             this.btnImport = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
             this.grpDuplicates.SuspendLayout();
@@ -452,6 +455,12 @@ namespace Autodesk.Aec.Ifc.Interop.Views
             this.rdoUnitsIgnore.Name = "rdoUnitsIgnore";
             this.rdoUnitsIgnore.UseVisualStyleBackColor = true;
             // 
+            // chkImportAsProject
+            // 
+            resources.ApplyResources(this.chkImportAsProject, "chkImportAsProject");
+            this.chkImportAsProject.Name = "chkImportAsProject";
+            this.chkImportAsProject.UseVisualStyleBackColor = true;
+            // 
             // btnImport
             // 
             resources.ApplyResources(this.btnImport, "btnImport");
@@ -486,6 +495,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
             this.Controls.Add(this.lstObjects);
             this.Controls.Add(this.grpDuplicates);
             this.Controls.Add(this.grpUnits);
+            this.Controls.Add(this.chkImportAsProject);
             this.Controls.Add(this.btnImport);
             this.Controls.Add(this.btnCancel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
@@ -516,6 +526,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
         private System.Windows.Forms.GroupBox grpUnits;
         private System.Windows.Forms.RadioButton rdoUnitsWarn;
         private System.Windows.Forms.RadioButton rdoUnitsIgnore;
+        private System.Windows.Forms.CheckBox chkImportAsProject;
         private System.Windows.Forms.Button btnImport;
         private System.Windows.Forms.Button btnCancel;
         #endregion

@@ -11,7 +11,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 {
   /// <summary>
   /// Command line version of the import dialog: the IFC file, the drawing template and the drawing to
-  /// create, then the import options (objects, duplicate styles, units)
+  /// create, then the import options (objects, duplicate styles, units, import as project)
   /// </summary>
   internal class AecIfcDialoglessImport : AecIfcDialoglessBase, IIfcDialogImport
   {
@@ -20,6 +20,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
     private static readonly string KWD_OBJECTS = "Objects";
     private static readonly string KWD_DUPLICATES = "Duplicates";
     private static readonly string KWD_UNITS = "Units";
+    private static readonly string KWD_PROJECT = "Project";
     private static readonly string KWD_RETURN = "Return";
     private static readonly string KWD_TYPES = "Types";
     private static readonly string KWD_ALL = "All";
@@ -168,10 +169,11 @@ namespace Autodesk.Aec.Ifc.Interop.Views
     {
       bExitMenu = false;
 
-      Dictionary<string, string> dictOptions = new Dictionary<string, string>(4);
+      Dictionary<string, string> dictOptions = new Dictionary<string, string>(5);
       dictOptions.Add(KWD_OBJECTS, r.KWD_OBJECTS);
       dictOptions.Add(KWD_DUPLICATES, r.KWD_DUPLICATES);
       dictOptions.Add(KWD_UNITS, r.KWD_UNITS);
+      dictOptions.Add(KWD_PROJECT, r.KWD_PROJECT);
       dictOptions.Add(KWD_RETURN, r.KWD_RETURN);
 
       string result = string.Empty;
@@ -209,6 +211,16 @@ namespace Autodesk.Aec.Ifc.Interop.Views
         promptStatus = PromptKeyword(r.KWD_UNITS, dictOptions, sDefault, out result);
         if (PromptStatus.OK == promptStatus)
           OpAecIfcRegistry.GetInstance().IFC_ImportWarnUnitsDifferent = result.Equals(KWD_TEMPLATE, StringComparison.OrdinalIgnoreCase);
+        return promptStatus;
+      }
+
+      if (result.Equals(KWD_PROJECT, StringComparison.OrdinalIgnoreCase))
+      {
+        // The project: the building drawing and a drawing of each storey, which it references
+        bool bImportAsProject;
+        promptStatus = PromptYesNo(r.IMPORT_IFC_AS_PROJECT, OpAecIfcRegistry.GetInstance().IFC_ImportAsProject, out bImportAsProject);
+        if (PromptStatus.OK == promptStatus)
+          OpAecIfcRegistry.GetInstance().IFC_ImportAsProject = bImportAsProject;
         return promptStatus;
       }
 

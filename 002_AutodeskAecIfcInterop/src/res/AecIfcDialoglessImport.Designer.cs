@@ -225,6 +225,15 @@ namespace Autodesk.Aec.Ifc.Interop.res {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Project.
+        /// </summary>
+        internal static string KWD_PROJECT {
+            get {
+                return ResourceManager.GetString("KWD_PROJECT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Rename to unique.
         /// </summary>
         internal static string KWD_RENAME_TO_UNIQUE {

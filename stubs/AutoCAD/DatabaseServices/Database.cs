@@ -312,6 +312,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 ids.Remove(id);
         }
 
+        // A block of the block table that references the drawing file: its id, for block references to insert.
+        public ObjectId AttachXref(string fileName, string blockName)
+        {
+            var blockTable = (BlockTable)GetObjectInternal(BlockTableId);
+            return blockTable.Add(new BlockTableRecord { Name = blockName, PathName = fileName });
+        }
+
         public void SaveAs(string fileName, bool bakAndRename, DwgVersion version, SecurityParameters security)
         {
             if (bakAndRename && File.Exists(fileName))
