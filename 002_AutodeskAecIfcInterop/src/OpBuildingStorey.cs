@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
+using System.Linq;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 
 using Autodesk.Aec.PropertyData;
-using Autodesk.Aec.PropertyData.DatabaseServices;
 using Autodesk.Aec.Ifc.Common;
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Interop.res;
@@ -206,24 +205,10 @@ namespace Autodesk.Aec.Ifc.Interop
         /// </summary>
         public void AttachToXref(BlockReference xref)
         {
-            Database db = xref.Database;
-            StringCollection filters = new StringCollection();
-            filters.Add(xref.GetRXClass().Name);
-            ObjectId idPPsetDef = OpPropertySetUtils.GetOrCreatePropertySetDef(db, ObjectAttributesPSetName(), filters, false);
-            foreach (string propName in new[] { s_propDefGUID, s_propDefName, s_propDefDescription, s_propDefLongName, s_propDefObjectType, s_propDefCompositionType, PROPERTY_NAME_ELEVATION })
-            {
-                DataType dataType;
-                if (OpPropertySetUtils.HasPropertyInPSetDefinition(idPPsetDef, propName, out dataType))
-                    continue;
-
-                PropertyDefinition propDef = new PropertyDefinition();
-                propDef.SetToStandard(db);
-                propDef.SubSetDatabaseDefaults(db);
-                propDef.Name = propName;
-                propDef.DataType = propName == PROPERTY_NAME_ELEVATION ? DataType.Real : DataType.Text;
-                OpPropertySetUtils.CreatePropertyDefinition(db, idPPsetDef, propDef);
-            }
-            OpPropertySetUtils.CreatePropertySet(db, xref, idPPsetDef);
+            string[] textProperties = { s_propDefGUID, s_propDefName, s_propDefDescription, s_propDefLongName, s_propDefObjectType, s_propDefCompositionType };
+            ObjectId idPPsetDef = OpPropertySetsImporter.AttachPropertySet(xref, ObjectAttributesPSetName(), false,
+                textProperties.Select(name => new KeyValuePair<string, DataType>(name, DataType.Text))
+                    .Concat(new[] { new KeyValuePair<string, DataType>(PROPERTY_NAME_ELEVATION, DataType.Real) }));
             getAttributes(idPPsetDef, xref);
             new OpPropertySetsImporter(FwObject as FwProductBase, xref).Import(false);
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Aec.PropertyData;
@@ -76,33 +77,49 @@ namespace Autodesk.Aec.Ifc.Interop
             OpPropertySetUtils.SetPropertyData(db, aecObject, idPPsetDef, OpObjectBase.s_propDefName, cacheNode.Name ?? string.Empty);
             OpPropertySetUtils.SetPropertyData(db, aecObject, idPPsetDef, OpObjectBase.s_propDefObjectType, objectType);
         }
+
+        /// <summary>
+        /// Attaches to the object a property set of the definition of that name, found or made (applying to the class
+        /// of the object, or to its style) and completed with the properties of those names and data types that it lacks
+        /// </summary>
+        /// <returns>The id of the definition, null where it could not be made</returns>
+        public static ObjectId AttachPropertySet(DBObject dbObject, string name, bool isStyle, IEnumerable<KeyValuePair<string, DataType>> properties)
+        {
+            Database db = dbObject.Database;
+            StringCollection filters = new StringCollection();
+            filters.Add(dbObject.GetRXClass().Name);
+            ObjectId setDefId = OpPropertySetUtils.GetOrCreatePropertySetDef(db, name, filters, isStyle);
+            if (!OpUtils.IsValidObjectId(setDefId))
+                return ObjectId.Null;
+
+            foreach (KeyValuePair<string, DataType> property in properties)
+            {
+                DataType dataType;
+                if (string.IsNullOrEmpty(property.Key) || OpPropertySetUtils.HasPropertyInPSetDefinition(setDefId, property.Key, out dataType))
+                    continue;
+
+                PropertyDefinition propDef = new PropertyDefinition();
+                propDef.SetToStandard(db);
+                propDef.SubSetDatabaseDefaults(db);
+                propDef.Name = property.Key;
+                propDef.DataType = property.Value;
+                OpPropertySetUtils.CreatePropertyDefinition(db, setDefId, propDef);
+            }
+
+            OpPropertySetUtils.CreatePropertySet(db, dbObject, setDefId);
+            return setDefId;
+        }
         #endregion
 
         #region Private Methods
         private void ImportPropertySet(OpPropertySet propertySet, bool isStyle)
         {
             Database db = m_dbObject.Database;
-            StringCollection filters = new StringCollection();
-            filters.Add(m_dbObject.GetRXClass().Name);
-            ObjectId setDefId = OpPropertySetUtils.GetOrCreatePropertySetDef(db, propertySet.FingerPrint.Name, filters, isStyle);
+            ObjectId setDefId = AttachPropertySet(m_dbObject, propertySet.FingerPrint.Name, isStyle,
+                propertySet.Cast<OpPropertySetData>().Select(data => new KeyValuePair<string, DataType>(data.Name, data.DataType)));
             if (!OpUtils.IsValidObjectId(setDefId))
                 return;
 
-            foreach (OpPropertySetData data in propertySet)
-            {
-                DataType dataType;
-                if (string.IsNullOrEmpty(data.Name) || OpPropertySetUtils.HasPropertyInPSetDefinition(setDefId, data.Name, out dataType))
-                    continue;
-
-                PropertyDefinition propDef = new PropertyDefinition();
-                propDef.SetToStandard(db);
-                propDef.SubSetDatabaseDefaults(db);
-                propDef.Name = data.Name;
-                propDef.DataType = data.DataType;
-                OpPropertySetUtils.CreatePropertyDefinition(db, setDefId, propDef);
-            }
-
-            OpPropertySetUtils.CreatePropertySet(db, m_dbObject, setDefId);
             foreach (OpPropertySetData data in propertySet)
             {
                 if (!string.IsNullOrEmpty(data.Name) && data.Value != null)
