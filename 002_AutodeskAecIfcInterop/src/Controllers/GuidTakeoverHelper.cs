@@ -121,7 +121,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
 
                                     ObjectId xrefBtrId = btrFound.ObjectId;
                                     string xrefPath = btrFound.PathName;
-                                    if (!string.IsNullOrEmpty(xrefPath))
+                                    if (!string.IsNullOrEmpty(xrefPath) && System.IO.File.Exists(xrefPath))
                                     {
                                         long xrefFileSizeBytes = new System.IO.FileInfo(xrefPath).Length;
                                         if (xrefFileSizeBytes > m_largestKnownMemSizeRequired)
@@ -192,6 +192,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                 if (!bRetVal)
                 {
                     AppLogger.LogError("System Error - Exiting GUID takeover operation");
+                    Autodesk.AutoCAD.ApplicationServices.DocumentExtension.CloseAndDiscard(dwgXrefDoc);
                     IStatefulContoller statefulControler = OpDefaultStateController.GetInstance().GetActiveController();
                     if (statefulControler != null)
                     {
@@ -502,14 +503,14 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                             PropertySet propCln = tmLocal.GetObject(objIdPropRec, OpenMode.ForWrite) as PropertySet;
                             if (propCln != null)
                             {
-                                int lenOfPropSetData = propCln.PropertySetData.Count;
+                                int lenOfPropSetData = Math.Min(propCln.PropertySetData.Count, propSourceCopy.PropertySetData.Count);
                                 if (lenOfPropSetData > 0)
                                 {
                                     for (int i = 0; i < lenOfPropSetData; i++)
                                     {
                                         PropertySetData propSetData = propSourceCopy.PropertySetData[i];
                                         object objValue = propSetData.GetData();
-                                        propCln.PropertySetData[0].SetData(objValue);
+                                        propCln.PropertySetData[i].SetData(objValue);
                                     }
                                 }
                             }
