@@ -194,7 +194,6 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
             sEdition = string.Empty;
             sLocation = string.Empty;
 
-            sClassificationNotes = sClassificationNotes.ToLower();
             string[] notesListArray = sClassificationNotes.Split(new char[] { '\n' });
             int nCount = notesListArray.Length;
 
@@ -205,7 +204,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                 string keyEdition = "edition:";
                 string keyLocation = "location:";
 
-                if (line.StartsWith(keySource, StringComparison.Ordinal))
+                if (line.StartsWith(keySource, StringComparison.OrdinalIgnoreCase))
                 {
                     if (sSource == string.Empty)
                     {
@@ -213,7 +212,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                         sSource = sSource.Trim();
                     }
                 }
-                else if (line.StartsWith(keyEdition, StringComparison.Ordinal))
+                else if (line.StartsWith(keyEdition, StringComparison.OrdinalIgnoreCase))
                 {
                     if (sEdition == string.Empty)
                     {
@@ -221,7 +220,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
                         sEdition = sEdition.Trim();
                     }
                 }
-                else if (line.StartsWith(keyLocation, StringComparison.Ordinal) &&
+                else if (line.StartsWith(keyLocation, StringComparison.OrdinalIgnoreCase) &&
                          sLocation == string.Empty)
                 {
                     sLocation = line.Substring(keyLocation.Length);
