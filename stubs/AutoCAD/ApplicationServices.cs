@@ -74,7 +74,18 @@ namespace Autodesk.AutoCAD.ApplicationServices
         private readonly List<Document> m_documents = new List<Document>();
         private int m_newDrawings;
 
-        public Document MdiActiveDocument { get; set; }
+        private Document m_activeDocument;
+
+        // The active document; its database becomes the working database.
+        public Document MdiActiveDocument
+        {
+            get { return m_activeDocument; }
+            set
+            {
+                m_activeDocument = value;
+                HostApplicationServices.WorkingDatabase = value?.Database;
+            }
+        }
 
         // Opens the drawing file and makes it the active document and the working database.
         public Document Open(string fileName)
@@ -102,7 +113,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             m_documents.Add(document);
             MdiActiveDocument = document;
-            HostApplicationServices.WorkingDatabase = document.Database;
             return document;
         }
 
@@ -113,7 +123,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             if (MdiActiveDocument != document)
                 return;
             MdiActiveDocument = m_documents.LastOrDefault();
-            HostApplicationServices.WorkingDatabase = MdiActiveDocument?.Database;
         }
 
         public Document GetDocument(Database db)

@@ -405,6 +405,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
             container.Import();
             OpSpatialContainerBase parentDrawingContainer = drawingContainer;
             Document storeyDocument = null;
+            Document parentDocument = AcadApplication.DocumentManager.MdiActiveDocument;
             if (container is OpBuildingStorey && OpAecIfcRegistry.GetInstance().IFC_ImportAsProject)
             {
                 storeyDocument = DocumentCollectionExtension.Add(AcadApplication.DocumentManager, OpValidator.GetInstance().TemplatePath);
@@ -475,6 +476,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
 
             if (storeyDocument != null)
             {
+                AcadApplication.DocumentManager.MdiActiveDocument = parentDocument;
                 AttachStoreyDrawing(container as OpBuildingStorey, storeyDocument, parentDrawingContainer);
             }
         }
