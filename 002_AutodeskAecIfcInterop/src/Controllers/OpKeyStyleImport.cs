@@ -61,7 +61,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers {
                     }
                 }
                 else {
-                    if (IsStyleNull == temp.IsStyleNull) {
+                    if (IsStyleNull && temp.IsStyleNull) {
                         return true;
                     }
                     if (temp.StepID == 0UL)
@@ -118,7 +118,7 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers {
             if (!(style is FwWallStyle) && !(style is FwStyleNull)) {
                 throw new FwException("Non-wall type passed into OpKeyWallStyleImport");
             }
-            PopulateMembers(layer.GetOdMaterialSetLineNumber().ToString(), Offset, layer.Thickness(), layer.DirectionSense == enumDirectionSense.directionPos, isStandard);
+            PopulateMembers(layer.GetOdMaterialSetLineNumber().ToString(), layer.Offset, layer.Thickness(), layer.DirectionSense == enumDirectionSense.directionPos, isStandard);
         }
 
         /// <summary>
