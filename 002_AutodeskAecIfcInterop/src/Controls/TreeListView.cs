@@ -317,7 +317,9 @@ namespace Autodesk.Aec.Ifc.Interop.Controls
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
-            if (m_focusedNode != null && m_focusedNode.Nodes.Count > 0 && ColumnAt(e.X) == 0)
+            int row = (m_focusedNode == null) ? -1 : m_focusedNode.m_rowIndex;
+            if (row >= 0 && row < m_rows.Count && m_focusedNode.Nodes.Count > 0 && ColumnAt(e.X) == 0
+                && CellBounds(row, 0).Contains(e.Location) && !IsOnTreeBoxes(row, e.Location))
             {
                 if (m_focusedNode.IsExpanded)
                     m_focusedNode.Collapse();
@@ -427,6 +429,13 @@ namespace Autodesk.Aec.Ifc.Interop.Controls
                 return;
             foreach (TreeListViewNode child in node.Nodes)
                 SelectWithChildren(child, bSelect);
+        }
+
+        private bool IsOnTreeBoxes(int row, Point location)
+        {
+            Rectangle glyph, checkBox, icon;
+            GetTreeParts(row, out glyph, out checkBox, out icon);
+            return glyph.Contains(location) || checkBox.Contains(location);
         }
 
         private void RaiseSubItemClicked(MouseEventArgs e, TreeListViewNode node, int column)
