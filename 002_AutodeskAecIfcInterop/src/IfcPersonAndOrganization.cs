@@ -109,6 +109,8 @@ namespace Autodesk.Aec.Ifc.Interop
         {
             Person = srcPersonAndOrg.Person;
             Organization = srcPersonAndOrg.Organization;
+            if (srcPersonAndOrg.Role != null)
+                Role = new IfcRole(srcPersonAndOrg.Role.Role, srcPersonAndOrg.Role.UserDefinedRole, srcPersonAndOrg.Role.Description);
         }
 
         public IfcPersonAndOrganization(FwPersonAndOrganization fwPersonAndOrganization)
