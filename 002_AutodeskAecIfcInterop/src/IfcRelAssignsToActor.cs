@@ -51,6 +51,8 @@ namespace Autodesk.Aec.Ifc.Interop
             Name = srcRelAssignsToActor.Name;
             Description = srcRelAssignsToActor.Description;
             RelatingActor = srcRelAssignsToActor.RelatingActor;
+            if (srcRelAssignsToActor.Role != null)
+                Role = new IfcRole(srcRelAssignsToActor.Role.Role, srcRelAssignsToActor.Role.UserDefinedRole, srcRelAssignsToActor.Role.Description);
         }
 
         private string name;
