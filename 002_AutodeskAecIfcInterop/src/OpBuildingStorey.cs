@@ -133,7 +133,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 if (UseATF)
                 {
                     m_absCoordinate = OpUtils.AcadCoord3dToFwCoord(GetImportPlacement().CoordinateSystem3d);
-                    Elevation = ATFCacheNode.GetAttributeValueOrDefault<double>("Elevation", 0.0);
+                    Elevation = ATFCacheNode.GetAttributeValueOrDefault<double>("elevation", 0.0);
                     ObjectType = ATFCacheNode.GetAttributeValueOrDefault<string>("objecttype", string.Empty);
                     CompositionType = ATFCacheNode.GetAttributeValueOrDefault<string>("compositiontype", "ELEMENT");
                 }
