@@ -29,9 +29,9 @@ namespace Autodesk.Aec.Ifc.Interop
         + now.Minute) * 100 // minutes
         + now.Second) * 1000 // seconds
         + now.Millisecond; // milliseconds
-      if (newCustomGeometryId == lastCustomGeometryId)
+      if (newCustomGeometryId <= lastCustomGeometryId)
       {
-        newCustomGeometryId += 1;
+        newCustomGeometryId = lastCustomGeometryId + 1;
       }
       lastCustomGeometryId = newCustomGeometryId;
       return newCustomGeometryId;
