@@ -225,7 +225,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     FwVector vx = thefinalPlacemment.XDir;
                     FwVector vy = thefinalPlacemment.YDir;
                     FwVector vz = thefinalPlacemment.ZDir;
-                    FwProductBase c1 = Container.FwObject as FwProductBase;
+                    FwProductBase c1 = (Container != null) ? Container.FwObject as FwProductBase : null;
                     FwPlacement finalPlacement = new FwPlacement(ref l, ref vx, ref vy, ref vz, ref c1);
                     FwObject.Placement = finalPlacement;
                 }
@@ -1363,14 +1363,14 @@ namespace Autodesk.Aec.Ifc.Interop
         {
             ACAD.DoorType doorType = OpDoorUtils.GetAcadDoorType(ATFCacheNode.Style);
 
-            double doorThickness = ATFCacheNode.Style.GetADTPropValueOrDefault<double>("DoorThickness", 0);
-            double glassThickness = ATFCacheNode.Style.GetADTPropValueOrDefault<double>("GlassThickness", 0);
+            double doorThickness = (ATFCacheNode.Style != null) ? ATFCacheNode.Style.GetADTPropValueOrDefault<double>("DoorThickness", 0) : 0;
+            double glassThickness = (ATFCacheNode.Style != null) ? ATFCacheNode.Style.GetADTPropValueOrDefault<double>("GlassThickness", 0) : 0;
             
             double frameDepth = (ATFCacheNode.Style != null) ? ATFCacheNode.Style.GetSpecialAttrValueOrDefault<double>("IfcDoorLiningProperties", "LiningDepth", 0) : 0;
             double frameWidth = (ATFCacheNode.Style != null) ? ATFCacheNode.Style.GetSpecialAttrValueOrDefault<double>("IfcDoorLiningProperties", "LiningThickness", 0) : 0;
-            bool adjustToWallWidth = ATFCacheNode.Style.GetADTPropValueOrDefault<bool>("AdjustToWallWidth", false);
-            double stopDepth = ATFCacheNode.Style.GetADTPropValueOrDefault<double>("StopDepth", 0);
-            double stopWidth = ATFCacheNode.Style.GetADTPropValueOrDefault<double>("StopWidth", 0);
+            bool adjustToWallWidth = (ATFCacheNode.Style != null) ? ATFCacheNode.Style.GetADTPropValueOrDefault<bool>("AdjustToWallWidth", false) : false;
+            double stopDepth = (ATFCacheNode.Style != null) ? ATFCacheNode.Style.GetADTPropValueOrDefault<double>("StopDepth", 0) : 0;
+            double stopWidth = (ATFCacheNode.Style != null) ? ATFCacheNode.Style.GetADTPropValueOrDefault<double>("StopWidth", 0) : 0;
             OpDoorStyleFingerprint res = GenerateDoorFingerPrint(OpStyleUtils.GetLastUniqueStyleName(ATFCacheNode, DOORDICTIONARYKEY), doorType, doorThickness, glassThickness, frameDepth, frameWidth, adjustToWallWidth, stopDepth, stopWidth);
 
             IList<OpPropertySet> propSets = GetPropertySetsAtf(ATFCacheNode.Style, true);
