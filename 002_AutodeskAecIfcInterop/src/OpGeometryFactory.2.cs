@@ -607,7 +607,7 @@ namespace Autodesk.Aec.Ifc.Interop
 
                 var rotHorMat = new Matrix2d(matrixRotationHor);
 
-                profileShape.TransformBy(rotHorMat);
+                profileShape?.TransformBy(rotHorMat);
 
 
                 if (profileShape != null)
