@@ -57,12 +57,12 @@ namespace Autodesk.Aec.Ifc.Interop
             double     radiusRatio        = 1.0;
             if(semiAxis1 >= semiAxis2)
             {
-                majorAxis = OpUtils.FwVectorToADTVector(fwEllipse.Position.XDir);
+                majorAxis = OpUtils.FwVectorToADTVector(fwEllipse.Position.XDir).GetNormal().MultiplyBy(semiAxis1);
                 radiusRatio = semiAxis2 / semiAxis1;
             }
             else
             {
-                majorAxis = OpUtils.FwVectorToADTVector(fwEllipse.Position.YDir);
+                majorAxis = OpUtils.FwVectorToADTVector(fwEllipse.Position.YDir).GetNormal().MultiplyBy(semiAxis2);
                 radiusRatio = semiAxis1 / semiAxis2;
             }
 
@@ -547,7 +547,7 @@ namespace Autodesk.Aec.Ifc.Interop
                         }
                         else
                         {
-                            currentEndPoint = aec_ring.EndPoint;
+                            currentEndPoint = aec_ring.Segments[i].EndPoint;
                         }
 
                         if (aec_ring.Segments[i].IntersectSegments(aec_ring.Segments[previoussegmentIndex], ref numIntOut, ref out1, ref out2)
@@ -557,7 +557,7 @@ namespace Autodesk.Aec.Ifc.Interop
                         }
                         else
                         {
-                            currentStartPoint = aec_ring.StartPoint;
+                            currentStartPoint = aec_ring.Segments[i].StartPoint;
                         }
 
                         if (aec_ring.Segments[i].IsCurveCircularArc2d)
