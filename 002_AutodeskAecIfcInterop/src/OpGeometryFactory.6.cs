@@ -225,6 +225,20 @@ namespace Autodesk.Aec.Ifc.Interop
                     endAngle = trimCurve.EndAngle;
                     startAngle = startAngle / 180 * PI;
                     endAngle = endAngle / 180 * PI;
+                    if (trimCurve.BaseCurve.IsIfcCircle())
+                    {
+                        double arcStartAngle = startAngle;
+                        while (arcStartAngle > endAngle)
+                        {
+                            arcStartAngle -= 2 * PI;
+                        }
+                        FwCircle circle = trimCurve.BaseCurve as FwCircle;
+                        Autodesk.AutoCAD.Geometry.CircularArc2d arc = new Autodesk.AutoCAD.Geometry.CircularArc2d(baseLocation, circle.Radius, arcStartAngle, endAngle, xAxis, false);
+                        if (!startPointFlag)
+                            startPoint = arc.StartPoint;
+                        if (!endPointFlag)
+                            endPoint = arc.EndPoint;
+                    }
                 }
                 else
                 {
@@ -326,7 +340,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     curveSegment.Reverse();
                 }
                 IList<LineSegment2d> lineSegList2 = InteropUtils.EllipseToLineSegments(curveSegment.Curve as EllipticalArc2d);
-                for (int j = 0; j < lineSegList2.Count - 1; j++)
+                for (int j = 0; j < lineSegList2.Count; j++)
                 {
                     LineSegment2d lineSeg = lineSegList2[j];
                     curveSegment = new Segment2d(lineSeg);
@@ -398,6 +412,8 @@ namespace Autodesk.Aec.Ifc.Interop
                         {
                             FwCurve cur = compositeCurve.CurveList[i];
                             Autodesk.AutoCAD.Geometry.CompositeCurve3d tempSegList = CreateSegment3D(cur);
+                            if (null == tempSegList)
+                                continue;
                             if (!compositeCurve.SenseList[i])
                             {
                                cv.Add( tempSegList.GetReverseParameterCurve() );
@@ -431,6 +447,8 @@ namespace Autodesk.Aec.Ifc.Interop
                     {
                         FwTrimmedCurve trimCurve = curve as FwTrimmedCurve;
                         Autodesk.AutoCAD.Geometry.Curve3d tempSegList = CreateSegment3dFromTrimCurve(trimCurve);
+                        if (null == tempSegList)
+                            return compv;
                         cv.Add ( tempSegList ) ;
                     }
 
@@ -493,6 +511,8 @@ namespace Autodesk.Aec.Ifc.Interop
                 }
                 if (startPointFlag && endPointFlag)
                     curve3d = CreateCurveWithPointPreference3d(ref trimCurve, ref XAxis, ref ZAxis, ref baseLocation);
+                if (null != curve3d && false == isConvert)
+                    return curve3d;
 
                 if (false == isConvert && startPointFlag)
                 {
