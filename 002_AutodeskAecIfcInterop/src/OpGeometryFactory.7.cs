@@ -46,8 +46,8 @@ namespace Autodesk.Aec.Ifc.Interop
                 else
                 if (startAngle > endAngle)
                 {
-                    if (!trimCurve.SenseAgreement)
-                    {   // sense: false
+                    if (trimCurve.SenseAgreement)
+                    {   // sense: true
                         Autodesk.AutoCAD.Geometry.CircularArc3d arc = new AutoCAD.Geometry.CircularArc3d(Position, ZDirection, XDirection, circle.Radius, start, end);
                         outCurve = arc;
                     }
@@ -120,8 +120,8 @@ namespace Autodesk.Aec.Ifc.Interop
                         Line3d line = new Line3d(Position, midVect);
                         Autodesk.AutoCAD.Geometry.Point3d[] intersections = fullEllipse.IntersectWith(line);
 
-                        Autodesk.AutoCAD.Geometry.CircularArc3d newArc = new CircularArc3d(arc.StartPoint, intersections[0], arc.EndPoint);
-                        outCurve = newArc;
+                        Autodesk.AutoCAD.Geometry.EllipticalArc3d newArc = new Autodesk.AutoCAD.Geometry.EllipticalArc3d(Position, XDirection, scaledYDirection, ellipse.SemiAxis1, ellipse.SemiAxis2, end, startAngle);
+                        outCurve = newArc.GetReverseParameterCurve();
                     }
                 }
                 else
@@ -232,8 +232,8 @@ namespace Autodesk.Aec.Ifc.Interop
                     Autodesk.AutoCAD.Geometry.Vector3d sVector = new AutoCAD.Geometry.Vector3d(start.X - Position.X, start.Y - Position.Y, start.Z - Position.Z);
                     Autodesk.AutoCAD.Geometry.Vector3d eVector = new AutoCAD.Geometry.Vector3d(end.X - Position.X, end.Y - Position.Y, end.Z - Position.Z);
                     double angle = sVector.GetAngleTo(eVector, ZDirection);
-                    double activStart = XDirection.GetAngleTo(sVector);
-                    double activEnd = XDirection.GetAngleTo(eVector);
+                    double activStart = XDirection.GetAngleTo(sVector, ZDirection);
+                    double activEnd = XDirection.GetAngleTo(eVector, ZDirection);
 
                     if (activStart == activEnd)
                     {
@@ -263,9 +263,9 @@ namespace Autodesk.Aec.Ifc.Interop
                             Line3d line = new Line3d(Position, mVector);
                             Autodesk.AutoCAD.Geometry.Point3d[] intersections = ellipsearc.IntersectWith(line);
 
-                            Autodesk.AutoCAD.Geometry.CircularArc3d arc = new AutoCAD.Geometry.CircularArc3d(ellipseArc.StartPoint, intersections[0], ellipseArc.EndPoint);
+                            Autodesk.AutoCAD.Geometry.EllipticalArc3d arc = new Autodesk.AutoCAD.Geometry.EllipticalArc3d(Position, XDirection, scaledYDirection, ellipse.SemiAxis1, ellipse.SemiAxis2, activEnd, activStart + 2 * Math.PI);
 
-                            outCurve = arc;
+                            outCurve = arc.GetReverseParameterCurve();
                         }
                     }
                     else
@@ -285,8 +285,8 @@ namespace Autodesk.Aec.Ifc.Interop
                 Autodesk.AutoCAD.Geometry.Vector3d sstart = XDirection.MultiplyBy(sangle);
                 Autodesk.AutoCAD.Geometry.Vector3d send = XDirection.MultiplyBy(eangle);
 
-                start = Position.Add(sstart);
-                end = Position.Add(send);
+                start = new Autodesk.AutoCAD.Geometry.Point3d(trimCurve.StartPoint.X, trimCurve.StartPoint.Y, trimCurve.StartPoint.Z);
+                end = new Autodesk.AutoCAD.Geometry.Point3d(trimCurve.EndPoint.X, trimCurve.EndPoint.Y, trimCurve.EndPoint.Z);
                 if (!trimCurve.SenseAgreement)
                 {
                     Autodesk.AutoCAD.Geometry.Point3d tmp = start;
