@@ -378,8 +378,8 @@ namespace Autodesk.Aec.Ifc.Interop
             {
                 var derivedProf = prof as FwDerivedProfile;
                 var profile = CreateProfile(derivedProf.BaseProfile);
-                var xDir = new Vector2d(derivedProf.Axis1.X * derivedProf.Scale, derivedProf.Axis1.Y * derivedProf.Scale2);
-                var yDir = new Vector2d(derivedProf.Axis2.X * derivedProf.Scale, derivedProf.Axis2.Y * derivedProf.Scale2);
+                var xDir = new Vector2d(derivedProf.Axis1.X * derivedProf.Scale, derivedProf.Axis1.Y * derivedProf.Scale);
+                var yDir = new Vector2d(derivedProf.Axis2.X * derivedProf.Scale2, derivedProf.Axis2.Y * derivedProf.Scale2);
                 var origin2 = new Point2d(derivedProf.LocalOrigin.X, derivedProf.LocalOrigin.Y);
                 var arr = new double[] { xDir.X, yDir.X, origin2.X, xDir.Y, yDir.Y, origin2.Y, 0.0, 0.0, 1.0 };
 
