@@ -326,7 +326,7 @@ namespace Autodesk.Aec.Ifc.Interop
                                 lineEndPoints.Add(new FwPoint(endPoint.X, endPoint.Y));
                                 FwPolyline curve = new FwPolyline(lineEndPoints);
                                 var lineDirection = line.Direction;
-                                if (OpUtils.IsEqual(lineDirection.Angle, 0.0))
+                                if (OpUtils.IsEqual(lineDirection.Angle, 0.0) || OpUtils.IsEqual(lineDirection.Angle, Math.PI))
                                 {
                                     FwGridAxis uAxisTag = new FwGridAxis(curve, gridObject, enumGridAxisType.U, false);
 
@@ -346,7 +346,7 @@ namespace Autodesk.Aec.Ifc.Interop
            
                                     gridObject.UAxes.Add(uAxisTag);
                                 }
-                                else if (OpUtils.IsEqual(lineDirection.Angle, Math.PI / 2.0))
+                                else if (OpUtils.IsEqual(lineDirection.Angle, Math.PI / 2.0) || OpUtils.IsEqual(lineDirection.Angle, 3.0 * Math.PI / 2.0))
                                 {
                                     FwGridAxis vAxisTag = new FwGridAxis(curve, gridObject, enumGridAxisType.V, false);
 
