@@ -1158,6 +1158,11 @@ namespace Autodesk.Aec.Ifc.Interop
             {
                 BlockTable btbl = tm.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
                 BlockTableRecord modelspacebtr = tm.GetObject(btbl[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
+                if (modelspacebtr.ExtensionDictionary.IsNull)
+                {
+                    modelspacebtr.UpgradeOpen();
+                    modelspacebtr.CreateExtensionDictionary();
+                }
                 DBDictionary dict = tm.GetObject(modelspacebtr.ExtensionDictionary, OpenMode.ForWrite) as DBDictionary;
                 using (Xrecord xRec = new Xrecord())
                 {
