@@ -91,19 +91,19 @@ namespace Autodesk.Aec.Ifc.Interop
                                     PropertyDefinitionCollection propDefs = propSetDef.Definitions;
 
                                     PropertyDefinition propDefGUID = CreatePropDefGUID(db);
-                                    if (!propDefs.Contains(propDefGUID))
+                                    if (!ContainsName(propDefs, propDefGUID.Name))
                                     {
                                         propDefs.Add(propDefGUID);
                                     }
 
                                     PropertyDefinition propDefName = CreatePropDefName(db);
-                                    if (!propDefs.Contains(propDefName))
+                                    if (!ContainsName(propDefs, propDefName.Name))
                                     {
                                         propDefs.Add(propDefName);
                                     }
 
                                     PropertyDefinition propDefObjectType = CreatePropDefObjectType(db);
-                                    if (!propDefs.Contains(propDefObjectType))
+                                    if (!ContainsName(propDefs, propDefObjectType.Name))
                                     {
                                         propDefs.Add(propDefObjectType);
                                     }
@@ -148,6 +148,16 @@ namespace Autodesk.Aec.Ifc.Interop
             {
                 AppLogger.LogException(ex);
             }
+        }
+
+        private static bool ContainsName(PropertyDefinitionCollection propDefs, string sName)
+        {
+            foreach (PropertyDefinition propDef in propDefs)
+            {
+                if (propDef.Name == sName)
+                    return true;
+            }
+            return false;
         }
 
         private static PropertyDefinition CreatePropDefGUID(Database db)
