@@ -69,6 +69,7 @@ namespace Autodesk.Aec.Ifc.Interop
                             PropertyDefinitionCollection propDefs = propSetDef.Definitions;
                             if (propDefs.Count > 0)
                             {
+                                bRecreate = true;
                                 foreach (string propName in s_propSetNames)
                                 {
                                     bool bExist = false;
