@@ -137,11 +137,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     if (null != propSet && propSet.PropertySetData.Count > 0)
                     {
                         int nIndex = propSet.PropertyNameToId(m_propertyDefName);
-                        PropertySetData propSetData = propSet.GetPropertySetDataAt(nIndex);
-                        if (null != propSetData)
-                        {
-                            propSetData.SetData(strValue);
-                        }
+                        propSet.SetAt(nIndex, strValue);
                     }
 
                     tr.Commit();
