@@ -64,7 +64,7 @@ public class OpKeyStyleExportDoor : OpKeyStyleExportBase
 	{
 		if (o1 is null)
 		{
-			return false;
+			return o2 is null;
 		}
 		return o1!.Equals(o2);
 	}
