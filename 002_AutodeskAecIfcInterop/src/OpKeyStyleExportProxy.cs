@@ -26,7 +26,7 @@ namespace Autodesk.Aec.Ifc.Interop
         public static bool operator ==(OpKeyStyleExportProxy o1, OpKeyStyleExportProxy o2)
         {
             if ((object)o1 == null)
-                return false;
+                return (object)o2 == null;
 
             return o1.Equals(o2);
         }
