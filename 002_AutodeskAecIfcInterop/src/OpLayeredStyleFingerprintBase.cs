@@ -125,7 +125,7 @@ namespace Autodesk.Aec.Ifc.Interop
         {
             if(this.m_dependsOnInstance)
             {
-                return base.GetHashCode() ^ m_offsetline.GetHashCode();
+                return m_dependsOnInstance.GetHashCode();
             }
             int retHashCode = base.GetHashCode() ^ m_offsetline.GetHashCode();
             if (this.MaterialLayer.Length > 0)
