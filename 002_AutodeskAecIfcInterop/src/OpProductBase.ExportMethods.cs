@@ -51,7 +51,7 @@ namespace Autodesk.Aec.Ifc.Interop
 				}
 
 				//if not a valid body representation, try to find the body geometry from the spatial children
-				if (null == returnRep)
+				if (null == returnRep && fwProduct != null)
 				{
 					FwRepresentation rep = new FwRepresentation("BODY");
 					foreach (FwObjectBase child in opProduct.FwObject.AggregationChildren)
