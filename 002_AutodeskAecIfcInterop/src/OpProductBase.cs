@@ -267,10 +267,10 @@ namespace Autodesk.Aec.Ifc.Interop
 			Database db = HostApplicationServices.WorkingDatabase;
 			TransactionManager tm = db.TransactionManager;
 			Transaction tr = tm.StartTransaction();
-			DBObject acadObject = tm.GetObject(AcadObjectId, OpenMode.ForWrite, false, false);
 
 			try
 			{
+				DBObject acadObject = tm.GetObject(AcadObjectId, OpenMode.ForWrite, false, false);
 				if (AcadObjectId.IsValid)
 				{
 					acadObject.Erase();
@@ -1115,10 +1115,8 @@ namespace Autodesk.Aec.Ifc.Interop
 				{
 					fwElement.Container = fwContainer.Container;
 					OpObjectBase opObject = OpObjectFactory.GetInstance().CreateObject(fwElement);
-					if (this.ATFCacheNode.TransformationMatrix != null)
-					{
-						opObject.AtfContainerTransformation = new Matrix3d(this.ATFCacheNode.TransformationMatrix);
-					}
+					opObject.AtfContainerTransformation = this.ATFCacheNode.TransformationMatrix == null ? this.AtfContainerTransformation :
+						this.AtfContainerTransformation * new Matrix3d(this.ATFCacheNode.TransformationMatrix);
 					opObject.Import();
 					OpImportController.SetObjectImported(opObject);
 				}
