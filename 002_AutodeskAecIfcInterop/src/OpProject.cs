@@ -355,11 +355,9 @@ namespace Autodesk.Aec.Ifc.Interop
                         break;
                     default:
                         AppLogger.LogInfo("Defaulting IFC drawing unit to Millimeter");
-                        unitPrecision = new ifcFw.FwUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
                         unitGeneral = new ifcFw.FwUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER, ifcFw.FwUnit.enumDimensionUnits.AREA);
-                        unitDim = new ifcFw.FwUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER, ifcFw.FwUnit.enumDimensionUnits.VOLUME);
-                        ConfigureSourceLengthAreaVolumeUnits(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
-                        ConfigureDesiredLengthAreaVolumeUnits(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
+                        ConfigureSourceAreaUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
+                        ConfigureDesiredAreaUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
                         break;
                 }
 
@@ -399,11 +397,9 @@ namespace Autodesk.Aec.Ifc.Interop
                         break;
                     default:
                         AppLogger.LogInfo("Defaulting IFC drawing unit to Millimeter");
-                        unitPrecision = new ifcFw.FwUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
-                        unitGeneral = new ifcFw.FwUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER, ifcFw.FwUnit.enumDimensionUnits.AREA);
                         unitDim = new ifcFw.FwUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER, ifcFw.FwUnit.enumDimensionUnits.VOLUME);
-                        ConfigureSourceLengthAreaVolumeUnits(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
-                        ConfigureDesiredLengthAreaVolumeUnits(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
+                        ConfigureSourceVolumeUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
+                        ConfigureDesiredVolumeUnit(ifcFw.FwUnit.enumDrawingUnits.MILLIMETER);
                         break;
                 }
 
@@ -641,13 +637,16 @@ namespace Autodesk.Aec.Ifc.Interop
 
                         // Checking it's the drawing unit or the the angular unit
                         unit.Retrieve();
-                        drawingUnit = unit.GetDrawingUnitType();
-                        if (drawingUnit != ifcFw.FwUnit.enumDrawingUnits.UNDEFINED)
+                        ifcFw.FwUnit.enumDrawingUnits unitDrawingType = unit.GetDrawingUnitType();
+                        if (unitDrawingType != ifcFw.FwUnit.enumDrawingUnits.UNDEFINED &&
+                            drawingUnit == ifcFw.FwUnit.enumDrawingUnits.UNDEFINED)
                         {
+                            drawingUnit = unitDrawingType;
                             ConfigureSourceLengthAreaVolumeUnits(drawingUnit);
                             ConfigureDesiredLengthAreaVolumeUnits(drawingUnit);
                         }
-                        else
+                        else if (unitDrawingType == ifcFw.FwUnit.enumDrawingUnits.UNDEFINED &&
+                            anglUnit == ifcFw.FwUnit.enumAngleMeasure.UNDEFINED)
                         {
 
                             anglUnit = unit.GetAngleUnitType();
