@@ -129,7 +129,7 @@ namespace Autodesk.Aec.Ifc.Interop
                         }
                         m_usedPropNameInPSet[psetDefId].Add(candidatePropName);
 
-                        if (firstKey.Equals(secondKey))
+                        if (secondKey.Equals(new CombinedPropertyNameKey(psetDefId, OpACANameHelper.GetInstance().convertToACAvalidString(GetType(), propName), dataType)))
                         {
                             return m_propNameDict[secondKey];
                         }
