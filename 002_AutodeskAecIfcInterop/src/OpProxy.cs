@@ -396,7 +396,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     FwVector xdir = gloablFwCoord.XDir;
                     FwVector ydir = gloablFwCoord.YDir;
                     FwVector zdir = gloablFwCoord.ZDir;
-                    var parentProduct = Container.FwObject as FwProductBase;
+                    var parentProduct = Container?.FwObject as FwProductBase;
                     FwPlacement fwPlacement2 = new FwPlacement(ref loc, ref xdir, ref ydir, ref zdir, ref parentProduct);
                     FwObject.Placement = fwPlacement2;
                 }
@@ -1268,7 +1268,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     // General warnings
                     string szMsg = String.Format(AecIfcInteropCommon.MSG_ERR_IMPORT_WITH_WARNING,
                                                     "OpProxy",
-                                                    FwObject.GetOdIfcLineNumber());
+                                                    FwObject?.GetOdIfcLineNumber());
                     szMsg += Environment.NewLine;
                     OpLogger.LogAppWarning(this, szMsg);
                 }
