@@ -161,6 +161,7 @@ namespace Autodesk.Aec.Ifc.Interop
 			}
 			bool fatalError = false;
 			int warningCount = cm.AppLogger.GetMessageStackWarningCount();
+			List<ObjectId> atfSiteIds = new List<ObjectId>();
 			try
 			{
 				if (UseATF)
@@ -187,6 +188,7 @@ namespace Autodesk.Aec.Ifc.Interop
 
 							tr.Commit();
 						}
+						atfSiteIds.Add(AcadObjectId);
 						SetClassification(ut::enumIfcObjectClassification.kIfcSiteGeometry);
 					}
 					OpAtfUtils.LogSuccessAtfTranslation(ATFCacheNode);
@@ -195,6 +197,13 @@ namespace Autodesk.Aec.Ifc.Interop
 			}
 			catch (Exception ex)
 			{
+				// the fall back imports all the bodies again
+				foreach (ObjectId atfSiteId in atfSiteIds)
+				{
+					AcadObjectId = atfSiteId;
+					RemoveObject();
+				}
+				AcadObjectId = ObjectId.Null;
 				if (FwObject == null)
 					FwObject = fr.FwProductFactory.CreateProduct(ATFCacheNode.StepId);
 				fr::AecAtfLogger.LogException(ex, "Site processing ERROR. Fall back to QUALENIX. {0}", OpAtfUtils.ObjectAsString(ATFCacheNode));
