@@ -829,6 +829,11 @@ namespace Autodesk.Aec.Ifc.Interop
                     }
                 }
 
+                if (null == fasciaOrSoffitDisplayComponent)
+                {
+                    trx.Commit();
+                    return retVal;
+                }
                 Color overrideColor = null;
                 Color displayReptypeColor = null;
                 Color displayComponentColor = null;
@@ -1755,7 +1760,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     FwCSGSolid clipping = geo as FwCSGSolid;
                     FwGeometry extrudeAnellipse = IdentifyExtrudedSolidInClipping(clipping);
-                    if (extrudeAnellipse.GeometryType == enumGeoType.FWEXTRUDEDAREASOLID)
+                    if (null != extrudeAnellipse && extrudeAnellipse.GeometryType == enumGeoType.FWEXTRUDEDAREASOLID)
                     {
                         FwExtrudedAreaSolid extrudeAnEllipse = extrudeAnellipse as FwExtrudedAreaSolid;
                         FwVector extrudeDir = new FwVector(extrudeAnEllipse.Extrusion.X, extrudeAnEllipse.Extrusion.Y, extrudeAnEllipse.Extrusion.Z);//extrude along +z direction
@@ -1838,7 +1843,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     FwCSGSolid clipping = geo as FwCSGSolid;
                     FwGeometry extrudeAnellipse = IdentifyExtrudedSolidInClipping(clipping);
-                    if (extrudeAnellipse.GeometryType == enumGeoType.FWEXTRUDEDAREASOLID)
+                    if (null != extrudeAnellipse && extrudeAnellipse.GeometryType == enumGeoType.FWEXTRUDEDAREASOLID)
                     {
                         FwExtrudedAreaSolid extrudeAnEllipse = extrudeAnellipse as FwExtrudedAreaSolid;
                         Vector3d extrudeDir = new Vector3d(extrudeAnEllipse.Extrusion.X, extrudeAnEllipse.Extrusion.Y, extrudeAnEllipse.Extrusion.Z);//extrude along +z direction
@@ -1874,7 +1879,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     FwCSGSolid clipping = geo as FwCSGSolid;
                     FwGeometry extrudeAnellipse = IdentifyExtrudedSolidInClipping(clipping);
-                    if (extrudeAnellipse.GeometryType == enumGeoType.FWEXTRUDEDAREASOLID)
+                    if (null != extrudeAnellipse && extrudeAnellipse.GeometryType == enumGeoType.FWEXTRUDEDAREASOLID)
                     {
                         FwExtrudedAreaSolid extrudeAnEllipse = extrudeAnellipse as FwExtrudedAreaSolid;
                         Vector3d extrudeDir = new Vector3d(extrudeAnEllipse.Extrusion.X, extrudeAnEllipse.Extrusion.Y, extrudeAnEllipse.Extrusion.Z);//extrude along +z direction
@@ -1909,7 +1914,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     {
                         FwCSGSolid clipping = geoList[0] as FwCSGSolid;
                         FwGeometry cs = IdentifyExtrudedSolidInClipping(clipping);
-                        if (cs.GeometryType == enumGeoType.FWEXTRUDEDAREASOLID)
+                        if (null != cs && cs.GeometryType == enumGeoType.FWEXTRUDEDAREASOLID)
                         {
                             FwExtrudedAreaSolid eAS = cs as FwExtrudedAreaSolid;
                             normal = new Vector3d(eAS.Extrusion.X, eAS.Extrusion.Y, eAS.Extrusion.Z);
@@ -2761,8 +2766,8 @@ namespace Autodesk.Aec.Ifc.Interop
         /// <param name="offset"></param>
         private void SortSlabStyleComponents(SlabStyleComponentCollection ssCollection, out string[] materialNames, out double[] thickness, out double offset)
         {
-            SortedList<double, string> namesSLI = new SortedList<double, string>();
-            SortedList<double, double> thicknessSLI = new SortedList<double, double>();
+            SortedList<double, string> namesSLI = new SortedList<double, string>(Comparer<double>.Create((a, b) => a < b ? -1 : 1));
+            SortedList<double, double> thicknessSLI = new SortedList<double, double>(Comparer<double>.Create((a, b) => a < b ? -1 : 1));
             materialNames = new string[ssCollection.Count];
             thickness = new double[ssCollection.Count];
             offset = Double.MaxValue;
