@@ -207,6 +207,8 @@ namespace Autodesk.Aec.Ifc.Interop
                 ifcUnits = unit.GetDrawingUnitType();
             }
             Document doc = DocumentCollectionExtension.Add(Application.DocumentManager, m_sTemplatePath);
+            try
+            {
             Database db = doc.Database;
             TransactionManager tm = db.TransactionManager;
             ObjectId drawingStepVariablesId = DrawingSetupVariables.GetInstance(db, false);
@@ -262,7 +264,11 @@ namespace Autodesk.Aec.Ifc.Interop
                 }
                 tr.Commit();
             }
-            doc.CloseAndDiscard();
+            }
+            finally
+            {
+                doc.CloseAndDiscard();
+            }
         }
 
         private FwUnit.enumDrawingUnits GetUnitsFromTemplate(string dwtPath)
