@@ -290,7 +290,7 @@ namespace Autodesk.Aec.Ifc.Interop
                         if (angle > endAngle && (angle - endAngle) / angleSpan > angleTolerance)
                         {
                             angle -= Math.PI * 2.0;
-                            if (angle < startAngle && (startAngle - endAngle) / angleSpan > angleTolerance)
+                            if (angle < startAngle && (startAngle - angle) / angleSpan > angleTolerance)
                             {
                                 continue;
                             }
