@@ -386,7 +386,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 FwExtrudedAreaSolid solid = geometryList[0] as FwExtrudedAreaSolid;
                 zStart = solid.Position.Location.Z;
                 Matrix3d localPlacement = OpUtils.FwCoordToAcadMatrix3d(solid.Position);
-                Matrix3d containerPlacement = OpUtils.FwCoordToAcadMatrix3d(FwObject.Placement.RelativePlacement);
+                Matrix3d containerPlacement = FwObject.Placement == null ? Matrix3d.Identity : OpUtils.FwCoordToAcadMatrix3d(FwObject.Placement.RelativePlacement);
                 Matrix3d placement = localPlacement;
 
                 Vector3d extrudeDirect = new Vector3d(solid.Extrusion.X, solid.Extrusion.Y, solid.Extrusion.Z);
