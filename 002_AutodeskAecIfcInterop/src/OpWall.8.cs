@@ -471,7 +471,10 @@ namespace Autodesk.Aec.Ifc.Interop
             String uniqueName = resCreateStyle.Item2;
             String dictionaryName = resCreateStyle.Item3;
             OpStyleUtils.StoreNewUniqueStyleName(ATFCacheNode, WALLDICTIONARYKEY, uniqueName);
-            FwObject.Style.Name = uniqueName;
+            if (FwObject.Style != null)
+            {
+                FwObject.Style.Name = uniqueName;
+            }
             return createdStyle;
         }
 
@@ -740,8 +743,8 @@ namespace Autodesk.Aec.Ifc.Interop
       
         private void SortWallStyleComponents(AecArchDBStyles.WallStyleComponentCollection wsCollection, out String[] materialNames, out Double[] thickness, out Double offset)
         {
-            SortedList<Double, String> sortedList = new SortedList<Double, String>();
-            SortedList<Double, Double> dimList = new SortedList<Double, Double>();
+            SortedList<ValueTuple<Double, Int32>, String> sortedList = new SortedList<ValueTuple<Double, Int32>, String>();
+            SortedList<ValueTuple<Double, Int32>, Double> dimList = new SortedList<ValueTuple<Double, Int32>, Double>();
             materialNames = new String[wsCollection.Count];
             thickness = new Double[wsCollection.Count];
             offset = Double.MaxValue;
@@ -752,8 +755,8 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     offset = edgeOffsetValue;
                 }
-                sortedList.Add(wsCollection[kk].Position.InstanceEdgeOffset.BaseValue, wsCollection[kk].Name);
-                dimList.Add(wsCollection[kk].Position.InstanceEdgeOffset.BaseValue, wsCollection[kk].Position.InstanceWidth.BaseValue);
+                sortedList.Add(ValueTuple.Create(wsCollection[kk].Position.InstanceEdgeOffset.BaseValue, kk), wsCollection[kk].Name);
+                dimList.Add(ValueTuple.Create(wsCollection[kk].Position.InstanceEdgeOffset.BaseValue, kk), wsCollection[kk].Position.InstanceWidth.BaseValue);
             }
             for (Int32 ii = 0; ii < sortedList.Count; ii++)
             {
