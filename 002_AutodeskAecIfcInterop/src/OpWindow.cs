@@ -230,7 +230,7 @@ namespace Autodesk.Aec.Ifc.Interop
           FwVector yDir = coord.YDir;
           FwVector zDir = coord.ZDir;
 
-          FrameWork.FwProductBase tmpRelaticveToObj = Container.FwObject as FrameWork.FwProductBase;
+          FrameWork.FwProductBase tmpRelaticveToObj = Container?.FwObject as FrameWork.FwProductBase;
           FrameWork.FwPlacement fwPln = new FrameWork.FwPlacement(ref loc, ref xDir, ref yDir, ref zDir, ref tmpRelaticveToObj);
 
           FwObject.Placement = fwPln;
@@ -1434,7 +1434,7 @@ namespace Autodesk.Aec.Ifc.Interop
     {
       if (UseATF)
       {
-        if (!ATFCacheNode.HasOwnBody())
+        if (ATFCacheNode.HasOwnBody())
         {
           return false;
         }
