@@ -283,7 +283,7 @@ namespace Autodesk.Aec.Ifc.Interop
         {
             if (ReferenceEquals(o1, null))
             {
-                return false;
+                return ReferenceEquals(o2, null);
             }
 
             return o1.Equals(o2);
