@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Windows.Forms;
 
 using Autodesk.Aec.PropertyData;
@@ -209,17 +210,17 @@ namespace Autodesk.Aec.Ifc.Interop
             double dVal = 0.0;
             string sUpper = string.Empty;
             if (valUpper != null && valUpper.GetValue(ref dVal))
-                sUpper = dVal.ToString();
+                sUpper = dVal.ToString(CultureInfo.InvariantCulture);
 
             double dLow = 0.0;
             string sLower = string.Empty;
             if (valLower != null && valLower.GetValue(ref dLow))
-                sLower = dLow.ToString();
+                sLower = dLow.ToString(CultureInfo.InvariantCulture);
 
             double dSetPoint = 0.0;
             string sSetPoint = string.Empty;
             if (valSetPoint != null && valSetPoint.GetValue(ref dSetPoint))
-                sSetPoint = dSetPoint.ToString();
+                sSetPoint = dSetPoint.ToString(CultureInfo.InvariantCulture);
 
             if (OpUtils.IsSchema2xx())
             {
@@ -255,18 +256,18 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     string sfirst = s.Substring(0, index);
                     sfirst = sfirst.Trim();
-                    string ssecond = s.Substring(index + 1, s.Length - index - 1);
+                    string ssecond = s.Substring(index + 1, s.Length - index - 1).Split(',')[0];
                     ssecond = ssecond.Trim();
                     double upper = 0.0;
                     double lower = 0.0;
-                    if (double.TryParse(sfirst, out upper))
+                    if (double.TryParse(sfirst, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out upper))
                     {
                         FwValue.SingleValue _UpperValue = new FwValue.SingleValue();                        
                         _UpperValue.m_objvaluetype = enumValueType.REAL;
                         _UpperValue.m_objvalue = new object[] { upper };
                         newprop.UpperValue = new FwValue(_UpperValue);
                     }
-                    if (double.TryParse(ssecond, out lower))
+                    if (double.TryParse(ssecond, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out lower))
                     {
                         FwValue.SingleValue _value = new FwValue.SingleValue();                        
                         _value.m_objvaluetype = enumValueType.REAL;
