@@ -310,7 +310,8 @@ namespace Autodesk.Aec.Ifc.Interop
             string sFile = Path.GetFileName(sName);
             foreach (char c in INVALID_FILE_NAME_CHARS + new string(Path.GetInvalidFileNameChars()))
                 sFile = sFile.Replace(c, '_');
-            if (!Path.HasExtension(sFile))
+            if (!Path.HasExtension(sFile)
+                || (string.IsNullOrEmpty(sOldDwgName) && !string.Equals(Path.GetExtension(sFile), ".dwg", StringComparison.OrdinalIgnoreCase)))
                 sFile += ".dwg";
             return string.IsNullOrEmpty(sFolder) ? sFile : Path.Combine(sFolder, sFile);
         }
