@@ -684,7 +684,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views {
 				if (string.IsNullOrEmpty(sFileName))
 					return fileAction;
 
-				if (false == Path.GetExtension(sFileName).Equals(".IFC", StringComparison.OrdinalIgnoreCase))
+				if (false == Path.GetExtension(sFileName).Equals(".IFC", StringComparison.OrdinalIgnoreCase) && false == Path.GetExtension(sFileName).Equals(".IFCZIP", StringComparison.OrdinalIgnoreCase))
 					return fileAction;
 
 				if (!File.Exists(sFileName))
