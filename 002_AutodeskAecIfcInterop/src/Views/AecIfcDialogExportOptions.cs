@@ -306,6 +306,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
                     OpAecIfcRegistry.GetInstance().IFC_Schema = Autodesk.Aec.Ifc.FrameWork.enumOdIfcSchema.enumOdBim2x3Ifc2x3;
                     break;
                 case 1:
+                case 2:
                     OpAecIfcRegistry.GetInstance().IFC_Schema = Autodesk.Aec.Ifc.FrameWork.enumOdIfcSchema.enumOdC3dCoordMod;
                     break;
                 default:
