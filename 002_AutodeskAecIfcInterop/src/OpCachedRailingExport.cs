@@ -91,7 +91,7 @@ namespace Autodesk.Aec.Ifc.Interop
         }
         public static bool operator ==(OpKeyStyleExportRailing o1, OpKeyStyleExportRailing o2)
         {
-            if ((object)o1 == null) return false;
+            if ((object)o1 == null) return (object)o2 == null;
             return o1.Equals(o2);
         }
         public static bool operator !=(OpKeyStyleExportRailing o1, OpKeyStyleExportRailing o2)

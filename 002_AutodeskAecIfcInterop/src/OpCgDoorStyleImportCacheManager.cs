@@ -283,7 +283,7 @@ namespace Autodesk.Aec.Ifc.Interop
 
       public static bool operator ==(OpDoorStyleParamsKey o1, OpDoorStyleParamsKey o2)
       {
-         if (ReferenceEquals(o1, null)) return false;
+         if (ReferenceEquals(o1, null)) return ReferenceEquals(o2, null);
          return o1.Equals(o2);
       }
 

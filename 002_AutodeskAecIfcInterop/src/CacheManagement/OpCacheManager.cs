@@ -238,7 +238,7 @@ namespace Autodesk.Aec.Ifc.Interop.CacheManagement
         public static bool operator ==(OpKeyStyleExportBase o1, OpKeyStyleExportBase o2)
         {
             if (ReferenceEquals(o1, null))
-                return false;
+                return ReferenceEquals(o2, null);
 
             return o1.Equals(o2);
         }
@@ -296,7 +296,7 @@ namespace Autodesk.Aec.Ifc.Interop.CacheManagement
         public static bool operator ==(OpKeyStyleImportBase o1, OpKeyStyleImportBase o2)
         {
             if (ReferenceEquals(o1, null))
-                return false;
+                return ReferenceEquals(o2, null);
 
             return o1.Equals(o2);
         }
