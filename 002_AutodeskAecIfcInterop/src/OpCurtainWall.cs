@@ -1063,7 +1063,10 @@ namespace Autodesk.Aec.Ifc.Interop
     {
       string newName = OpStyleUtils.GetUniqueIncrementedStyleName(OpStyleUtils.GetLastUniqueStyleName(ATFCacheNode, this.DICTAECCURTAINWALL), this.DICTAECCURTAINWALL, AEC_IFC_STR.STANDARDSTYLENAME, this.GetType());
       OpStyleUtils.StoreNewUniqueStyleName(ATFCacheNode, this.DICTAECCURTAINWALL, newName);
-      FwObject.Style.Name = newName;
+      if (FwObject.Style != null)
+      {
+          FwObject.Style.Name = newName;
+      }
 
       return ObjectId.Null;
     }

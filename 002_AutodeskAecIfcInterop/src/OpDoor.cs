@@ -1258,7 +1258,10 @@ namespace Autodesk.Aec.Ifc.Interop
             string UniqueStyleName = tpl.Item3;
 
             OpStyleUtils.StoreNewUniqueStyleName(ATFCacheNode, DOORDICTIONARYKEY, StoredUniqueStyleName);
-            FwObject.Style.Name = StoredUniqueStyleName;
+            if (FwObject.Style != null)
+            {
+                FwObject.Style.Name = StoredUniqueStyleName;
+            }
 
             return res;
         }

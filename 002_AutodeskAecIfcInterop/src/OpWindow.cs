@@ -1637,7 +1637,10 @@ namespace Autodesk.Aec.Ifc.Interop
       string windowStyleName = OpStyleUtils.GetLastUniqueStyleName(ATFCacheNode, WINDOWDICTIONARYKEY);
       var (windowStyleId, name, lastName) = OpStyleUtils.GetSimilarStyleOrUniqueStyleName(windowStyleName, stepID, WINDOWDICTIONARYKEY, kCounterType.OpWindowStyle, this);
       OpStyleUtils.StoreNewUniqueStyleName(ATFCacheNode, WINDOWDICTIONARYKEY, name);
-      FwObject.Style.Name = name;
+      if (FwObject.Style != null)
+      {
+          FwObject.Style.Name = name;
+      }
       
       return windowStyleId;
     }
