@@ -182,11 +182,32 @@ namespace Tests
                    (typeof(AecIfcDialogExportAssignment), dialog => Press(dialog, "btCancel")));
 
             Assert.Equal("Invalid Resource: The Project Actor \"New Project Actor\" is not valid. A project actor assignment needs an actor.", message);
-            var database = HostApplicationServices.WorkingDatabase;
+            Assert.False(HasAssignments(HostApplicationServices.WorkingDatabase));
+        }
+
+        [Fact]
+        public void Assignments_OfANewDrawing_AreKeptInIt()
+        {
+            // A new drawing's model space has no extension dictionary yet.
+            var database = Autodesk.AutoCAD.ApplicationServices.DocumentCollectionExtension.Add(Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager, null).Database;
+            Assign((typeof(AecIfcDialogExportAssignment), dialog =>
+            {
+                var organization = New<IfcOrganization>(dialog, 0, "tvResource", "tnIfcOrganization");
+                organization.Name = "Acme Architects";
+                New<IfcRelAssignsToActor>(dialog, 1, "tvAssignment", "tnProjectActor").RelatingActor = organization;
+                Press(dialog, "btOk");
+            }));
+
+            Assert.True(HasAssignments(database));
+        }
+
+        // Whether the drawing keeps resources and assignments (in model space's extension dictionary).
+        private static bool HasAssignments(Database database)
+        {
             using (var transaction = database.TransactionManager.StartTransaction())
             {
                 var modelSpace = (BlockTableRecord)transaction.GetObject(((BlockTable)transaction.GetObject(database.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                Assert.False(((DBDictionary)transaction.GetObject(modelSpace.ExtensionDictionary, OpenMode.ForRead)).Contains("AEC_IFC_RESOURCE_ASSIGNMENT"));
+                return !modelSpace.ExtensionDictionary.IsNull && ((DBDictionary)transaction.GetObject(modelSpace.ExtensionDictionary, OpenMode.ForRead)).Contains("AEC_IFC_RESOURCE_ASSIGNMENT");
             }
         }
     }
