@@ -121,6 +121,32 @@ namespace Tests
         }
 
         [Fact]
+        public void Import_DrawsTheCurvesOfAGeometricSet()
+        {
+            // A proxy on the ground floor: a circle trimmed from 270 to 90 degrees the way of the circle, and an ellipse.
+            var text = File.ReadAllText(m_ifc);
+            string context = Regex.Match(text, @"(#\d+)=IFCGEOMETRICREPRESENTATIONCONTEXT\(").Groups[1].Value;
+            Match storey = Regex.Match(text, @"(#\d+)=IFCBUILDINGSTOREY\('[^']*',(#\d+)");
+            File.WriteAllText(m_ifc, text.Replace("ENDSEC;\nEND-ISO", string.Join("\n",
+                "#90001=IFCAXIS2PLACEMENT3D(#90002,$,$);", "#90002=IFCCARTESIANPOINT((0.,0.,0.));", "#90003=IFCCIRCLE(#90001,1000.);",
+                "#90004=IFCTRIMMEDCURVE(#90003,(IFCPARAMETERVALUE(270.)),(IFCPARAMETERVALUE(90.)),.T.,.PARAMETER.);", "#90005=IFCELLIPSE(#90001,2000.,1000.);",
+                $"#90006=IFCSHAPEREPRESENTATION({context},'Body','GeometricSet',(#90007));", "#90007=IFCGEOMETRICSET((#90004,#90005));",
+                "#90008=IFCPRODUCTDEFINITIONSHAPE($,$,(#90006));", "#90009=IFCLOCALPLACEMENT($,#90001);",
+                $"#90010=IFCBUILDINGELEMENTPROXY('3vB2YO$MX4xv5uCqZZG05x',{storey.Groups[2].Value},'Curves',$,$,#90009,#90008,$,$);",
+                $"#90011=IFCRELCONTAINEDINSPATIALSTRUCTURE('3vB2YO$MX4xv5uCqZZG05y',{storey.Groups[2].Value},$,$,(#90010),{storey.Groups[1].Value});",
+                "ENDSEC;\nEND-ISO")));
+
+            Import(m_ifc, m_template);
+
+            // Drawn in the proxy's block: the arc on the right of the centre, the ellipse as wide as its axes.
+            var blocks = (BlockTable)HostApplicationServices.WorkingDatabase.BlockTableId.GetObject(OpenMode.ForRead);
+            var curves = blocks.Cast<ObjectId>().SelectMany(id => ((BlockTableRecord)id.GetObject(OpenMode.ForRead)).Cast<ObjectId>())
+                .Select(id => id.GetObject(OpenMode.ForRead)).OfType<Curve>().ToList();
+            Assert.Equal(new[] { 0.0, -2000 }, curves.Select(c => Math.Round(c.GeometricExtents.MinPoint.X)));
+            Assert.Equal(new[] { 1000.0, 2000 }, curves.Select(c => Math.Round(c.GeometricExtents.MaxPoint.X)));
+        }
+
+        [Fact]
         public void Import_OfAMissingOrCorruptedFile_IsRefused()
         {
             var corrupted = Path.Combine(m_folder, "Corrupted.ifc");
