@@ -251,8 +251,8 @@ namespace Autodesk.Aec.Ifc.Interop
          if(null == doorStyle)
             throw new ArgumentNullException("doorStyle");
          
-         m_doorStyleParams.m_frameDepth = (double)doorStyle.GetSpecialAttrValueOrDefault<double>("IfcDoorLiningProperties", "LiningDepth", 0);
-         m_doorStyleParams.m_frameWidth = (double)doorStyle.GetSpecialAttrValueOrDefault<double>("IfcDoorLiningProperties", "LiningThickness", 0);
+         m_doorStyleParams.m_frameDepth = doorStyle.GetSpecialAttrValueOrDefault<double>("IfcDoorLiningProperties", "LiningDepth", 0);
+         m_doorStyleParams.m_frameWidth = doorStyle.GetSpecialAttrValueOrDefault<double>("IfcDoorLiningProperties", "LiningThickness", 0);
          m_doorStyleParams.m_stopDepth = AecIfcCacheUtils.GetADTPropValueOrDefault<double>(doorStyle, "StopDepth", 0);
          m_doorStyleParams.m_stopWidth = 0; // can't think of a way to calculate had to use ilogic for this.
          m_doorStyleParams.m_glassThickness = AecIfcCacheUtils.GetADTPropValueOrDefault<double>(doorStyle, "GlassThickness", 0);
