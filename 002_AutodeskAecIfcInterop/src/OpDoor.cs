@@ -1539,22 +1539,22 @@ namespace Autodesk.Aec.Ifc.Interop
 
             value = OpPropertySetUtils.GetPropertyData(acDB, dictRec, idPPsetDef, s_typePropDefParameterTakesPrecedence);
 
-            bool flag = false;
+            bool bValue = false;
             if (value != null)
             {
-                flag = (bool)value;
+                bValue = (bool)value;
             }
 
-            fwDoorStyle.ParameterTakesPrecedence = flag;
+            fwDoorStyle.ParameterTakesPrecedence = bValue;
 
             value = OpPropertySetUtils.GetPropertyData(acDB, dictRec, idPPsetDef, s_typePropDefSizeable);
-            flag = false;
+            bValue = false;
             if (value != null)
             {
-                flag = (bool)value;
+                bValue = (bool)value;
             }
 
-            fwDoorStyle.Sizeable = flag;
+            fwDoorStyle.Sizeable = bValue;
         }
 
         override protected void setStyleAttributes(ObjectId idPPsetDef, DictionaryRecord dictRec, FwStyleBase fwStyle)

@@ -404,7 +404,7 @@ namespace Autodesk.Aec.Ifc.Interop
                                             bref.ScaleFactors = sc;
                                         }
 
-                                        double[] array2 = new double[]
+                                        double[] translation = new double[]
                                         {
                                         1, 0, 0, orig.X,
                                         0, 1, 0, orig.Y,
@@ -412,7 +412,7 @@ namespace Autodesk.Aec.Ifc.Interop
                                         0, 0, 0, 1
                                         };
 
-                                        Matrix3d m2 = new Matrix3d(array2);
+                                        Matrix3d m2 = new Matrix3d(translation);
 
                                         bref.TransformBy(m2);
 

@@ -248,9 +248,9 @@ namespace Autodesk.Aec.Ifc.Interop
                         endAngle = MathConstants.GetAngle(baseLocation, endPoint);
                 }
 
-                isConvert = startAngle == endAngle ? false : true;
-                bool flag = startPointFlag & endPointFlag;
-                if (!(flag | isConvert))
+                isConvert = startAngle != endAngle;
+                bool bothPoints = startPointFlag && endPointFlag;
+                if (!(bothPoints || isConvert))
                     AppLogger.LogWarning(res.AecIfcInteropCommon.MSG_GEOMETRY_WARNING_UNSUPPORTED_TRIM);
 
             }

@@ -113,8 +113,8 @@ namespace Autodesk.Aec.Ifc.Interop
     }
     public ResErrInfo Validate()
     {
-      IList<IfcPersonAndOrganization> list3 = this.PersonAndOrganizationRes.PersonAndOrganizations;
-      foreach (IfcPersonAndOrganization oPersonAndOrg in list3)
+      IList<IfcPersonAndOrganization> personAndOrganizations = this.PersonAndOrganizationRes.PersonAndOrganizations;
+      foreach (IfcPersonAndOrganization oPersonAndOrg in personAndOrganizations)
       {
         if (oPersonAndOrg.IsReferred())
         {

@@ -37,7 +37,7 @@ namespace Autodesk.Aec.Ifc.Interop
             // Retrieve WallStyle object
             ObjectId styleId = aecWall.StyleId;
             WallStyle wallStyle = styleId.GetObject(OpenMode.ForRead) as WallStyle;
-            bool flag = true;
+            bool noAirGap = true;
             bool add_wall = false;
             IList<FwMaterialLayer> FwLayersThickness = new List<FwMaterialLayer>();
 
@@ -79,11 +79,11 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     if (OpUtils.IsLesserThan(LastEdgeOffset + LastComponentWidth, edgeOffset)) // AirGap
                     {
-                        flag = false;
+                        noAirGap = false;
                     }
                     else
                     {
-                        flag = true;
+                        noAirGap = true;
                     }
 
                     if (add_wall == false)
@@ -100,7 +100,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
 
                     //AirGap
-                    if (flag == false)
+                    if (noAirGap == false)
                     {
                         double _offset = LastEdgeOffset + LastComponentWidth;
                         double _width = edgeOffset - LastEdgeOffset - LastComponentWidth;
