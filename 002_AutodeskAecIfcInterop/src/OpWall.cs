@@ -592,11 +592,11 @@ namespace Autodesk.Aec.Ifc.Interop
             if (item.Key == -1)
             {
                IDictionary<int, IList<FwGeometry>> newComponentGeometryDict = new Dictionary<int, IList<FwGeometry>>();
-               foreach (KeyValuePair<int, IList<FwGeometry>> item2 in componentGeometryDict)
+               foreach (KeyValuePair<int, IList<FwGeometry>> componentGeometry in componentGeometryDict)
                {
-                  IList<FwGeometry> geometryList = item2.Value;
+                  IList<FwGeometry> geometryList = componentGeometry.Value;
                   ApplyHalfSpace(item.Value, ref geometryList);
-                  newComponentGeometryDict.Add(item2.Key, geometryList);
+                  newComponentGeometryDict.Add(componentGeometry.Key, geometryList);
                }
                componentGeometryDict = newComponentGeometryDict;
             }
