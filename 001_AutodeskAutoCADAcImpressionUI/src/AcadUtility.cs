@@ -195,8 +195,8 @@ namespace Autodesk.AutoCAD.AcImpressionUI
 
                 var record = new Xrecord();
                 record.Data = new ResultBuffer(new TypedValue[] {value});
-                ((DBObject)record).MergeStyle = DuplicateRecordCloning.Replace;
-                extensionDictionary.SetAt(recordName, (DBObject)record);
+                record.MergeStyle = DuplicateRecordCloning.Replace;
+                extensionDictionary.SetAt(recordName, record);
 
                 //Add it to transaction.
 
