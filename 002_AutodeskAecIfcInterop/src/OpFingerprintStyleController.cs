@@ -96,7 +96,7 @@ namespace Autodesk.Aec.Ifc.Interop
             string objTypeKey;
             using (Transaction myT = tm.StartTransaction())
             {
-                DBObject db = myT.GetObject(objid, OpenMode.ForRead) as DBObject;
+                DBObject db = myT.GetObject(objid, OpenMode.ForRead);
                 objTypeKey = db.GetRXClass().Name;
             }
             if (m_fingerprintOpList.ContainsKey(objTypeKey))

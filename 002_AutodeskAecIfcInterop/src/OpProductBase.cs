@@ -1202,149 +1202,149 @@ namespace Autodesk.Aec.Ifc.Interop
 				return classification;
 			}
 
-			if (((Object)element).GetType().Equals(typeof(FwDistributionChamberElement)))
+			if (element.GetType().Equals(typeof(FwDistributionChamberElement)))
 			{
 				classification = enumIfcObjectClassification.kIfcDistributionChamberElement;
 				counterType = kCounterType.OpDistributionChamberElement;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwDistributionControlElement)))
+			else if (element.GetType().Equals(typeof(FwDistributionControlElement)))
 			{
 				classification = enumIfcObjectClassification.kIfcDistributionControlElement;
 				counterType = kCounterType.OpDistributionControlElement;
 
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwDistributionFlowElement)))
+			else if (element.GetType().Equals(typeof(FwDistributionFlowElement)))
 			{
 				classification = enumIfcObjectClassification.kIfcDistributionFlowElement;
 				counterType = kCounterType.OpDistributionFlowElement;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwEnergyConversionDevice)))
+			else if (element.GetType().Equals(typeof(FwEnergyConversionDevice)))
 			{
 				classification = enumIfcObjectClassification.kIfcEnergyConversionDevice;
 				counterType = kCounterType.OpEnergyConversionDevice;
 			}
-			else if (OpUtils.IsSchema2xx() && ((Object)element).GetType().Equals(typeof(FwElectricDistributionPoint)))
+			else if (OpUtils.IsSchema2xx() && element.GetType().Equals(typeof(FwElectricDistributionPoint)))
 			{
 				classification = enumIfcObjectClassification.kIfcElectricDistributionPoint;
 				counterType = kCounterType.OpElectricDistributionPoint;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFlowController)))
+			else if (element.GetType().Equals(typeof(FwFlowController)))
 			{
 				classification = enumIfcObjectClassification.kIfcFlowController;
 				counterType = kCounterType.OpFlowController;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFlowFitting)))
+			else if (element.GetType().Equals(typeof(FwFlowFitting)))
 			{
 				classification = enumIfcObjectClassification.kIfcFlowFitting;
 				counterType = kCounterType.OpFlowFitting;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFlowMovingDevice)))
+			else if (element.GetType().Equals(typeof(FwFlowMovingDevice)))
 			{
 				classification = enumIfcObjectClassification.kIfcFlowMovingDevice;
 				counterType = kCounterType.OpFlowMovingDevice;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFlowSegment)))
+			else if (element.GetType().Equals(typeof(FwFlowSegment)))
 			{
 				classification = enumIfcObjectClassification.kIfcFlowSegment;
 				counterType = kCounterType.OpFlowSegment;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFlowStorageDevice)))
+			else if (element.GetType().Equals(typeof(FwFlowStorageDevice)))
 			{
 				classification = enumIfcObjectClassification.kIfcFlowStorageDevice;
 				counterType = kCounterType.OpFlowStorageDevice;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFlowTerminal)))
+			else if (element.GetType().Equals(typeof(FwFlowTerminal)))
 			{
 				classification = enumIfcObjectClassification.kIfcFlowTerminal;
 				counterType = kCounterType.OpFlowTerminal;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFlowTreatmentDevice)))
+			else if (element.GetType().Equals(typeof(FwFlowTreatmentDevice)))
 			{
 				classification = enumIfcObjectClassification.kIfcFlowTreatmentDevice;
 				counterType = kCounterType.OpFlowTreatmentDevice;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwDiscreteAccessory)))
+			else if (element.GetType().Equals(typeof(FwDiscreteAccessory)))
 			{
 				classification = enumIfcObjectClassification.kIfcDiscreteAccessory;
 				counterType = kCounterType.OpDiscreteAccessory;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFastener)))
+			else if (element.GetType().Equals(typeof(FwFastener)))
 			{
 				classification = enumIfcObjectClassification.kIfcFastener;
 				counterType = kCounterType.OpFastener;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwMechanicalFastener)))
+			else if (element.GetType().Equals(typeof(FwMechanicalFastener)))
 			{
 				classification = enumIfcObjectClassification.kIfcMechanicalFastener;
 				counterType = kCounterType.OpMechanicalFastener;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwPlate)))
+			else if (element.GetType().Equals(typeof(FwPlate)))
 			{
 				classification = enumIfcObjectClassification.kIfcPlate;
 				counterType = kCounterType.OpPlate;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwRailing)))
+			else if (element.GetType().Equals(typeof(FwRailing)))
 			{
 				classification = enumIfcObjectClassification.kIfcRailing;
 				counterType = kCounterType.OpRailing;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwRamp)))
+			else if (element.GetType().Equals(typeof(FwRamp)))
 			{
 				classification = enumIfcObjectClassification.kIfcRamp;
 				counterType = kCounterType.OpRamp;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwRoof)))
+			else if (element.GetType().Equals(typeof(FwRoof)))
 			{
 				classification = enumIfcObjectClassification.kIfcRoof;
 				counterType = kCounterType.OpRoof;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwStair)))
+			else if (element.GetType().Equals(typeof(FwStair)))
 			{
 				classification = enumIfcObjectClassification.kIfcStair;
 				counterType = kCounterType.OpStair;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwBuildingElementPart)))
+			else if (element.GetType().Equals(typeof(FwBuildingElementPart)))
 			{
 				classification = enumIfcObjectClassification.kIfcBuildingElementPart;
 				counterType = kCounterType.OpBuildingElementPart;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwFooting)))
+			else if (element.GetType().Equals(typeof(FwFooting)))
 			{
 				classification = enumIfcObjectClassification.kIfcFooting;
 				counterType = kCounterType.OpFooting;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwPile)))
+			else if (element.GetType().Equals(typeof(FwPile)))
 			{
 				classification = enumIfcObjectClassification.kIfcPile;
 				counterType = kCounterType.OpPile;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwBuildingElementProxy)))
+			else if (element.GetType().Equals(typeof(FwBuildingElementProxy)))
 			{
 				classification = enumIfcObjectClassification.kIfcBuildingElementProxy;
 				counterType = kCounterType.OpBuildingElementProxy;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwCovering)))
+			else if (element.GetType().Equals(typeof(FwCovering)))
 			{
 				classification = enumIfcObjectClassification.kIfcCovering;
 				counterType = kCounterType.OpCovering;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwDistributionElementBase)))
+			else if (element.GetType().Equals(typeof(FwDistributionElementBase)))
 			{
 				classification = enumIfcObjectClassification.kIfcDistributionElement;
 				counterType = kCounterType.OpDistributionElement;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwElementAssembly)))
+			else if (element.GetType().Equals(typeof(FwElementAssembly)))
 			{
 				classification = enumIfcObjectClassification.kIfcElementAssembly;
 				counterType = kCounterType.OpElementAssembly;
 			}
 
-			else if (((Object)element).GetType().Equals(typeof(FwFurnishingElement)))
+			else if (element.GetType().Equals(typeof(FwFurnishingElement)))
 			{
 				classification = enumIfcObjectClassification.kIfcFurnishingElement;
 				counterType = kCounterType.OpFurnishingElement;
 			}
-			else if (((Object)element).GetType().Equals(typeof(FwTransportElement)))
+			else if (element.GetType().Equals(typeof(FwTransportElement)))
 			{
 				classification = enumIfcObjectClassification.kIfcTransportElement;
 				counterType = kCounterType.OpTransportElement;

@@ -162,7 +162,7 @@ namespace Autodesk.Aec.Ifc.Interop
             acDb.TransactionManager tm = db.TransactionManager;
             using (acDb.Transaction ent_tr = tm.StartTransaction())
             {
-                acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead) as acDb.DBObject;
+                acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead);
 
                 if (aecObj is aecDb.MassElement)
                 {
@@ -276,7 +276,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     using (acDb.Transaction ent_tr = tm.StartTransaction())
                     {
-                        acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead) as acDb.DBObject;
+                        acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead);
 
                         if (aecObj is aecDb.MultiViewBlockReference)
                         {
@@ -332,11 +332,11 @@ namespace Autodesk.Aec.Ifc.Interop
 
                 using (acDb.Transaction ent_tr = tm.StartTransaction())
                 {
-                    acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead) as acDb.DBObject;
+                    acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead);
                     aecDb.Entity acEntity = aecObj as aecDb.Entity;
 
                     //export the style
-                    if ((acRt.DisposableWrapper)acEntity != null && proxyEle == null)
+                    if (acEntity != null && proxyEle == null)
                     {
                         FwStyleBase newFwStyle = OpStyleController.GetInstance().GetFwStyle(acEntity.StyleId, this);
                         if (newFwStyle != null)
@@ -435,7 +435,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     double dScaleX = 1.0, dScaleY = 1.0, dScaleZ = 1.0;
                     using (acDb.Transaction trans = tm.StartTransaction())
                     {
-                        acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead) as acDb.DBObject;
+                        acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead);
                         if (aecObj is acDb.BlockReference)
                         {
                             /// 01/23/2009: change to use GetScalingFactors() to support non-uniform 
@@ -651,7 +651,7 @@ namespace Autodesk.Aec.Ifc.Interop
             acDb.TransactionManager tm = db.TransactionManager;
             using (acDb.Transaction ent_tr = tm.StartTransaction())
             {
-                acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead) as acDb.DBObject;
+                acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead);
 
                 if (aecObj is aecDb.MassElement)
                 {
@@ -767,7 +767,7 @@ namespace Autodesk.Aec.Ifc.Interop
             acDb.TransactionManager tm = db.TransactionManager;
             using (acDb.Transaction ent_tr = tm.StartTransaction())
             {
-                acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead) as acDb.DBObject;
+                acDb.DBObject aecObj = tm.GetObject(AcadObjectId, acDb.OpenMode.ForRead);
                 if ((aecObj is aecDb.MultiViewBlockReference) || (aecObj is acDb.BlockReference))
                 {
                     acDb.ObjectId BlkdefID = acDb.ObjectId.Null;
@@ -792,7 +792,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     if (BlkdefID != acDb.ObjectId.Null)
                     {
                         acDb.BlockTableRecord blkRef = tm.GetObject(BlkdefID, acDb.OpenMode.ForRead) as acDb.BlockTableRecord;
-                        if ((acRt.DisposableWrapper)blkRef != null)
+                        if (blkRef != null)
                         {
                             acDb.ObjectId objID = acDb.ObjectId.Null;
                             foreach (acDb.ObjectId subId in blkRef)
@@ -1163,7 +1163,7 @@ namespace Autodesk.Aec.Ifc.Interop
                     using (acDb.Transaction ent_tr = tm.StartTransaction())
                     {
                         aecDb.Entity ent = tm.GetObject(AcadObjectId, acDb.OpenMode.ForWrite) as aecDb.Entity;
-                        if ((acRt.DisposableWrapper)ent != null)
+                        if (ent != null)
                         {
                             ent.Description = GetImportDescription();
                         }
@@ -1542,18 +1542,18 @@ namespace Autodesk.Aec.Ifc.Interop
         private FwMaterialSelect GetFwMetrialSelect(ref acDb.DBObject dbObj)
         {
             FwMaterialSelect fwMSelect = null;
-            if ((acRt.DisposableWrapper)dbObj == null)
+            if (dbObj == null)
             {
                 return null;
             }
             else
             {
                 aecArchDb.Wall aWall = dbObj as aecArchDb.Wall;
-                if ((acRt.DisposableWrapper)aWall != null)
+                if (aWall != null)
                 {
                     acDb.ObjectId wallStyleId = aWall.StyleId;
                     aecArchDb.WallStyle wallStyle = wallStyleId.GetObject(acDb.OpenMode.ForRead) as aecArchDb.WallStyle;
-                    if ((acRt.DisposableWrapper)wallStyle == null)
+                    if (wallStyle == null)
                     {
                         return null;
                     }
@@ -1591,11 +1591,11 @@ namespace Autodesk.Aec.Ifc.Interop
                 }
 
                 aecArchDb.SlabBase slab = dbObj as aecArchDb.SlabBase;
-                if ((acRt.DisposableWrapper)slab != null)
+                if (slab != null)
                 {
                     acDb.ObjectId slabStyleId = slab.StyleId;
                     aecArchDb.SlabStyle slabStyle = slabStyleId.GetObject(acDb.OpenMode.ForRead) as aecArchDb.SlabStyle;
-                    if ((acRt.DisposableWrapper)slabStyle == null)
+                    if (slabStyle == null)
                     {
                         return null;
                     }
@@ -1633,11 +1633,11 @@ namespace Autodesk.Aec.Ifc.Interop
                 }
 
                 aecStDb.Member member = dbObj as aecStDb.Member;
-                if ((acRt.DisposableWrapper)member != null)
+                if (member != null)
                 {
                     acDb.ObjectId memStyleId = member.StyleId;
                     aecStDb.MemberStyle memStyle = memStyleId.GetObject(acDb.OpenMode.ForRead) as aecStDb.MemberStyle;
-                    if ((acRt.DisposableWrapper)memStyle == null)
+                    if (memStyle == null)
                     {
                         return null;
                     }
@@ -1679,10 +1679,10 @@ namespace Autodesk.Aec.Ifc.Interop
             if (newFwStyle == null)
                 return null;
 
-            if ((acRt.DisposableWrapper)style == null)
+            if (style == null)
                 return null;
 
-            if ((acRt.DisposableWrapper)ent == null)
+            if (ent == null)
                 return null;
 
             FwStyleHandle newStyleHandle = null;
@@ -1712,18 +1712,18 @@ namespace Autodesk.Aec.Ifc.Interop
             {
                 acDb.DBObject dbObj = AcadObjectId.GetObject(acDb.OpenMode.ForRead);
 
-                if ((acRt.DisposableWrapper)dbObj == null)
+                if (dbObj == null)
                     return fwStyle;
 
                 aecDb.Entity ent = dbObj as aecDb.Entity;
-                if ((acRt.DisposableWrapper)ent != null)
+                if (ent != null)
                 {
                     acDb.ObjectId styleId = ent.StyleId;
                     if (!OpUtils.IsValidObjectId(styleId))
                         return fwStyle;
 
                     aecDb.DictionaryRecord curStyle = styleId.GetObject(acDb.OpenMode.ForRead) as aecDb.DictionaryRecord;
-                    if ((acRt.DisposableWrapper)curStyle != null)
+                    if (curStyle != null)
                     {
                         OpGeneralStyleInfo sInfo = GetGeneralStyleInfo(curStyle);
                         string name = sInfo.Name;
@@ -1734,11 +1734,11 @@ namespace Autodesk.Aec.Ifc.Interop
 
                                 aecDb.MultiViewBlockReference mvb = ent as aecDb.MultiViewBlockReference;
                                 aecDb.MassElement massE = ent as aecDb.MassElement;
-                                if ((acRt.DisposableWrapper)mvb != null)
+                                if (mvb != null)
                                 {
 
                                     aecDb.MultiViewBlockDefinition mvbDef = curStyle as aecDb.MultiViewBlockDefinition;
-                                    if ((acRt.DisposableWrapper)mvbDef == null)
+                                    if (mvbDef == null)
                                         return fwStyle;
 
                                     sInfo = GetGeneralStyleInfo(mvbDef);
@@ -1757,10 +1757,10 @@ namespace Autodesk.Aec.Ifc.Interop
                                     newFwStyle.Generate();
                                     fwStyle = newFwStyle.CreateFwHandle();
                                 }
-                                else if ((acRt.DisposableWrapper)massE != null)
+                                else if (massE != null)
                                 {
                                     aecDb.MassElementStyle massEStyle = curStyle as aecDb.MassElementStyle;
-                                    if ((acRt.DisposableWrapper)massEStyle == null)
+                                    if (massEStyle == null)
                                     {
                                         return fwStyle;
                                     }
@@ -1978,7 +1978,7 @@ namespace Autodesk.Aec.Ifc.Interop
 
                     acGm.Matrix3d mat_mvb = acGm.Matrix3d.Identity;
 
-                    if ((acRt.DisposableWrapper)mvbi != null)
+                    if (mvbi != null)
                     {
                         acGm.Vector3d mv_offset = mvbi.Offset;
 
@@ -2102,12 +2102,12 @@ namespace Autodesk.Aec.Ifc.Interop
         protected override void setStyleAttributes(acDb.ObjectId idPPsetDef, aecDb.DictionaryRecord dictRec, FwStyleBase fwStyle)
         {
             /// Invalid parameters check
-            if ((acRt.DisposableWrapper)dictRec == null)
+            if (dictRec == null)
                 return;
             if (!OpUtils.IsValidObjectId(idPPsetDef))
                 return;
             acDb.Database db = dictRec.Database;
-            if ((acRt.DisposableWrapper)db == null)
+            if (db == null)
                 return;
             if (fwStyle == null)
                 return;
@@ -2309,12 +2309,12 @@ namespace Autodesk.Aec.Ifc.Interop
         protected override void getStyleAttributes(acDb.ObjectId idPPsetDef, aecDb.DictionaryRecord dictRec, FwStyleBase fwStyle)
         {
             /// Invalid parameters check
-            if ((acRt.DisposableWrapper)dictRec == null)
+            if (dictRec == null)
                 return;
             if (!OpUtils.IsValidObjectId(idPPsetDef))
                 return;
             acDb.Database db = dictRec.Database;
-            if ((acRt.DisposableWrapper)db == null)
+            if (db == null)
                 return;
             if (fwStyle == null)
                 return;
@@ -2679,14 +2679,14 @@ namespace Autodesk.Aec.Ifc.Interop
         protected override void setAttributes(acDb.ObjectId idPPsetDef, acDb.DBObject aecObject, FwObjectBase fwObject)
         {
             /// Invalid parameters check
-            if ((acRt.DisposableWrapper)aecObject == null)
+            if (aecObject == null)
                 return;
             if (!OpUtils.IsValidObjectId(idPPsetDef))
                 return;
             if (fwObject == null)
                 return;
             acDb.Database db = aecObject.Database;
-            if ((acRt.DisposableWrapper)db == null)
+            if (db == null)
                 return;
 
             if (fwObject is FwGenericElement)
@@ -3397,12 +3397,12 @@ namespace Autodesk.Aec.Ifc.Interop
             }
 
             /// Invalid parameters check
-            if ((acRt.DisposableWrapper)aecObject == null)
+            if (aecObject == null)
                 return;
             if (!OpUtils.IsValidObjectId(idPPsetDef))
                 return;
             acDb.Database db = aecObject.Database;
-            if ((acRt.DisposableWrapper)db == null)
+            if (db == null)
                 return;
             if (fwObject == null)
                 return;

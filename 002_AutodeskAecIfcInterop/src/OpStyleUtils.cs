@@ -212,7 +212,7 @@ namespace Autodesk.Aec.Ifc.Interop
                             
                         if (styleDictionaryMap.Contains(styleNameToCheck))
                         {
-                            DBObject styleObj = tm.GetObject(styleDictionaryMap.GetAt(styleNameToCheck), OpenMode.ForRead) as DBObject;
+                            DBObject styleObj = tm.GetObject(styleDictionaryMap.GetAt(styleNameToCheck), OpenMode.ForRead);
                                 OpFingerprintStyleController.GetInstance().UpdateFingerPrintFromADTStyle(styleDictionaryMap.GetAt(styleNameToCheck), adaptor);
                                 OpStyleFingerprintBase styleFingerPrintBase = OpFingerprintStyleController.GetInstance().GenerateStyleFingerPrintATF(dictionaryKey, syleStepId, adaptor);
                                 if (styleFingerPrintBase != null)

@@ -133,8 +133,8 @@ namespace Autodesk.Aec.Ifc.Interop.CacheManagement
 
         public void RegisterMe()
         {
-            OpCleanupController.GetInstance().RegisterIntialize(this as IInitializable);
-            OpCleanupController.GetInstance().RegisterStorey(this as ICleanable);
+            OpCleanupController.GetInstance().RegisterIntialize(this);
+            OpCleanupController.GetInstance().RegisterStorey(this);
         }
 
         #endregion
@@ -202,8 +202,8 @@ namespace Autodesk.Aec.Ifc.Interop.CacheManagement
 
         public void RegisterMe()
         {
-            OpCleanupController.GetInstance().RegisterIntialize(this as IInitializable);
-            OpCleanupController.GetInstance().RegisterStorey(this as ICleanable);
+            OpCleanupController.GetInstance().RegisterIntialize(this);
+            OpCleanupController.GetInstance().RegisterStorey(this);
         }
 
         #endregion

@@ -237,8 +237,8 @@ namespace Autodesk.Aec.Ifc.Interop.Controllers
 
         public void RegisterMe()
         {
-            OpCleanupController.GetInstance().RegisterIntialize(this as IInitializable);
-            OpCleanupController.GetInstance().RegisterStorey(this as ICleanable);
+            OpCleanupController.GetInstance().RegisterIntialize(this);
+            OpCleanupController.GetInstance().RegisterStorey(this);
         }
     }
 }

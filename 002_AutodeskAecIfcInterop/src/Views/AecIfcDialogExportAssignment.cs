@@ -401,7 +401,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
                 TreeNode tmpParent = ( k is IfcPostalAddress ) ? tvResource.Nodes["tnIfcAddress"].Nodes["tnIfcPostalAddress"] : tvResource.Nodes["tnIfcAddress"].Nodes["tnIfcTelecomAddress"];
                 tmpParent.Expand();
                 TreeNode node = tmpParent.Nodes.Add(k.ResName);
-                node.Tag = k as object;
+                node.Tag = k;
                 node.ContextMenuStrip = this.contextMenuStrip2;
             }
 
@@ -410,7 +410,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
                 TreeNode tmpParent = tvResource.Nodes["tnIfcActor"].Nodes["tnIfcPerson"];
                 tmpParent.Expand();
                 TreeNode node = tmpParent.Nodes.Add(k.ResName);
-                node.Tag = k as object;
+                node.Tag = k;
                 node.ContextMenuStrip = this.contextMenuStrip2;
             }
 
@@ -419,7 +419,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
                 TreeNode tmpParent = tvResource.Nodes["tnIfcActor"].Nodes["tnIfcOrganization"];
                 tmpParent.Expand();
                 TreeNode node = tmpParent.Nodes.Add(k.ResName);
-                node.Tag = k as object;
+                node.Tag = k;
                 node.ContextMenuStrip = this.contextMenuStrip2;
             }
 
@@ -428,7 +428,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
                 TreeNode tmpParent = tvResource.Nodes["tnIfcActor"].Nodes["tnIfcPersonAndOrganization"];
                 tmpParent.Expand();
                 TreeNode node = tmpParent.Nodes.Add(k.ResName);
-                node.Tag = k as object;
+                node.Tag = k;
                 node.ContextMenuStrip = this.contextMenuStrip2;
             }
 
@@ -437,19 +437,19 @@ namespace Autodesk.Aec.Ifc.Interop.Views
                 TreeNode tmpParent = tvAssignment.Nodes["tnProjectActor"];
                 tmpParent.Expand();
                 TreeNode node = tmpParent.Nodes.Add(act.ResName);
-                node.Tag = act as object;
+                node.Tag = act;
                 node.ContextMenuStrip = this.contextMenuStrip2;
             }
-            tvAssignment.Nodes["tnAddress"].Tag = manager.IfcAddress as object;
-            tvAssignment.Nodes["tnOwnerHistory"].Tag = manager.IfcOwnerHistory as object;
+            tvAssignment.Nodes["tnAddress"].Tag = manager.IfcAddress;
+            tvAssignment.Nodes["tnOwnerHistory"].Tag = manager.IfcOwnerHistory;
 
-            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Tag = manager.IfcBuilding as object;
-            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPsetBuildingCommon"].Tag = manager.IfcBuilding.Pset_BuildingCommon as object;
-            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPset_BuildingUse"].Tag = manager.IfcBuilding.Pset_BuildingUse as object;
-            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPSetBuildingUseAdjacent"].Tag = manager.IfcBuilding.Pset_BuildingUseAdjacent as object;
-            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPsetBuildingWaterStorage"].Tag = manager.IfcBuilding.Pset_BuildingWaterStorage as object;
-            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPsetBuildingEnergyTarget"].Tag = manager.IfcBuilding.ePset_BuildingEnergyTarget as object;
-            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnBaseQuantities"].Tag = manager.IfcBuilding.BaseQuantities as object;
+            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Tag = manager.IfcBuilding;
+            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPsetBuildingCommon"].Tag = manager.IfcBuilding.Pset_BuildingCommon;
+            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPset_BuildingUse"].Tag = manager.IfcBuilding.Pset_BuildingUse;
+            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPSetBuildingUseAdjacent"].Tag = manager.IfcBuilding.Pset_BuildingUseAdjacent;
+            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPsetBuildingWaterStorage"].Tag = manager.IfcBuilding.Pset_BuildingWaterStorage;
+            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPsetBuildingEnergyTarget"].Tag = manager.IfcBuilding.ePset_BuildingEnergyTarget;
+            tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnBaseQuantities"].Tag = manager.IfcBuilding.BaseQuantities;
 
             tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPsetBuildingCommon"].StateImageIndex = OpConfiguration.BuildingPSetsToBeSet[resDNT.Pset_BuildingCommon] ? 0 : 1;
             tvIfcBuilding.Nodes["tnIfcBuilding"].Nodes["tnBuilding"].Nodes["tnPset_BuildingUse"].StateImageIndex = OpConfiguration.BuildingPSetsToBeSet[resDNT.Pset_BuildingUse] ? 0 : 1;
@@ -540,7 +540,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().AddressRes.Addresses.Add(address as IfcAddressBase);
 
-                    node.Tag = address as object;
+                    node.Tag = address;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -553,7 +553,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().AddressRes.Addresses.Add(address as IfcAddressBase);
 
-                    node.Tag = address as object;
+                    node.Tag = address;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -566,7 +566,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().PersonRes.Persons.Add(person);
 
-                    node.Tag = person as object;
+                    node.Tag = person;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -579,7 +579,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().OrganizationRes.Organizations.Add(org);
 
-                    node.Tag = org as object;
+                    node.Tag = org;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -592,7 +592,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().PersonAndOrganizationRes.PersonAndOrganizations.Add(personAndOrg);
 
-                    node.Tag = personAndOrg as object;
+                    node.Tag = personAndOrg;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -615,7 +615,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().ProjectToActors.Add(actAssignment);
 
-                    node.Tag = actAssignment as object;
+                    node.Tag = actAssignment;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvAssignment.SelectedNode = node;
                     this.pgAssign.SelectedObject = node.Tag;
@@ -642,7 +642,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().AddressRes.Addresses.Add(address as IfcAddressBase);
 
-                    node.Tag = address as object;
+                    node.Tag = address;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -655,7 +655,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().AddressRes.Addresses.Add(address as IfcAddressBase);
 
-                    node.Tag = address as object;
+                    node.Tag = address;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -668,7 +668,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().PersonRes.Persons.Add(person);
 
-                    node.Tag = person as object;
+                    node.Tag = person;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -681,7 +681,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().OrganizationRes.Organizations.Add(org);
 
-                    node.Tag = org as object;
+                    node.Tag = org;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -694,7 +694,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().PersonAndOrganizationRes.PersonAndOrganizations.Add(personAndOrg);
 
-                    node.Tag = personAndOrg as object;
+                    node.Tag = personAndOrg;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvResource.SelectedNode = node;
                     this.pgResource.SelectedObject = node.Tag;
@@ -715,7 +715,7 @@ namespace Autodesk.Aec.Ifc.Interop.Views
 
                     OpResourceManager.GetInstance().ProjectToActors.Add(actAssignment);
 
-                    node.Tag = actAssignment as object;
+                    node.Tag = actAssignment;
                     node.ContextMenuStrip = this.contextMenuStrip2;
                     this.tvAssignment.SelectedNode = node;
                     this.pgAssign.SelectedObject = node.Tag;
