@@ -197,7 +197,7 @@ namespace Autodesk.Aec.Ifc.Interop
                         var angle = lastVector.GetAngleTo(nextVector);
 
                         var bulgeValue = Math.Tan(angle / 4);
-                        if (rotAngle < Math.Atan(1) * 4)
+                        if (rotAngle < Math.PI)
                         {
                             bulgeValue = -bulgeValue;
                         }

@@ -99,7 +99,6 @@ namespace Autodesk.Aec.Ifc.Interop
         /// <returns>A list of Segment2d</returns>
         private List<Autodesk.Aec.Geometry.Segment2d> CreateSegment2D(FwTrimmedCurve trimCurve)
         {
-            double PI = Math.Atan(1) * 4;
             List<Autodesk.Aec.Geometry.Segment2d> segList = new List<Autodesk.Aec.Geometry.Segment2d>();
             if (null == trimCurve)
                 return segList;
@@ -124,7 +123,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     while (startAngle > endAngle)
                     {
-                        startAngle -= 2 * PI;
+                        startAngle -= 2 * Math.PI;
                     }
                     FwCircle circle = trimCurve.BaseCurve as FwCircle;
                     Autodesk.AutoCAD.Geometry.CircularArc2d arc = new Autodesk.AutoCAD.Geometry.CircularArc2d(baseLocation, circle.Radius, startAngle, endAngle, xAxis, false);
@@ -223,14 +222,14 @@ namespace Autodesk.Aec.Ifc.Interop
                 {
                     startAngle = trimCurve.StartAngle;
                     endAngle = trimCurve.EndAngle;
-                    startAngle = startAngle / 180 * PI;
-                    endAngle = endAngle / 180 * PI;
+                    startAngle = startAngle / 180 * Math.PI;
+                    endAngle = endAngle / 180 * Math.PI;
                     if (trimCurve.BaseCurve.IsIfcCircle())
                     {
                         double arcStartAngle = startAngle;
                         while (arcStartAngle > endAngle)
                         {
-                            arcStartAngle -= 2 * PI;
+                            arcStartAngle -= 2 * Math.PI;
                         }
                         FwCircle circle = trimCurve.BaseCurve as FwCircle;
                         Autodesk.AutoCAD.Geometry.CircularArc2d arc = new Autodesk.AutoCAD.Geometry.CircularArc2d(baseLocation, circle.Radius, arcStartAngle, endAngle, xAxis, false);
@@ -329,7 +328,7 @@ namespace Autodesk.Aec.Ifc.Interop
                 }
                 while (startAngle > endAngle)
                 {
-                    startAngle -= 2 * PI;
+                    startAngle -= 2 * Math.PI;
                 }
                 EllipticalArc2d trimArc = new EllipticalArc2d();
                 Autodesk.AutoCAD.Geometry.Vector2d ellYAxis = new Vector2d(ellipse.Position.YDir.X, ellipse.Position.YDir.Y);
