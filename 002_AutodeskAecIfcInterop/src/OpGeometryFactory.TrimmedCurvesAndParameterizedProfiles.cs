@@ -106,20 +106,6 @@ namespace Autodesk.Aec.Ifc.Interop
                     else
                     {
                         // split ellipse
-                        Autodesk.AutoCAD.Geometry.EllipticalArc3d arc = new Autodesk.AutoCAD.Geometry.EllipticalArc3d(Position, XDirection, scaledYDirection, ellipse.SemiAxis1, ellipse.SemiAxis2, start, end);
-                        Autodesk.AutoCAD.Geometry.EllipticalArc3d fullEllipse = new Autodesk.AutoCAD.Geometry.EllipticalArc3d(Position, XDirection, scaledYDirection, ellipse.SemiAxis1, ellipse.SemiAxis2);
-
-                        Autodesk.AutoCAD.Geometry.Vector3d sRay = new Autodesk.AutoCAD.Geometry.Vector3d(arc.StartPoint.X - Position.X, arc.StartPoint.Y - Position.Y, arc.StartPoint.Z - Position.Z);
-                        Autodesk.AutoCAD.Geometry.Vector3d eRay = new Autodesk.AutoCAD.Geometry.Vector3d(arc.EndPoint.X - Position.X, arc.EndPoint.Y - Position.Y, arc.EndPoint.Z - Position.Z);
-                        double arcAngle = sRay.GetAngleTo(eRay, ZDirection);
-                        double ellipseAngle = 2.0 * Math.PI - arcAngle;
-                        Autodesk.AutoCAD.Geometry.Vector3d midVect = sRay.RotateBy(-ellipseAngle / 2, ZDirection);
-                        midVect = midVect.GetNormal();
-                        double max = Math.Max(ellipse.SemiAxis1, ellipse.SemiAxis2);
-                        midVect = midVect.MultiplyBy(max + 10);
-                        Line3d line = new Line3d(Position, midVect);
-                        Autodesk.AutoCAD.Geometry.Point3d[] intersections = fullEllipse.IntersectWith(line);
-
                         Autodesk.AutoCAD.Geometry.EllipticalArc3d newArc = new Autodesk.AutoCAD.Geometry.EllipticalArc3d(Position, XDirection, scaledYDirection, ellipse.SemiAxis1, ellipse.SemiAxis2, end, startAngle);
                         outCurve = newArc.GetReverseParameterCurve();
                     }
@@ -231,7 +217,6 @@ namespace Autodesk.Aec.Ifc.Interop
                     // cut on of the angles from start to center to end
                     Autodesk.AutoCAD.Geometry.Vector3d sVector = new AutoCAD.Geometry.Vector3d(start.X - Position.X, start.Y - Position.Y, start.Z - Position.Z);
                     Autodesk.AutoCAD.Geometry.Vector3d eVector = new AutoCAD.Geometry.Vector3d(end.X - Position.X, end.Y - Position.Y, end.Z - Position.Z);
-                    double angle = sVector.GetAngleTo(eVector, ZDirection);
                     double activStart = XDirection.GetAngleTo(sVector, ZDirection);
                     double activEnd = XDirection.GetAngleTo(eVector, ZDirection);
 
@@ -253,16 +238,6 @@ namespace Autodesk.Aec.Ifc.Interop
                         }
                         else
                         {
-                            Autodesk.AutoCAD.Geometry.EllipticalArc3d ellipseArc = new Autodesk.AutoCAD.Geometry.EllipticalArc3d(Position, XDirection, scaledYDirection, ellipse.SemiAxis1, ellipse.SemiAxis2, activStart, activEnd);
-                            double mAngle = angle + Math.PI;
-                            Autodesk.AutoCAD.Geometry.Vector3d mVector = sVector.RotateBy(mAngle, ZDirection);
-                            mVector = mVector.GetNormal();
-                            double max = Math.Max(ellipse.SemiAxis1, ellipse.SemiAxis2);
-                            mVector = mVector.MultiplyBy(max + 10);
-
-                            Line3d line = new Line3d(Position, mVector);
-                            Autodesk.AutoCAD.Geometry.Point3d[] intersections = ellipsearc.IntersectWith(line);
-
                             Autodesk.AutoCAD.Geometry.EllipticalArc3d arc = new Autodesk.AutoCAD.Geometry.EllipticalArc3d(Position, XDirection, scaledYDirection, ellipse.SemiAxis1, ellipse.SemiAxis2, activEnd, activStart + 2 * Math.PI);
 
                             outCurve = arc.GetReverseParameterCurve();
@@ -279,14 +254,6 @@ namespace Autodesk.Aec.Ifc.Interop
             if (trimCurve.BaseCurve.IsIfcLine())
             {
                 // create line segment
-                Autodesk.Aec.Ifc.FrameWork.FwRay ray = trimCurve.BaseCurve as Autodesk.Aec.Ifc.FrameWork.FwRay;
-                double sangle = trimCurve.StartAngle;
-                double eangle = trimCurve.EndAngle;
-                Autodesk.AutoCAD.Geometry.Vector3d sstart = XDirection.MultiplyBy(sangle);
-                Autodesk.AutoCAD.Geometry.Vector3d send = XDirection.MultiplyBy(eangle);
-
-                start = new Autodesk.AutoCAD.Geometry.Point3d(trimCurve.StartPoint.X, trimCurve.StartPoint.Y, trimCurve.StartPoint.Z);
-                end = new Autodesk.AutoCAD.Geometry.Point3d(trimCurve.EndPoint.X, trimCurve.EndPoint.Y, trimCurve.EndPoint.Z);
                 if (!trimCurve.SenseAgreement)
                 {
                     Autodesk.AutoCAD.Geometry.Point3d tmp = start;
