@@ -239,6 +239,7 @@ namespace Autodesk.Aec.Ifc.Interop
          }
          m_doorStyleParams.m_stopDepth = fwDoorStyle.StopDepth;
          m_doorStyleParams.m_stopWidth = 0; // can't think of a way to calculate had to use ilogic for this.
+         m_doorStyleParams.m_doorThickness = fwDoorStyle.DoorThickness;
          m_doorStyleParams.m_glassThickness = fwDoorStyle.GlassThickness;
          m_doorStyleParams.m_panelCount = fwDoorStyle.DoorPanels.Count;
          m_doorStyleParams.m_acadDoorType = OpDoorUtils.GetAcadDoorType(ref fwDoorStyle);
@@ -255,6 +256,7 @@ namespace Autodesk.Aec.Ifc.Interop
          m_doorStyleParams.m_frameWidth = doorStyle.GetSpecialAttrValueOrDefault<double>("IfcDoorLiningProperties", "LiningThickness", 0);
          m_doorStyleParams.m_stopDepth = AecIfcCacheUtils.GetADTPropValueOrDefault<double>(doorStyle, "StopDepth", 0);
          m_doorStyleParams.m_stopWidth = 0; // can't think of a way to calculate had to use ilogic for this.
+         m_doorStyleParams.m_doorThickness = AecIfcCacheUtils.GetADTPropValueOrDefault<double>(doorStyle, "DoorThickness", 0);
          m_doorStyleParams.m_glassThickness = AecIfcCacheUtils.GetADTPropValueOrDefault<double>(doorStyle, "GlassThickness", 0);
          m_doorStyleParams.m_panelCount = doorStyle.GetSpecialAttributes("IfcDoorPanelProperties").Count();
          m_doorStyleParams.m_acadDoorType = OpDoorUtils.GetAcadDoorType(doorStyle);
