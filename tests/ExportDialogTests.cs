@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Autodesk.Aec.Ifc.FrameWork;
 using Autodesk.Aec.Ifc.Interop;
+using Autodesk.Aec.Ifc.Interop.Controls;
 using Autodesk.Aec.Ifc.Interop.Views;
 using Autodesk.AutoCAD.Host;
 using Xunit;
@@ -102,6 +104,23 @@ namespace Tests
             Assert.Equal(enumOdIfcSchema.enumOdC3dCoordMod, m_settings.IFC_Schema);
             Assert.Contains("IFC_Schema=enumOdC3dCoordMod", File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(OpAecIfcRegistry).Assembly.Location), "AecIfcInterop.settings")));
             Assert.Contains("FILE_SCHEMA(('IFC4'));", File.ReadAllText(m_file));
+        }
+
+        [Fact]
+        public void DrawingTree_ScrolledSideways_TakesAClickOnTheHeaderOfItsFirstShownColumn()
+        {
+            Export((typeof(AecIfcDialogExport), dialog =>
+            {
+                // The first column made wider than the tree, which is scrolled a little to the right.
+                var tree = DialogSteps.Find<TreeListView>(dialog, "treeLV_DWG");
+                tree.Columns[0].Width = tree.Width * 2;
+                tree.Controls.OfType<HScrollBar>().Single().Value = 10;
+                foreach (var name in new[] { "OnMouseDown", "OnMouseUp" })
+                    typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+
+                Assert.True(tree.Columns[0].Selected);
+                Press(dialog, "btnCancel");
+            }));
         }
     }
 }
